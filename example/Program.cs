@@ -25,10 +25,11 @@ public static class Program
                 switch (parts[0])
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
+                    case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -44,8 +45,26 @@ public static class Program
         string type = target.Substring(0, dot), method = target.Substring(dot + 1);
         var component = Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<MonoBehaviour>())
             .FirstOrDefault(c => c.GetType().Name == type) ?? throw new Exception("no active " + type);
-        Engine.Call(component, method, argument == null ? null : new object[] { argument });
+        var parameter = component.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetParameters().FirstOrDefault();
+        object value = argument == null ? null
+            : parameter?.ParameterType == typeof(GameObject) ? Find(argument)
+            : parameter?.ParameterType == typeof(int) ? int.Parse(argument)
+            : parameter?.ParameterType == typeof(bool) ? bool.Parse(argument) : argument;
+        Engine.Call(component, method, argument == null ? null : new[] { value });
     }
+
+    /// <summary>Sets the text of the active input field on the object of that name, as typing would.</summary>
+    public static void Type(string name, string text)
+    {
+        var field = Find(name).GetComponents<Component>().FirstOrDefault(c => c.GetType().Name.EndsWith("InputField")) ?? throw new Exception("no input field on " + name);
+        field.GetType().GetProperty("text").SetValue(field, text);
+    }
+
+    /// <summary>The active object of that name, or of that path of names ending in it.</summary>
+    public static GameObject Find(string name) =>
+        Engine.Objects.Where(g => g.activeInHierarchy).FirstOrDefault(g => g.name == name || Path(g).EndsWith("/" + name)) ?? throw new Exception("no active " + name);
+
+    static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
 
     /// <summary>Prints the active objects that hold a script, and every visible text.</summary>
     public static void Show()
