@@ -183,6 +183,7 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Max(params float[] v) { float m = v[0]; foreach (var f in v) m = Math.Max(m, f); return m; }
+        public static int Max(params int[] v) { int m = v[0]; foreach (var i in v) m = Math.Max(m, i); return m; }
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
