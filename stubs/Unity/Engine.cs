@@ -124,7 +124,7 @@ namespace UnityHost
 
         /// <summary>Engine types are blank when a scene would have given them; the game's own components never are.</summary>
         internal static bool IsBlankable(Type t) => !t.IsAbstract && !t.IsInterface && typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Engine).Assembly
-            && (t.Namespace ?? "").StartsWith("UnityEngine") || (t.Namespace ?? "") == "TMPro";
+            && ((t.Namespace ?? "").StartsWith("UnityEngine") || (t.Namespace ?? "") == "TMPro");
 
         static void Awaken(MonoBehaviour mb)
         {

@@ -41,6 +41,7 @@ namespace UnityEngine
         public bool isPlaying => Time.time < until;
         public void Play() => until = clip == null ? -1 : loop ? float.PositiveInfinity : Time.time + clip.seconds;
         public void Stop() => until = -1;
+        public void PlayOneShot(AudioClip c, float volume) => PlayOneShot(c);
         public void PlayOneShot(AudioClip c) { if (c != null) until = Math.Max(until, Time.time + c.seconds); }
     }
 
