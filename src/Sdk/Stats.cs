@@ -1,0 +1,182 @@
+// The maker's SDK, the statistics service: topics, levels, stars and summaries computed from the recorded answers.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Syranex.Core.Entities.Statistic;
+using Syranex.Core.Subject;
+using Syranex.Sdk.Model.Player;
+using SyranexServer;
+
+namespace Syranex.Sdk.Interface
+{
+    public class StatisticInterface : MonoInterface<StatisticInterface>
+    {
+        readonly Dictionary<string, List<AnswerRecord>> _answers = new Dictionary<string, List<AnswerRecord>>();
+
+        /// <summary>Coroutine: fetches the player's recorded answers, which the other members read.</summary>
+        public IEnumerator DownloadSubtopicStatistic(PlayerModel player)
+        {
+            yield return null;
+            if (player == null) yield break;
+            var answers = SdkState.Server.Answers(player.id);
+            lock (_answers) _answers[player.id] = answers;
+        }
+
+        internal void Add(AnswerRecord record)
+        {
+            lock (_answers)
+            {
+                if (!_answers.TryGetValue(record.playerId, out var list)) _answers[record.playerId] = list = SdkState.Server.Answers(record.playerId);
+                else list.Add(record);
+            }
+        }
+
+        List<AnswerRecord> Answers(string playerId)
+        {
+            lock (_answers)
+            {
+                if (!_answers.TryGetValue(playerId, out var list)) _answers[playerId] = list = SdkState.Server.Answers(playerId);
+                return list.ToList();
+            }
+        }
+
+        static IEnumerable<SdkState.Entry> Entries(SubjectType subject) =>
+            SdkState.Entries().Where(e => SdkState.SubjectOf(e.Topic) == subject);
+
+        /// <summary>The grade whose levels a maths player sees: its own, or the nearest lower one that has levels.</summary>
+        static int ShownGrade(int grade) =>
+            Entries(SubjectType.MATHEMATICS).Select(e => e.Level.grade).Where(g => g <= grade).DefaultIfEmpty(0).Max();
+
+        static int ProgLevel(PlayerModel player)
+        {
+            var p = SdkState.Progress;
+            return p != null && p.id == player.id ? p.progLevel : 1;
+        }
+
+        SubtopicStatistic SubtopicStat(SdkState.Entry e, List<AnswerRecord> answers, bool includeStats)
+        {
+            var mine = includeStats ? answers.Where(a => a.subtopicId == e.Sub.id).ToList() : new List<AnswerRecord>();
+            return new SubtopicStatistic
+            {
+                Id = e.Sub.id, LocalisedName = e.Sub.name, EnglishName = e.Sub.name, AnswersCount = mine.Count,
+                CorrectAnswersPercent = mine.Count == 0 ? 0 : 100.0 * mine.Count(a => a.correct) / mine.Count,
+            };
+        }
+
+        /// <summary>A subtopic earns stars from 5 answers: 1, 2 from 60 %, 3 from 80 % correct; a level has its weakest subtopic's stars.</summary>
+        static int Stars(List<SubtopicStatistic> stats) =>
+            stats.Count == 0 ? 0 : stats.Min(s => s.AnswersCount < 5 ? 0 : 1 + (s.CorrectAnswersPercent >= 60 ? 1 : 0) + (s.CorrectAnswersPercent >= 80 ? 1 : 0));
+
+        List<Level> MakeLevels(IEnumerable<SdkState.Entry> entries, PlayerModel player, bool includeStats)
+        {
+            var answers = includeStats ? Answers(player.id) : new List<AnswerRecord>();
+            return entries.GroupBy(e => e.Level).OrderBy(g => g.Key.number).Select(g =>
+            {
+                var stats = g.Select(e => SubtopicStat(e, answers, includeStats)).ToList();
+                return new Level { LevelNumber = g.Key.number, SubtopicStats = stats, Stars = includeStats ? Stars(stats) : 0 };
+            }).ToList();
+        }
+
+        /// <summary>The topics of the player's subject at its grade; with stats, the levels covered (a star or more; programming: levels passed).</summary>
+        public List<Operation> GetOperations(bool includeStats, PlayerModel player)
+        {
+            if (player == null) return new List<Operation>();
+            int grade = ShownGrade(player.Grade);
+            var topics = Entries(player.Subject).Where(e => player.Subject == SubjectType.PROGRAMMING || e.Level.grade == grade).GroupBy(e => e.Topic);
+            return topics.Select(t =>
+            {
+                bool prog = player.Subject == SubjectType.PROGRAMMING;
+                var levels = MakeLevels(t, player, includeStats && !prog);
+                return new Operation
+                {
+                    LocalisedName = t.Key.name, EnglishName = t.Key.name, LevelsTotal = levels.Count,
+                    LevelsCovered = !includeStats ? 0 : prog ? (t.Key.name == SdkState.ProgTopic ? ProgLevel(player) - 1 : 0) : levels.Count(l => l.Stars > 0),
+                };
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The levels of a topic at the player's grade; programming with levelUnlock: levels 1 to playerLevel. A name that is
+        /// no topic (the mystery button) gives the levels of every topic of the grade.
+        /// </summary>
+        public List<Level> GetLevels(string topicName, PlayerModel player, bool includeStats, bool levelUnlock, int playerLevel)
+        {
+            if (player == null) return new List<Level>();
+            var entries = Entries(player.Subject).Where(e => e.Topic.name != SdkState.TutorialTopic).ToList();
+            var topic = entries.Where(e => string.Equals(e.Topic.name, topicName, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (topic.Count > 0) entries = topic;
+            if (player.Subject == SubjectType.PROGRAMMING)
+                entries = entries.Where(e => !levelUnlock || e.Level.number <= Math.Max(1, playerLevel)).ToList();
+            else
+                entries = entries.Where(e => e.Level.grade == ShownGrade(player.Grade)).ToList();
+            return MakeLevels(entries, player, includeStats);
+        }
+
+        static List<LevelRange> Ranges(string topicName, Func<int, bool> gradeWanted) =>
+            Entries(SubjectType.MATHEMATICS).Where(e => e.Topic.name == topicName && e.Level.grade >= 0 && gradeWanted(e.Level.grade))
+                .GroupBy(e => e.Level.grade).OrderBy(g => g.Key)
+                .Select(g => new LevelRange { Grade = g.Key, LevelStart = g.Min(e => e.Level.number), LevelEnd = g.Max(e => e.Level.number) }).ToList();
+
+        /// <summary>The topic's levels in the grades below, one range per grade.</summary>
+        public List<LevelRange> GetLowerGradeLevels(int grade, string englishTopicName) => Ranges(englishTopicName, g => g < grade);
+
+        /// <summary>The topic's levels in the grades above; programming (unlockLevel): the levels still locked.</summary>
+        public IEnumerable<LevelRange> GetHigherGradeLevels(int grade, string englishTopicName, bool unlockLevel, PlayerModel player)
+        {
+            if (!unlockLevel) return Ranges(englishTopicName, g => g > grade);
+            int last = Entries(SubjectType.PROGRAMMING).Where(e => e.Topic.name == englishTopicName).Select(e => e.Level.number).DefaultIfEmpty(0).Max();
+            int level = player == null ? 1 : ProgLevel(player);
+            return level < last ? new List<LevelRange> { new LevelRange { Grade = grade, LevelStart = level + 1, LevelEnd = last } } : new List<LevelRange>();
+        }
+
+        /// <summary>Brings the player's programming progress up to this level and questions seen (never back).</summary>
+        public void MarkAllQuestionsBeforeLevelAsSeen(int level, int questionsSeenInLevel, PlayerModel player)
+        {
+            if (player == null) return;
+            var current = SdkState.Server.Players(SdkState.User?.id).FirstOrDefault(p => p.id == player.id);
+            if (current == null) return;
+            if (level < current.progLevel || (level == current.progLevel && questionsSeenInLevel <= current.progSeen)) return;
+            var saved = SdkState.Server.SetProgress(player.id, level, questionsSeenInLevel, null);
+            lock (SdkState.Sync) if (SdkState.Progress?.id == saved.id) SdkState.Progress = saved;
+        }
+
+        /// <summary>The player's summary from its answers: totals, per subject, and the last four weeks (Weekly[0] this week).</summary>
+        public Summary GetSummary(string playerId, int grade) =>
+            playerId == null ? null : Summarise(Answers(playerId).Select(a => (a.subtopicId, a.correct, a.time)), grade);
+
+        /// <summary>
+        /// A summary from a table of answers (a Google Classroom student's): {"grade": n, "answers": [{"subtopicId", "correct", "time" (ISO date)}]}.
+        /// With useDefaultGrade and grade 0 the table's grade is used.
+        /// </summary>
+        public Summary GetSummaryFromHashtable(Hashtable data, int grade, bool useDefaultGrade)
+        {
+            if (data == null) return null;
+            if (useDefaultGrade && grade == 0 && data["grade"] != null) grade = Convert.ToInt32(data["grade"]);
+            var answers = (data["answers"] as ArrayList ?? new ArrayList()).OfType<Hashtable>().Select(a =>
+                ((string)a["subtopicId"], Convert.ToBoolean(a["correct"]), a["time"] == null ? DateTime.UtcNow : DateTime.Parse((string)a["time"]).ToUniversalTime()));
+            return Summarise(answers, grade);
+        }
+
+        static Summary Summarise(IEnumerable<(string subtopicId, bool correct, DateTime time)> source, int grade)
+        {
+            var answers = source.ToList();
+            double Percent(IEnumerable<(string, bool correct, DateTime)> list) { var l = list.ToList(); return l.Count == 0 ? 0 : 100.0 * l.Count(a => a.correct) / l.Count; }
+            var summary = new Summary { Grade = grade, QuestionsAnswered = answers.Count, CorrectAnswersPercent = Percent(answers) };
+            foreach (var (key, subject) in new[] { ("math", SubjectType.MATHEMATICS), ("prog", SubjectType.PROGRAMMING) })
+            {
+                var mine = answers.Where(a => SdkState.Find(a.subtopicId) is SdkState.Entry e && SdkState.SubjectOf(e.Topic) == subject).ToList();
+                if (mine.Count == 0) continue;
+                summary.Subjects[key + "amount"] = mine.Count;
+                summary.Subjects[key + "correct"] = (float)Percent(mine);
+            }
+            var now = DateTime.UtcNow;
+            summary.Weekly = Enumerable.Range(0, 4).Select(w =>
+            {
+                var week = answers.Where(a => a.time <= now.AddDays(-7 * w) && a.time > now.AddDays(-7 * (w + 1))).ToList();
+                return new ASummary { QuestionsAnswered = week.Count, CorrectAnswersPercent = Percent(week) };
+            }).ToArray();
+            return summary;
+        }
+    }
+}
