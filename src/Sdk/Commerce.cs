@@ -86,7 +86,7 @@ namespace Syranex.Sdk.Interface
             var games = SdkState.Server.CrossPromotionGames(gameName)
                 .Select(g => new CrossPromotionGame { Id = g.id, Link = g.link, Name = g.name, IconLink = g.icon }).ToList();
             foreach (var target in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Select(m => m.gameObject).Distinct().ToList())
-                target.SendMessage("CrossPromotionGamesRecieved", games, SendMessageOptions.DontRequireReceiver);
+                target.SendMessage("CrossPromotionGamesRecieved", games);
         }
 
         /// <summary>Coroutine: downloads the icon into the given texture.</summary>
@@ -94,7 +94,23 @@ namespace Syranex.Sdk.Interface
         {
             var www = new WWW(url);
             yield return www;
-            if (www.bytes != null && www.bytes.Length > 0) target.LoadImage(www.bytes);
+            www.LoadImageIntoTexture(target);
+        }
+
+        /// <summary>
+        /// Coroutine: the home screen's game list as JSON, one entry per platform:
+        /// {"platforms":[{"id":"ios","games":[{"id","iconlink","gameurl"}]},{"id":"android",...}]}; gameName asks it.
+        /// </summary>
+        public IEnumerator GetHomeScreenGames(string gameName, Action<string> onGames)
+        {
+            yield return null;
+            var platforms = new[] { "ios", "android" }.Select(p => new
+            {
+                id = p,
+                games = SdkState.Server.HomeScreenGames(p).Select(g => new { g.id, iconlink = g.icon, gameurl = g.url }).ToList(),
+            });
+            SyranexLog.write("Home-screen games for " + gameName, SyranexLogType.Log);
+            onGames?.Invoke(System.Text.Json.JsonSerializer.Serialize(new { platforms }));
         }
     }
 }

@@ -1,4 +1,7 @@
 // The maker's SDK, core types: errors, enums, question styles and the JSON decoder the game uses.
+// The game files write Subject.SubjectType and JsonTools.Json where only Syranex.Core is imported.
+global using Subject = Syranex.Core.Subject;
+global using JsonTools = Syranex.Core.JsonTools;
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -6,9 +9,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 
-// The game files write Subject.SubjectType and JsonTools.Json where only Syranex.Core is imported.
-global using Subject = Syranex.Core.Subject;
-global using JsonTools = Syranex.Core.JsonTools;
 
 namespace Syranex.Core
 {
