@@ -67,7 +67,7 @@ namespace SyranexServer
             _curriculum = JsonSerializer.Deserialize<Curriculum>(File.ReadAllText(curriculumFile), Options);
         }
 
-        public IReadOnlyList<Mail> Mails { get { lock (_lock) return _store.mails.ToList(); } }
+        public List<Mail> Mails => Locked(() => _store.mails, false);
 
         T Locked<T>(Func<T> work, bool save)
         {
@@ -75,7 +75,8 @@ namespace SyranexServer
             {
                 var result = work();
                 if (save) File.WriteAllText(_file, JsonSerializer.Serialize(_store, Options));
-                return result;
+                // Replies are copies, as over a network: the caller never holds the server's own records.
+                return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(result, Options), Options);
             }
         }
 
@@ -181,8 +182,8 @@ namespace SyranexServer
             return p;
         }, true);
 
-        /// <summary>The question templates: a copy of the curriculum, so the client keeps its own.</summary>
-        public Curriculum Templates() => Locked(() => JsonSerializer.Deserialize<Curriculum>(JsonSerializer.Serialize(_curriculum, Options), Options), false);
+        /// <summary>The question templates (the curriculum).</summary>
+        public Curriculum Templates() => Locked(() => _curriculum, false);
 
         public AnswerRecord RecordAnswer(string playerId, string subtopicId, bool correct, float seconds, int attempts) => Locked(() =>
         {
