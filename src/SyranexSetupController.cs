@@ -12,8 +12,8 @@ using UnityEngine;
 /// the device id and push token to the other scripts, and picks the first screen: a device
 /// without a user gets the registration screens, a device with a saved user and player gets that
 /// player's home screen, and one with a user but no current player gets player creation or the
-/// player picker. The registration and question panels are prefab templates, instantiated on
-/// demand under panelParent.
+/// player picker. The main menu, registration and question panels are prefab templates,
+/// instantiated under panelParent: the main menu when the controller wakes, the others on demand.
 /// </summary>
 public class SyranexSetupController : MonoBehaviour
 {
@@ -23,6 +23,8 @@ public class SyranexSetupController : MonoBehaviour
     public static bool WideRes;
 
     [Header("Prefab templates")]
+    public GameObject mainMenuPrefab;
+    public GameObject mainMenuLandscapePrefab;
     public GameObject registrationPrefab;
     public GameObject mathQuestionsPrefab;
     public GameObject progQuestionsPrefab;
@@ -87,6 +89,9 @@ public class SyranexSetupController : MonoBehaviour
 
         FirebaseMessaging.TokenReceived += OnTokenReceived;
         GetSyranexSettings();
+
+        // The main menu's singletons wake with the controller, so they are set up before the first screen.
+        Instantiate(IsPortraitMode ? mainMenuPrefab : mainMenuLandscapePrefab, panelParent).SetActive(true);
     }
 
     void OnDestroy()

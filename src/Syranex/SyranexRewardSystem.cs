@@ -7,8 +7,6 @@ using Syranex.Sdk.Interface;
 using TMPro;
 using Syranex.UI;
 
-namespace Syranex
-{
     public abstract class SyranexRewardSystem : MonoBehaviour
     {
         public delegate void QuestionAnsweredHandler(string rewardId, bool correct);
@@ -381,4 +379,3 @@ namespace Syranex
         protected abstract void AllQuestionsCompleted();
         public abstract string GetCollectedText(bool largeFont);
     }
-}

@@ -81,7 +81,9 @@ namespace UnityHost
                 Call(inv.mb, inv.method, null);
             }
             foreach (var co in coroutines.ToList()) if (Ready(co)) Resume(co);
+            RunStarts();
             foreach (var mb in Behaviours()) if (started.Contains(mb) && mb.isActiveAndEnabled) Call(mb, "LateUpdate", null, true);
+            RunStarts();
             foreach (var co in coroutines.ToList()) if (co.waiting is WaitForEndOfFrame && !co.done) Resume(co);
             coroutines.RemoveAll(c => c.done);
             foreach (var d in doomed.ToList()) if (d.at <= Time.time) { doomed.Remove(d); DestroyNow(d.obj); }
@@ -115,6 +117,7 @@ namespace UnityHost
 
         internal static Component AddComponent(GameObject g, Type type)
         {
+            if (typeof(Transform).IsAssignableFrom(type)) return g.transform;
             var c = (Component)Activator.CreateInstance(type, true);
             c.Attach(g);
             g.components.Add(c);

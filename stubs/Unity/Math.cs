@@ -107,7 +107,13 @@ namespace UnityEngine
             }
             set => this = Euler(value);
         }
-        static float Norm(double rad) { float d = (float)(rad * Mathf.Rad2Deg) % 360; if (d < 0) d += 360; return Math.Abs(d - 360) < 1e-3f ? 0 : d; }
+        static float Norm(double rad)
+        {
+            double d = rad * 180 / Math.PI % 360;
+            if (d < 0) d += 360;
+            if (Math.Abs(d - Math.Round(d)) < 1e-3) d = Math.Round(d) % 360;
+            return (float)d;
+        }
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => Slerp(a, b, t);
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {

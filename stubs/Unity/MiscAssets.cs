@@ -17,6 +17,7 @@ namespace UnityEngine
         internal Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+        internal void Resize(int w, int h) { width = w; height = h; }
 
         /// <summary>Reads the size of a PNG or JPEG image from its header (no pixels are kept); false when the bytes are neither.</summary>
         public bool LoadImage(byte[] data)
@@ -70,7 +71,13 @@ namespace UnityEngine
 
     public sealed class Font : Object { }
 
-    public sealed class AssetBundle : Object { internal AssetBundle() { } }
+    /// <summary>A bundle's contents are art and sound that no file here holds: an existing bundle file opens with no assets.</summary>
+    public sealed class AssetBundle : Object
+    {
+        internal AssetBundle() { }
+        public static AssetBundle LoadFromFile(string path) => System.IO.File.Exists(path) ? new AssetBundle { name = System.IO.Path.GetFileName(path) } : null;
+        public AssetBundleRequest LoadAllAssetsAsync() { var r = new AssetBundleRequest(); r.Finish(); return r; }
+    }
 
     public class AssetBundleRequest : AsyncOperation
     {
@@ -89,6 +96,7 @@ namespace UnityEngine
         public override bool keepWaiting => !isDone;
         public Texture2D texture => !isDone ? null : tex ?? (tex = new Texture2D(8, 8) { name = url });
         public void Dispose() { }
+        public void LoadImageIntoTexture(Texture2D target) => target.Resize(texture.width, texture.height);
         public static string EscapeURL(string s) => System.Net.WebUtility.UrlEncode(s);
     }
 }

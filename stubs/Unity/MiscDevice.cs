@@ -10,6 +10,7 @@ namespace UnityEngine
         /// <summary>A phone screen of 1080 x 1920 pixels, turned as the orientation says.</summary>
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static int width => orientation == ScreenOrientation.LandscapeLeft ? 1920 : 1080;
+        public static int height => orientation == ScreenOrientation.LandscapeLeft ? 1080 : 1920;
     }
 
     public static class SystemInfo
