@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Video;
 using TMPro;
 using Syranex.Core;
+using Subject = Syranex.Core.Subject;
 using Syranex.Core.Entities.Questions;
 using Syranex.Core.Entities.Statistic;
 using Syranex.Sdk.Interface;

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using Syranex.Sdk.Interface;
 using System;
 using Syranex.Core;
+using Subject = Syranex.Core.Subject;
 
 public class SyranexHomeGameScreen : MonoBehaviour
 {

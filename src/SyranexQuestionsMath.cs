@@ -6,6 +6,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Syranex.Core;
+using Subject = Syranex.Core.Subject;
+using JsonTools = Syranex.Core.JsonTools;
 using Syranex.Core.Entities.Questions;
 using Syranex.Sdk.Interface;
 

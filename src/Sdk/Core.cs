@@ -1,7 +1,4 @@
 // The maker's SDK, core types: errors, enums, question styles and the JSON decoder the game uses.
-// The game files write Subject.SubjectType and JsonTools.Json where only Syranex.Core is imported.
-global using Subject = Syranex.Core.Subject;
-global using JsonTools = Syranex.Core.JsonTools;
 using System;
 using System.Collections;
 using System.Diagnostics;
