@@ -66,15 +66,16 @@ public static class Program
 
     static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
 
-    /// <summary>Prints the active objects that hold a script, and every visible text.</summary>
+    /// <summary>Prints the active objects that hold one of the game's scripts, and every visible text, by path.</summary>
     public static void Show()
     {
         foreach (var g in Engine.Objects.Where(g => g.activeInHierarchy))
         {
-            var scripts = g.GetComponents<MonoBehaviour>().Where(m => m.enabled).Select(m => m.GetType().Name).ToList();
+            var scripts = g.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.GetType().Assembly != typeof(Engine).Assembly).Select(m => m.GetType().Name).ToList();
             var text = g.GetComponents<Component>().Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            if (scripts.Count > 0) Console.WriteLine("[" + g.name + "] " + string.Join(", ", scripts));
-            if (text != null) Console.WriteLine("  \"" + text + "\"");
+            var shown = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name);
+            if (scripts.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " | showing: " + string.Join(", ", shown));
+            if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
         }
     }
 }
