@@ -13,7 +13,7 @@ public static class Program
         Engine.LoadScene(0);
         Console.WriteLine("== scene 0");
         Show();
-        Engine.RunSeconds(4.1f);
+        Engine.RunSeconds(5);
         Console.WriteLine("== scene " + Engine.ActiveScene);
         Show();
         string line;
@@ -66,15 +66,15 @@ public static class Program
 
     static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
 
-    /// <summary>Prints the active objects that hold one of the game's scripts, and every visible text, by path.</summary>
+    /// <summary>Prints the panels that the game's scripts show, and every visible text, by path.</summary>
     public static void Show()
     {
         foreach (var g in Engine.Objects.Where(g => g.activeInHierarchy))
         {
             var scripts = g.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.GetType().Assembly != typeof(Engine).Assembly).Select(m => m.GetType().Name).ToList();
             var text = g.GetComponents<Component>().Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            var shown = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name);
-            if (scripts.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " | showing: " + string.Join(", ", shown));
+            var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0 || t.GetComponents<Component>().Length == 1)).Select(t => t.name).ToList();
+            if (scripts.Count > 0 && panels.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " showing " + string.Join(", ", panels));
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
         }
     }

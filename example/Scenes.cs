@@ -29,40 +29,32 @@ public static class Scenes
         canvas.SetActive(false);
         var ui = canvas.transform;
 
-        var setup = Place<SyranexSetupController>("SyranexSetup", ui);
-        setup.panelParent = ui;
         Place<SyranexLocalisation>("Localisation", ui);
+        var setup = Place<SyranexSetupController>("Syranex", ui);
+        setup.panelParent = ui;
+        Place<SyranexWorkingScreen>("WorkingScreen", ui);
         var audio = Place<SyranexAudioManager>("AudioManager", ui);
         audio.SyranexAudioClip = Template("SyranexAudioClip", prefabs);
         audio.SyranexAudioClip.AddComponent<AudioSource>();
+        var firebase = Place<FirebaseAnalytics>("FirebaseAnalytics", ui);
+        firebase.firebasePN = Template<FirebasePN>("FirebasePN", prefabs).gameObject;
         var analytics = Place<AnalyticsHandler>("Analytics", ui);
-        Add<FBAnalytics>(analytics.gameObject);
-        Add<FirebaseAnalytics>(analytics.gameObject).firebasePN = Template<FirebasePN>("FirebasePN", prefabs).gameObject;
+        analytics.analyticsObj = new System.Collections.Generic.List<GameObject> { Place<FBAnalytics>("FBAnalytics", ui).gameObject, firebase.gameObject };
         Place<SyranexDownloadHandler>("DownloadHandler", ui);
-        Place<SyranexErrorView>("ErrorView", ui);
-        Place<SyranexParentalControl>("ParentalControl", ui);
-        var crossPromotion = Place<SyranexCrossPromotion>("CrossPromotion", ui);
-        crossPromotion.transform.Find("CrossPromoPanel/Scroll View/Viewport/Content");
-        crossPromotion.CrossPromotionPrefab = Template<SyranexCrossPromotionElement>("CrossPromotionGame", prefabs).gameObject;
-        crossPromotion.CrossPromotionPrefab.transform.Find("Text").gameObject.AddComponent<Text>();
         Place<SyranexUI>("SyranexUI", ui);
-        Place<SyranexLoadScreen>("LoadScreen", ui);
-        Place<SyranexReview>("Review", ui);
+        Hide(Place<SyranexErrorView>("ErrorView", ui), "Panel");
+        Hide(Place<SyranexParentalControl>("ParentalControl", ui), "ParentCheckPanel");
+        Hide(Place<SyranexReview>("Review", ui), "ReviewPanel");
         Place<SyranexAppsflyer>("Appsflyer", ui);
-        setup.screenHandler = Place<ScreensHandler>("Screens", ui);
-        Place<SyranexWorkingScreen>("WorkingScreen", ui);
+        setup.screenHandler = Place<ScreensHandler>("ScreensHandler", ui);
+        setup.screenHandler.gameObject.SetActive(false);
 
         setup.mainMenuPrefab = MainMenu(prefabs);
         setup.registrationPrefab = Template<SyranexRegistration>("RegistrationPanels", prefabs).gameObject;
-        var math = Template<SyranexQuestionsMath>("MathQuestionsPanel", prefabs).gameObject;
-        Add<SyranexRewardSystemMath>(math);
-        Add<SyranexVisualHintCreator>(math);
-        setup.mathQuestionsPrefab = math;
-        var prog = Template<SyranexQuestionsProg>("ProgQuestionsPanel", prefabs).gameObject;
-        Add<SyranexProgrammingCommandPanel>(prog);
-        Add<SyranexVisualHintCreator>(prog);
-        Add<SyranexRewardSystemProg>(prog);
-        setup.progQuestionsPrefab = prog;
+        setup.registrationPrefab.transform.Find("InitialScreen");
+        Hide(setup.registrationPrefab.transform, "_signinScreen/ForgotPasswordPanel");
+        setup.mathQuestionsPrefab = MathQuestions(prefabs);
+        setup.progQuestionsPrefab = ProgQuestions(prefabs);
 
         canvas.SetActive(true);
     }
@@ -70,21 +62,128 @@ public static class Scenes
     /// <summary>The main menu prefab: the Mathlab menu with its home screen, the player screens and the parents' panels.</summary>
     static GameObject MainMenu(GameObject prefabs)
     {
-        var menu = Template("MainMenuPanels", prefabs);
-        var mathlab = Place<GarteRix>("Mathlab", menu.transform);
-        mathlab.transform.Find("MathPanel/Scroll View/Viewport/Content");
-        Add<SyranexHomeGameScreen>(mathlab.gameObject);
-        Place<SyranexPlayerCreator>("PlayerCreator", menu.transform);
-        Place<SyranexPickPlayer>("PickPlayer", menu.transform);
-        var stats = Place<SyranexStatistics>("Statistics", menu.transform);
-        Add<SyranexGoogleClassroom>(stats.gameObject);
-        Place<SyranexShop>("Shop", menu.transform);
-        Place<SyranexFreeMode>("FreeMode", menu.transform);
-        Place<SyranexTerms>("Terms", menu.transform);
-        Place<SyranexBenefitsSignup>("BenefitsSignup", menu.transform);
-        Place<SyranexUpdateUser>("UpdateUser", menu.transform);
-        foreach (Transform child in menu.transform) child.gameObject.SetActive(true);
-        return menu;
+        var menu = Template("MainMenuPanels", prefabs).transform;
+        var mathlab = Add<GarteRix>(Child(menu, "Mathlab"));
+        var home = Add<SyranexHomeGameScreen>(mathlab.gameObject);
+        mathlab._homeGamesPanel = home.homeGameScreen;
+        Chain(mathlab.transform, "MathPanel/Scroll View/Viewport/Content", "MathPanel/LevelsTop/Progress/Fill");
+        Hide(mathlab.transform, "MathPanel");
+        mathlab.TopicPrefab = Topic(prefabs, "Topic", "TopicName", "Progress/Fill", "ProgressImage", "ProgressText", "Outline", "LoadImage", "StarBackground", "Star 1", "Star 2", "Star 3");
+        mathlab.LevelPrefab = Topic(prefabs, "Level", "TopicName", "TopicImage", "Shadow", "Outline", "OutlineEmpty");
+        mathlab.LevelPrefab.AddComponent<ToggleGroup>();
+        mathlab.SubtopicPrefab = Topic(prefabs, "Subtopic", "TopicName", "TopicImage", "Toggle");
+        mathlab.subsPrefab = Subscription(prefabs);
+        home.gameButton = Template("GameButton", prefabs);
+        home.gameButton.AddComponent<Button>();
+
+        var creator = Add<SyranexPlayerCreator>(Child(menu, "PlayerCreator")).transform.Find("CreatePlayerScreen/Container");
+        creator.Find("Grade/NumberText").GetComponent<TMPro.TextMeshProUGUI>().text = "0";
+        creator.Find("Gender/GirlImage").GetComponent<Image>().enabled = false;
+        creator.Find("Gender/NoGenderImage").GetComponent<Image>().enabled = false;
+        creator.Find("Subject/ProgImage").GetComponent<Image>().enabled = false;
+        creator.parent.gameObject.SetActive(false);
+        Hide(Add<SyranexPickPlayer>(Child(menu, "PickPlayer")), "PickPlayerPanel");
+        var stats = Add<SyranexStatistics>(Child(menu, "Statistics"));
+        var classroom = Add<SyranexGoogleClassroom>(stats.gameObject);
+        classroom.GoogleClassroomTogglePrefab = Template("ClassroomToggle", prefabs);
+        classroom.GoogleClassroomTogglePrefab.AddComponent<Toggle>();
+        Child(classroom.GoogleClassroomTogglePrefab.transform, "Label").AddComponent<Text>();
+        var display = Add<SyranexStatsDisplayCreator>(Child(stats.transform, "StatsPanel"));
+        display._subjectStats = Many<SyranexSubjectStats>(display.transform, "SubjectStats", 2);
+        display._subjectDistribution = Many<SyranexSubjectStats>(display.transform, "SubjectDistribution", 2);
+        display._weeklyStats = Many<SyranexWeekStatsDisplay>(display.transform, "WeekStats", 4);
+        display.gameObject.SetActive(false);
+
+        var shop = Add<SyranexShop>(Child(menu, "Shop"));
+        foreach (var size in new[] { "small", "medium", "large" })
+        {
+            var bar = Add<SyranexProgressBar>(Child(shop.transform, "ShopPanel/ItemPanel/" + size));
+            Chain(bar.ProgressBar, "Fill");
+        }
+        Hide(shop, "ShopPanel");
+        Add<SyranexFreeMode>(Child(menu, "FreeMode")).subsGenerated = null;
+        Hide(Add<SyranexTerms>(Child(menu, "Terms")), "TermsPanel");
+        Hide(Add<SyranexBenefitsSignup>(Child(menu, "BenefitsSignup")), "BenefitsOfSignup");
+        Hide(Add<SyranexUpdateUser>(Child(menu, "UpdateUser")), "UpdateUserPanel");
+        var crossPromotion = Add<SyranexCrossPromotion>(Child(menu, "CrossPromotion"));
+        Chain(crossPromotion.transform, "CrossPromoPanel/Scroll View/Viewport/Content");
+        // The game list is filled at the start with the panel shown: its texts are found among the active children.
+        crossPromotion.CrossPromotionPrefab = Template<SyranexCrossPromotionElement>("CrossPromotionGame", prefabs).gameObject;
+        Child(crossPromotion.CrossPromotionPrefab.transform, "Text").AddComponent<Text>();
+        return menu.gameObject;
+    }
+
+    /// <summary>A topic, level or subtopic button of the Mathlab menu, with the children the menu fills.</summary>
+    static GameObject Topic(GameObject prefabs, string name, params string[] children)
+    {
+        var topic = Template<SyranexTopic>(name, prefabs).gameObject;
+        topic.AddComponent<Button>();
+        Chain(topic.transform, children);
+        return topic;
+    }
+
+    /// <summary>The subscription offer that the free mode opens, with its deals.</summary>
+    static GameObject Subscription(GameObject prefabs)
+    {
+        var offer = Template<SyranexAssetBundle>("SubscribeBundle", prefabs).transform;
+        Chain(offer, "VideoBox", "BackButton", "TimeLimit/Text", "TimeLimit/TimeLimitText", "BottomButtons/PrivacyPolicy", "BottomButtons/Terms");
+        string[] deals = { "monthly", "annual", "BuyOnlyThisBundle" };
+        for (int i = 0; i < deals.Length; i++)
+        {
+            var deal = Add<SyranexDeal>(Child(offer, "Deals/" + deals[i]));
+            deal.gameObject.AddComponent<Button>();
+            deal.DealOrder = i;
+            deal.ProductIdSmallIOS = deal.ProductIdSmallAndroid = deals[i].ToLowerInvariant();
+            Chain(deal.transform, "Price/PriceText", "GameIcon");
+        }
+        return offer.gameObject;
+    }
+
+    /// <summary>The maths question panel with its reward system.</summary>
+    static GameObject MathQuestions(GameObject prefabs)
+    {
+        var panel = Template<SyranexQuestionsMath>("MathQuestionsPanel", prefabs).transform;
+        Add<SyranexVisualHintCreator>(panel.gameObject);
+        Add<SyranexRewardSystemMath>(Child(panel, "RewardPanel"));
+        Add<SyranexQuestionSlider>(Child(panel, "QuestionPanel/Bar/Slider")).gameObject.AddComponent<Slider>();
+        for (int i = 0; i <= 10; i++) Chain(panel, "QuestionPanel/Bar/NumbersSmall/" + i + "/Text", "QuestionPanel/Bar/NumbersBig/" + i + "/Text");
+        Chain(panel, "QuestionPanel/InfoPanel/ProgressContainer/Progress/Fill", "CancelPanel/AvatarPanel/ProgressContainer/Progress/Fill",
+            "RewardPanel/EndPanel/AvatarPanel/ProgressContainer/Progress/Fill");
+        Hide(panel, "QuestionPanel", "CancelPanel", "RewardPanel/StartPanel", "RewardPanel/EndPanel");
+        return panel.gameObject;
+    }
+
+    /// <summary>The programming question panel with its command panel, maze and reward system.</summary>
+    static GameObject ProgQuestions(GameObject prefabs)
+    {
+        var panel = Template<SyranexQuestionsProg>("ProgQuestionsPanel", prefabs).transform;
+        var commands = Add<SyranexProgrammingCommandPanel>(panel.gameObject);
+        Add<SyranexVisualHintCreator>(panel.gameObject);
+        Add<SyranexRewardSystemProg>(Child(panel, "RewardPanel"));
+        Chain(panel, "QuestionPanel/LiveHolder/Heart1", "QuestionPanel/LiveHolder/Heart2", "QuestionPanel/LiveHolder/Heart3",
+            "QuestionPanel/CommandPanel/ConsoleView/Viewport/Content/Lines", "QuestionPanel/InfoPanel/ProgressContainer/Progress/Fill",
+            "CancelPanel/AvatarPanel/ProgressContainer/Progress/Fill", "RewardPanel/ProgEndPanel/AvatarPanel/ProgressContainer/Progress/Fill");
+        for (int i = 0; i < 4; i++) Chain(panel, "QuestionPanel/InformationButton/" + i);
+        Hide(panel, "QuestionPanel", "CancelPanel", "ErrorPanel", "TutorialPanel", "RewardPanel/StartPanel", "RewardPanel/ProgEndPanel");
+        commands.PictureCom = Command(prefabs, "PictureCom", "Background", "Frame", "Picture");
+        commands.HybridCom = Command(prefabs, "HybridCom", "Background", "Frame", "Picture", "Label");
+        commands.TextCom = Command(prefabs, "TextCom", "Background", "Frame", "Text");
+        commands.IndexCom = Command(prefabs, "IndexCom", "Background", "Frame", "Text", "3", "4", "5", "Count");
+        commands.PictureConsoleLine = Command(prefabs, "PictureConsoleLine", "Number", "Line/Picture");
+        commands.HybridConsoleLine = Command(prefabs, "HybridConsoleLine", "Number", "Line/Picture", "Line/Label");
+        commands.TextConsoleLine = Command(prefabs, "TextConsoleLine", "Number", "Line/Text");
+        commands.IndexPanel = Command(prefabs, "IndexPanel", "1/Text", "2/Text", "3/Text", "4/Text", "5/Text");
+        commands.TotuHandPrefab = Template("TutorialHand", prefabs);
+        return panel.gameObject;
+    }
+
+    /// <summary>A programming command, console line or index template, its children in the order the command panel reads them.</summary>
+    static GameObject Command(GameObject prefabs, string name, params string[] children)
+    {
+        var command = Template(name, prefabs);
+        command.AddComponent<Button>();
+        Chain(command.transform, children);
+        return command;
     }
 
     /// <summary>A prefab template: active itself, asleep under the inactive prefab root until it is instantiated.</summary>
@@ -130,6 +229,7 @@ public static class Scenes
             {
                 if (f.GetValue(c) != null && !(f.GetValue(c) is UnityEngine.Object o && !o) || f.IsNotSerialized || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                 var type = f.FieldType;
+                if (type == typeof(Transform)) continue;
                 if (type == typeof(GameObject)) { var g = Child(c, f.Name); g.SetActive(false); f.SetValue(c, g); }
                 else if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(Engine).Assembly && !type.IsAbstract)
                     f.SetValue(c, type == typeof(Transform) ? Child(c, f.Name).transform : Child(c, f.Name).AddComponent(type));
@@ -145,5 +245,26 @@ public static class Scenes
         var g = new GameObject(name);
         g.transform.SetParent(c.transform, false);
         return g;
+    }
+
+    static GameObject Child(Transform parent, string path) => parent.Find(path).gameObject;
+
+    /// <summary>Makes the children on these paths, as a scene holds them where the code reads them by index.</summary>
+    static void Chain(Transform root, params string[] paths)
+    {
+        foreach (var path in paths) root.Find(path);
+    }
+
+    /// <summary>Hides the panels on these paths, as the scene keeps them until the code shows them.</summary>
+    static void Hide(Component root, params string[] paths)
+    {
+        foreach (var path in paths) root.transform.Find(path).gameObject.SetActive(false);
+    }
+
+    static T[] Many<T>(Transform parent, string name, int count) where T : MonoBehaviour
+    {
+        var all = new T[count];
+        for (int i = 0; i < count; i++) all[i] = Add<T>(Child(parent, name + i));
+        return all;
     }
 }

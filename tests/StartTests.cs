@@ -1,24 +1,38 @@
-using System.IO;
 using UnityHost;
 using Xunit;
 
 public class StartTests
 {
-    internal static void Boot()
-    {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
-        Scenes.Register();
-        Engine.LoadScene(0);
-    }
-
     [Fact]
     public void SplashHandsOverToSceneOneAfterFourSecondsOfGameTime()
     {
-        Boot();
+        Host.Boot(toSceneOne: false);
         Engine.RunSeconds(3.9f);
         Assert.Equal(0, Engine.ActiveScene);
         Engine.RunSeconds(0.2f);
         Assert.Equal(1, Engine.ActiveScene);
+    }
+
+    [Fact]
+    public void NewDeviceGetsTheRegistrationScreens()
+    {
+        Host.Boot();
+        Assert.True(Host.Showing("InitialScreen"));
+        Assert.False(Host.Showing("homeGameScreen"));
+    }
+
+    [Fact]
+    public void ReturningDeviceGetsItsPlayersHomeScreen()
+    {
+        var device = Host.Boot();
+        Host.Tap("SyranexRegistration.SkipSignup");
+        Host.Type("NicknameField", "Bob");
+        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+
+        Host.Boot(device);
+        Assert.False(Host.Showing("InitialScreen"));
+        Assert.True(Host.Showing("homeGameScreen"));
+        Assert.Equal("Bob", Host.Text("playerName"));
+        Assert.Empty(Engine.Exceptions);
     }
 }

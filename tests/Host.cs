@@ -1,0 +1,37 @@
+using System.IO;
+using System.Linq;
+using Syranex.Sdk;
+using SyranexServer;
+using UnityEngine;
+using UnityHost;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game as its users do, on a device of its own (a fresh data folder) or on the same one again.</summary>
+static class Host
+{
+    public static string Boot(string device = null, bool toSceneOne = true)
+    {
+        Engine.Reset();
+        Engine.DataPath = device ?? Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+        SdkState.Server = new GameServer(Engine.DataPath);
+        Scenes.Register();
+        Engine.LoadScene(0);
+        if (toSceneOne) Engine.RunSeconds(5);
+        return Engine.DataPath;
+    }
+
+    public static void Tap(string target, string argument = null)
+    {
+        Program.Tap(target, argument);
+        Engine.RunSeconds(1);
+    }
+
+    public static void Type(string field, string text) => Program.Type(field, text);
+
+    public static bool Showing(string name) => Engine.Objects.Any(g => g.name == name && g.activeInHierarchy);
+
+    public static string Text(string name) => Program.Find(name).GetComponents<Component>()
+        .Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => t != null);
+}
