@@ -29,7 +29,7 @@ namespace UnityHost
         static readonly HashSet<MonoBehaviour> awoken = new HashSet<MonoBehaviour>(), started = new HashSet<MonoBehaviour>();
         static readonly List<MonoBehaviour> toStart = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(MonoBehaviour mb, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
+        static readonly List<(MonoBehaviour mb, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
         static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static int? sceneToLoad;
@@ -46,7 +46,7 @@ namespace UnityHost
             lock (Logs) Logs.Clear();
             Exceptions.Clear(); OpenedUrls.Clear();
             sceneToLoad = null; ActiveScene = -1; QuitRequested = false; inFrame = false;
-            Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
+            Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
             PlayerPrefs.Forget();
         }
 
@@ -69,7 +69,7 @@ namespace UnityHost
         {
             inFrame = true;
             Time.deltaTime = Step * Time.timeScale; Time.unscaledDeltaTime = Step;
-            Time.time += Time.deltaTime; Time.unscaledTime += Step; Time.frameCount++;
+            Time.time += Time.deltaTime; Time.frameCount++;
             RunStarts();
             foreach (var mb in Behaviours()) if (started.Contains(mb) && mb.isActiveAndEnabled) Call(mb, "Update", null, true);
             foreach (var inv in invokes.ToList())
@@ -77,7 +77,6 @@ namespace UnityHost
                 if (!invokes.Contains(inv) || inv.at > Time.time) continue;
                 invokes.Remove(inv);
                 if (inv.mb.destroyed) continue;
-                if (inv.repeat >= 0) invokes.Add((inv.mb, inv.method, inv.at + Math.Max(inv.repeat, Step), inv.repeat));
                 Call(inv.mb, inv.method, null);
             }
             foreach (var co in coroutines.ToList()) if (Ready(co)) Resume(co);
@@ -228,7 +227,7 @@ namespace UnityHost
             if (c is MonoBehaviour mb)
             {
                 if (awoken.Remove(mb)) Call(mb, "OnDestroy", null, true);
-                StopCoroutines(mb); CancelInvoke(mb, null); started.Remove(mb); toStart.Remove(mb);
+                StopCoroutines(mb); CancelInvoke(mb); started.Remove(mb); toStart.Remove(mb);
             }
             c.destroyed = true;
         }
@@ -268,7 +267,7 @@ namespace UnityHost
 
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(src.name) { tag = src.tag, layer = src.layer };
+            var g = new GameObject(src.name) { tag = src.tag };
             g.activeSelfField = src.activeSelfField;
             map[src] = g; map[src.transform] = g.transform;
             foreach (var c in src.components.Where(c => !(c is Transform) && !c.destroyed)) map[c] = g.AddComponent(c.GetType());
@@ -374,9 +373,8 @@ namespace UnityHost
 
         internal static void StopCoroutines(MonoBehaviour mb) { foreach (var co in coroutines.Where(c => c.owner == mb)) co.done = true; }
 
-        internal static void Invoke(MonoBehaviour mb, string method, float time, float repeat) => invokes.Add((mb, method, Time.time + time, repeat));
-        internal static void CancelInvoke(MonoBehaviour mb, string method) => invokes.RemoveAll(i => i.mb == mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) => invokes.Any(i => i.mb == mb && i.method == method);
+        internal static void Invoke(MonoBehaviour mb, string method, float time) => invokes.Add((mb, method, Time.time + time));
+        internal static void CancelInvoke(MonoBehaviour mb) => invokes.RemoveAll(i => i.mb == mb);
 
         // ---- calls by name: lifecycle messages, the host's taps and contacts ----
 

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal bool destroyed;
         string objName = "";
         public virtual string name { get => objName; set => objName = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => id;
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
@@ -59,7 +58,6 @@ namespace UnityEngine
             .ToArray();
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52 }
 
     public sealed class GameObject : Object
     {
@@ -68,7 +66,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         public Transform transform { get; }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
@@ -97,30 +94,20 @@ namespace UnityEngine
             if (c == null && Engine.IsBlankable(type)) c = AddComponent(type);
             return c;
         }
-        public bool TryGetComponent<T>(out T component) { component = (T)(object)components.FirstOrDefault(x => x is T && !x.destroyed); return component != null; }
         public T[] GetComponents<T>() => components.Where(x => !x.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
             Engine.Hierarchy(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent) { var c = t.gameObject.GetComponents<T>().FirstOrDefault(); if (c != null) return c; }
-            return default;
-        }
 
         public void SendMessage(string method, object value = null) => Engine.Send(this, method, value);
-        public void BroadcastMessage(string method, object value = null) { foreach (var g in Engine.Hierarchy(this).ToList()) Engine.Send(g, method, value); }
 
         public static GameObject Find(string name)
         {
             if (name.Contains('/')) { var parts = name.Trim('/').Split('/'); var root = Find(parts[0]); return root == null ? null : root.transform.Find(string.Join("/", parts.Skip(1)))?.gameObject; }
             return Engine.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
     public class Component : Object
@@ -134,13 +121,11 @@ namespace UnityEngine
         public bool CompareTag(string t) => owner.tag == t;
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public void SendMessage(string method, object value = null) => owner.SendMessage(method, value);
     }
 
@@ -172,10 +157,7 @@ namespace UnityEngine
         }
         public void SetSiblingIndex(int i) { if (parentField == null) return; var s = parentField.children; s.Remove(this); s.Insert(Math.Min(Math.Max(i, 0), s.Count), this); }
         public int GetSiblingIndex() => parentField == null ? 0 : parentField.children.IndexOf(this);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (var c in children.ToList()) c.SetParent(null); }
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentField) if (t == p) return true; return false; }
 
         /// <summary>Finds a child by name or path; the scenes are not written, so a missing child is made blank.</summary>
         public Transform Find(string path)
@@ -189,7 +171,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) => Find(path);
 
         public Vector3 lossyScale => parentField == null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
         public Vector3 position
@@ -214,12 +195,9 @@ namespace UnityEngine
             var v = Quaternion.Inverse(rotation) * (p - position); var s = lossyScale;
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
         }
-        public void Translate(Vector3 d) => position += rotation * d;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
         public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-        public void LookAt(Transform target) { var d = target.position - position; rotation = Quaternion.Euler(0, 0, Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg); }
     }
 
     public class RectTransform : Transform
@@ -229,12 +207,7 @@ namespace UnityEngine
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin { get; set; }
-        public Vector2 offsetMax { get; set; }
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-        public enum Axis { Horizontal, Vertical }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
         public void GetWorldCorners(Vector3[] corners)
         {
             var r = rect;
@@ -252,18 +225,12 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string method) => StartCoroutine((IEnumerator)Engine.Call(this, method, null));
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopCoroutine(string method) => Engine.StopCoroutine(this, method);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-        public void Invoke(string method, float time) => Engine.Invoke(this, method, time, -1);
-        public void InvokeRepeating(string method, float time, float repeatRate) => Engine.Invoke(this, method, time, repeatRate);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string method) => Engine.CancelInvoke(this, method);
-        public bool IsInvoking(string method) => Engine.IsInvoking(this, method);
+        public void Invoke(string method, float time) => Engine.Invoke(this, method, time);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -294,30 +261,11 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
         public float progress => isDone ? 1 : 0;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Finish() { isDone = true; completed?.Invoke(this); }
     }
