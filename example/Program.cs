@@ -27,9 +27,12 @@ public static class Program
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                    case "pause": Engine.Pause(true); break;
+                    case "resume": Engine.Pause(false); break;
+                    case "push": if (parts[1] == "token") Push.Token(parts[2]); else Push.Message(parts[2]); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | pause | resume | push token|message text | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }

@@ -36,6 +36,10 @@ public static class Scenes
         var audio = Place<SyranexAudioManager>("AudioManager", ui);
         audio.SyranexAudioClip = Template("SyranexAudioClip", prefabs);
         audio.SyranexAudioClip.AddComponent<AudioSource>();
+        foreach (var effect in new[] { "ButtonClick", "AnswerRight", "AnswerWrong", "Subquestion", "CoinCollect", "HighscoreWin", "CommandClick", "Matrix", "HittingWall", "LoosingLife",
+            "RefreshButton", "DeleteButton", "TutorialButton", "PlayButton", "CompleteRevive", "CompleteShop", "CompleteUnlock", "GeneralError", "InputKeyboard", "InputMoveBar" })
+            audio.transform.Find(effect).GetComponent<AudioSource>().clip = Resources.Load<AudioClip>("Syranex/Sounds/" + effect);
+        new GameObject("SoundManager").AddComponent<SoundManager>().startMusic = Resources.Load<AudioClip>("Sounds/music");
         var firebase = Place<FirebaseAnalytics>("FirebaseAnalytics", ui);
         firebase.firebasePN = Template<FirebasePN>("FirebasePN", prefabs).gameObject;
         var analytics = Place<AnalyticsHandler>("Analytics", ui);

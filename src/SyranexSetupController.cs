@@ -383,8 +383,8 @@ public class SyranexSetupController : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the voice-over bundle of the grade and language, when it was downloaded to the data
-    /// folder, into the audio manager. The same grade and language are not loaded twice.
+    /// Loads the voice-over bundle of the grade and language into the audio manager, downloading it
+    /// to the data folder first when it is not there. The same grade and language are not loaded twice.
     /// </summary>
     public void DownloadSounds(int grade)
     {
@@ -395,14 +395,15 @@ public class SyranexSetupController : MonoBehaviour
         }
 
         string path = Path.Combine(Application.persistentDataPath, "Bundles", "sounds_" + language.ToLowerInvariant() + "_" + grade);
-        if (!File.Exists(path))
-        {
-            Debug.Log("No voice-over bundle at " + path + "; the questions play without voice-over.");
-            return;
-        }
         _soundsGrade = grade;
         _soundsLanguage = language;
-        StartCoroutine(LoadSoundsBundle(path));
+        if (File.Exists(path))
+        {
+            StartCoroutine(LoadSoundsBundle(path));
+            return;
+        }
+        StartCoroutine(MonoInterface<SetupInterface>.GetInstance().DownloadSoundsAssetbundle(grade, path,
+            SyranexErrorHandler.OnDownloadAssetbundleInfo, SyranexErrorHandler.OnDownloadAssetbundleError, () => StartCoroutine(LoadSoundsBundle(path))));
     }
 
     IEnumerator LoadSoundsBundle(string path)

@@ -361,6 +361,14 @@ namespace Syranex.Sdk.Interface
         /// <summary>Drops the saved templates so the next player login or save downloads them again.</summary>
         public void ResetQuestionTemplatesSaved() => SdkState.ForgetTemplates();
 
+        /// <summary>Downloads the voice-over bundle of a grade to path (the clips' names, one a line), then calls onDownloaded.</summary>
+        public IEnumerator DownloadSoundsAssetbundle(int grade, string path, Action<string> onInfo, Action<string, Hashtable> onError, Action onDownloaded)
+        {
+            yield return null;
+            if (SdkState.Call(() => { var clips = SdkState.Server.VoiceOvers(grade); Directory.CreateDirectory(Path.GetDirectoryName(path)); File.WriteAllLines(path, clips); }, onInfo, onError))
+                onDownloaded?.Invoke();
+        }
+
         /// <summary>
         /// Fetches the game's session rule and the cross-promotion settings (also kept in the crossPromotion* PlayerPrefs),
         /// records the language and counts the play for the review prompt.

@@ -193,6 +193,11 @@ namespace SyranexServer
             return a;
         }, true);
 
+        /// <summary>The voice-over clips of a grade's questions: each question's audio name, recorded in English ("_en").</summary>
+        public List<string> VoiceOvers(int grade) => Locked(() => _curriculum.topics.SelectMany(t => t.levels).Where(l => l.grade == grade).SelectMany(l => l.subtopics)
+            .Select(s => s.set != null && s.set.TryGetValue("audio", out var a) ? a : _curriculum.templates.TryGetValue(s.template ?? "", out var t) && t.TryGetValue("audio", out a) ? a : null)
+            .Where(a => !string.IsNullOrEmpty(a)).Distinct().Select(a => a + "_en").ToList(), false);
+
         public List<AnswerRecord> Answers(string playerId) => Locked(() => _store.answers.Where(a => a.playerId == playerId).ToList(), false);
 
         RuleData Rule(string game, string platform) =>

@@ -72,11 +72,18 @@ namespace UnityEngine
     public sealed class Font : Object { }
 
     /// <summary>A bundle's contents are art and sound that no file here holds: an existing bundle file opens with no assets.</summary>
+    /// <summary>A bundle file lists the names of its audio clips, one a line; its assets are blank clips of those names.</summary>
     public sealed class AssetBundle : Object
     {
+        string[] clips;
         internal AssetBundle() { }
-        public static AssetBundle LoadFromFile(string path) => System.IO.File.Exists(path) ? new AssetBundle { name = System.IO.Path.GetFileName(path) } : null;
-        public AssetBundleRequest LoadAllAssetsAsync() { var r = new AssetBundleRequest(); r.Finish(); return r; }
+        public static AssetBundle LoadFromFile(string path) => System.IO.File.Exists(path) ? new AssetBundle { name = System.IO.Path.GetFileName(path), clips = System.IO.File.ReadAllLines(path) } : null;
+        public AssetBundleRequest LoadAllAssetsAsync()
+        {
+            var r = new AssetBundleRequest { allAssets = Array.ConvertAll(Array.FindAll(clips, n => n.Trim() != ""), n => (Object)new AudioClip { name = n.Trim() }) };
+            r.Finish();
+            return r;
+        }
     }
 
     public class AssetBundleRequest : AsyncOperation
