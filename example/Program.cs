@@ -26,10 +26,12 @@ public static class Program
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "send": Send(parts[1], parts.Length > 2 ? parts[2] : null); break;
+                    case "swipe": Swipe(parts[1], parts.Length > 2 ? parts[2] : ""); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | send Object Message [Other] | swipe fromX toX | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -51,6 +53,31 @@ public static class Program
             : parameter?.ParameterType == typeof(int) ? int.Parse(argument)
             : parameter?.ParameterType == typeof(bool) ? bool.Parse(argument) : argument;
         Engine.Call(component, method, argument == null ? null : new[] { value });
+    }
+
+    /// <summary>
+    /// Sends a contact with the other object's collider as the physics engine reports it (OnCollision*: a collision at the
+    /// other object's position; OnTrigger*: the collider), or calls the method on the object's scripts, even a hidden one's,
+    /// as an animation event or another script (the menu that the game shows at its start) would.
+    /// </summary>
+    public static void Send(string name, string message)
+    {
+        var words = (message ?? "").Split(' ');
+        if (words.Length < 2)
+        {
+            var g = Engine.Objects.FirstOrDefault(o => o.name == name) ?? throw new Exception("no " + name);
+            foreach (var script in g.GetComponents<MonoBehaviour>()) Engine.Call(script, words[0], null, true);
+            return;
+        }
+        var other = Find(words[1]).GetComponent<Collider2D>();
+        Engine.Send(Find(name), words[0], words[0].StartsWith("OnCollision") ? Contacts.Collision(other, other.transform.position) : other);
+    }
+
+    /// <summary>A horizontal finger drag across the middle of the screen, from one x (in pixels) to another.</summary>
+    public static void Swipe(string from, string to)
+    {
+        float y = Screen.height / 2f;
+        Gestures.Swipe(new Vector2(float.Parse(from, System.Globalization.CultureInfo.InvariantCulture), y), new Vector2(float.Parse(to, System.Globalization.CultureInfo.InvariantCulture), y), 4);
     }
 
     /// <summary>Sets the text of the active input field on the object of that name, as typing would.</summary>

@@ -57,6 +57,53 @@ public static class Scenes
         setup.progQuestionsPrefab = ProgQuestions(prefabs);
 
         canvas.SetActive(true);
+        AlarmClockGame();
+    }
+
+    /// <summary>The alarm-clock level (camera, clock, monster and the surfaces it meets) and the game's menus.</summary>
+    static void AlarmClockGame()
+    {
+        Make<Universe>("Main Camera", typeof(Camera));
+        var alarmy = Make<Alarmy>("Alarmy", typeof(Rigidbody2D), typeof(Animator), typeof(CircleCollider2D));
+        var pop = Add<AlarmyPop>(alarmy.FX);
+        for (int i = 0; i < 3; i++) pop.parts.Add(Child(pop, "Part" + i).AddComponent<Rigidbody2D>());
+        Add<AlarmyFX>(alarmy.alarmy_fx).gameObject.AddComponent<Animator>().gameObject.SetActive(true);
+        Make<Monster>("Monster", typeof(Animator), typeof(CircleCollider2D)).tag = "monster";
+        // The surfaces that the clock meets, by the tags that it reads.
+        foreach (var (name, tag) in new[] { ("Floor", "Untagged"), ("Spikes", "spyke"), ("Electricity", "electricity"), ("Coffee", "coffee") })
+            new GameObject(name, typeof(CircleCollider2D), typeof(Animator)) { tag = tag };
+        Make<SoundManager>("SoundManager").startMusic = Resources.Load<AudioClip>("Sounds/music");
+        Make<ShowMathlabScript>("HomeScreenManager");
+        var gdpr = Make<GDPRMenu>("GDPRMenu", typeof(Animator));
+        Chain(gdpr.transform, "Dialog");
+        gdpr.gameObject.SetActive(false);
+
+        var levels = Make<SwipeMenu>("SwipeMenu", false);
+        levels.WW = 720;
+        levels.time = 1;
+        levels.countOfStages = 3;
+        for (int i = 0; i < levels.countOfStages; i++)
+        {
+            levels.menus.transform.Find("Page" + (i + 1)).localPosition = new Vector3(levels.WW * i, 0, 0);
+            levels.toggles.Add(Add<BToggle>(Child(levels, "Dot" + (i + 1))).gameObject);
+        }
+        levels.menus.SetActive(true);
+        levels.gameObject.SetActive(true);
+
+        Make<FPS>("FPS", typeof(Text));
+        Make<UnscaledTimeParticle>("PauseParticles", typeof(ParticleSystem));
+    }
+
+    /// <summary>A scene object with its engine parts and one script, woken (unless told not to) once it is wired.</summary>
+    static T Make<T>(string name, params Type[] parts) where T : MonoBehaviour => Make<T>(name, true, parts);
+
+    static T Make<T>(string name, bool active, params Type[] parts) where T : MonoBehaviour
+    {
+        var g = new GameObject(name, parts);
+        g.SetActive(false);
+        var c = Add<T>(g);
+        g.SetActive(active);
+        return c;
     }
 
     /// <summary>The main menu prefab: the Mathlab menu with its home screen, the player screens and the parents' panels.</summary>
