@@ -186,6 +186,11 @@ public class Alarmy : MonoBehaviour
         }
     }
 
+    void OnTriggerExit2D(Collider2D coll)
+    {
+        if (coll.tag == "monster") monsterCollided--;
+    }
+
     void OnTriggerEnter2D(Collider2D coll)
     {
         if(coll.tag == "monster")
