@@ -5,8 +5,8 @@ using UnityEngine;
 /// </summary>
 public static class LinksManager
 {
-    public static string termsUrl = "https://www.syranex.com/terms";
-    public static string privacyUrl = "https://www.syranex.com/privacy";
+    public static string termsUrl = "http://kidsgames.example/terms/";
+    public static string privacyUrl = "http://kidsgames.example/privacy-policy/";
 
     public static void TermsConditions()
     {
