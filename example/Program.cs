@@ -26,10 +26,11 @@ public static class Program
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "click": Click(line.Trim().Substring(6)); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | click Object-or-label | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -51,6 +52,23 @@ public static class Program
             : parameter?.ParameterType == typeof(int) ? int.Parse(argument)
             : parameter?.ParameterType == typeof(bool) ? bool.Parse(argument) : argument;
         Engine.Call(component, method, argument == null ? null : new[] { value });
+    }
+
+    /// <summary>
+    /// Clicks a button made in code, as a finger would: the active object of that name or path, or else the one showing that
+    /// text, up to its nearest button (onClick, if interactable) or toggle (turned on).
+    /// </summary>
+    public static void Click(string target)
+    {
+        var g = Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.name == target || Path(o).EndsWith("/" + target))
+            ?? Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.GetComponents<Component>().Any(c => c.GetType().GetProperty("text")?.GetValue(c) as string == target))
+            ?? throw new Exception("no active " + target);
+        for (var t = g.transform; t != null; t = t.parent)
+        {
+            if (t.TryGetComponent(out UnityEngine.UI.Button button)) { if (button.interactable) button.onClick.Invoke(); return; }
+            if (t.TryGetComponent(out UnityEngine.UI.Toggle toggle)) { toggle.isOn = true; return; }
+        }
+        throw new Exception("no button at " + target);
     }
 
     /// <summary>Sets the text of the active input field on the object of that name, as typing would.</summary>

@@ -88,6 +88,14 @@ public static class Scenes
         classroom.GoogleClassroomTogglePrefab = Template("ClassroomToggle", prefabs);
         classroom.GoogleClassroomTogglePrefab.AddComponent<Toggle>();
         Child(classroom.GoogleClassroomTogglePrefab.transform, "Label").AddComponent<Text>();
+        // The classroom panel holds the class list, the waiting signs, the two tabs and their panels; the lists stay shown inside.
+        Nest(classroom.ClassRoomPanel, classroom.ClassroomsContent, classroom.ClassroomWaitingIndicator, classroom.StudentWaitingIndicator,
+            classroom.StudentsToggle.gameObject, classroom.AnnounmentToggle.gameObject, classroom.StudentProgressPanel, classroom.AnnouncementPanel);
+        Nest(classroom.StudentProgressPanel, classroom.StudentsContent, classroom.NoStudentsFoundText.gameObject);
+        Nest(classroom.AnnouncementPanel, classroom.AnnouncementTitleText.gameObject, classroom.AnnouncementBodyText.gameObject,
+            classroom.AnnouncementStatus.gameObject, classroom.ShareToGoogleButton.gameObject);
+        classroom.ClassroomsContent.SetActive(true);
+        classroom.StudentsContent.SetActive(true);
         var display = Add<SyranexStatsDisplayCreator>(Child(stats.transform, "StatsPanel"));
         display._subjectStats = Many<SyranexSubjectStats>(display.transform, "SubjectStats", 2);
         display._subjectDistribution = Many<SyranexSubjectStats>(display.transform, "SubjectDistribution", 2);
@@ -259,6 +267,11 @@ public static class Scenes
     static void Hide(Component root, params string[] paths)
     {
         foreach (var path in paths) root.transform.Find(path).gameObject.SetActive(false);
+    }
+
+    static void Nest(GameObject parent, params GameObject[] children)
+    {
+        foreach (var child in children) child.transform.SetParent(parent.transform, false);
     }
 
     static T[] Many<T>(Transform parent, string name, int count) where T : MonoBehaviour

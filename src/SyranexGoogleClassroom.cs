@@ -100,6 +100,7 @@ public class SyranexGoogleClassroom : MonoBehaviour
         if (_courses == null)
         {
             ClassroomWaitingIndicator.SetActive(true);
+            GoogleClassroom.GetCourses(GoogleClassroomCoursesRecieved);
         }
         else
         {
@@ -178,6 +179,7 @@ public class SyranexGoogleClassroom : MonoBehaviour
 
         StudentWaitingIndicator.SetActive(true);
         _selectedClassroomId = classroomId;
+        GoogleClassroom.GetStudents(classroomId, GoogleClassroomStudentsRecieved);
     }
 
     private void GoogleClassroomStudentsRecieved(Dictionary<string, string> students)
@@ -241,6 +243,7 @@ public class SyranexGoogleClassroom : MonoBehaviour
 
         StudentsToggle.interactable = false;
         AnnounmentToggle.interactable = false;
+        GoogleClassroom.GetStudentData(studentId, GoogleClassroomStudentDataRecieved);
     }
 
     private void GoogleClassroomStudentDataRecieved(Hashtable hashtable)
@@ -281,6 +284,7 @@ public class SyranexGoogleClassroom : MonoBehaviour
         AnnounmentToggle.interactable = false;
         AnnouncementTitleText.interactable = false;
         AnnouncementBodyText.interactable = false;
+        GoogleClassroom.PostAnnouncement(_selectedClassroomId, AnnouncementTitleText.text, AnnouncementBodyText.text, AnnouncementResponse);
     }
 
     private void AnnouncementResponse(string result)

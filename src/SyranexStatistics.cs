@@ -112,6 +112,13 @@ public class SyranexStatistics : MonoBehaviour
     private void Setup()
     {
         _statisticsPanel = transform.Find("StatsPanel").gameObject;
+        Transform panel = _statisticsPanel.transform;
+        _strongToggle = panel.Find("StrongToggle").GetComponent<Toggle>();
+        _goodToggle = panel.Find("GoodToggle").GetComponent<Toggle>();
+        _weakToggle = panel.Find("WeakToggle").GetComponent<Toggle>();
+        _weeklyToggle = panel.Find("WeeklyToggle").GetComponent<Toggle>();
+        _monthlyToggle = panel.Find("MonthlyToggle").GetComponent<Toggle>();
+        _quarterlyToggle = panel.Find("QuarterlyToggle").GetComponent<Toggle>();
     }
 
     #endregion

@@ -124,11 +124,11 @@ namespace Syranex.Core.Entities.Statistic
         public double GradeAnswersPercent, AverageTime, GradeAverageTime;
     }
 
-    /// <summary>Subjects holds boxed ints under "mathamount"/"progamount" and boxed float percents under "mathcorrect"/"progcorrect"; Weekly[0] is this week.</summary>
+    /// <summary>Subjects holds the counts under "mathamount"/"progamount" and the percents correct under "mathcorrect"/"progcorrect" (read with (int) and (float) casts); Weekly[0] is this week.</summary>
     public class Summary : ASummary
     {
         public int Grade;
-        public Hashtable Subjects = new Hashtable();
+        public Dictionary<string, float> Subjects = new Dictionary<string, float>();
         public ASummary[] Weekly = new ASummary[0];
     }
 }
