@@ -28,13 +28,14 @@ public static class Program
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
                     case "send": Send(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "swipe": Swipe(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "click": Click(line.Trim().Substring(6)); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "pause": Engine.Pause(true); break;
                     case "resume": Engine.Pause(false); break;
                     case "push": if (parts[1] == "token") Push.Token(parts[2]); else Push.Message(parts[2]); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | send Object Message [Other] | swipe fromX toX | wait seconds | pause | resume | push token|message text | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | send Object Message [Other] | swipe fromX toX | click Object-or-label | wait seconds | pause | resume | push token|message text | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -81,6 +82,23 @@ public static class Program
     {
         float y = Screen.height / 2f;
         Gestures.Swipe(new Vector2(float.Parse(from, System.Globalization.CultureInfo.InvariantCulture), y), new Vector2(float.Parse(to, System.Globalization.CultureInfo.InvariantCulture), y), 4);
+    }
+
+    /// <summary>
+    /// Clicks a button made in code, as a finger would: the active object of that name or path, or else the one showing that
+    /// text, up to its nearest button (onClick, if interactable) or toggle (turned on).
+    /// </summary>
+    public static void Click(string target)
+    {
+        var g = Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.name == target || Path(o).EndsWith("/" + target))
+            ?? Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.GetComponents<Component>().Any(c => c.GetType().GetProperty("text")?.GetValue(c) as string == target))
+            ?? throw new Exception("no active " + target);
+        for (var t = g.transform; t != null; t = t.parent)
+        {
+            if (t.GetComponents<UnityEngine.UI.Button>().FirstOrDefault() is UnityEngine.UI.Button button) { if (button.interactable) button.onClick.Invoke(); return; }
+            if (t.GetComponents<UnityEngine.UI.Toggle>().FirstOrDefault() is UnityEngine.UI.Toggle toggle) { toggle.isOn = true; return; }
+        }
+        throw new Exception("no button at " + target);
     }
 
     /// <summary>Sets the text of the active input field on the object of that name, as typing would.</summary>
