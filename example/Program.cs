@@ -26,10 +26,11 @@ public static class Program
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "toggle": Toggle(parts[1]); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | toggle Object | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -58,6 +59,13 @@ public static class Program
     {
         var field = Find(name).GetComponents<Component>().FirstOrDefault(c => c.GetType().Name.EndsWith("InputField")) ?? throw new Exception("no input field on " + name);
         field.GetType().GetProperty("text").SetValue(field, text);
+    }
+
+    /// <summary>Flips the toggle on the object of that name, as a click would; its handler is then tapped, as the scene's wiring would.</summary>
+    public static void Toggle(string name)
+    {
+        var toggle = Find(name).GetComponent<UnityEngine.UI.Toggle>();
+        toggle.isOn = !toggle.isOn;
     }
 
     /// <summary>The active object of that name, or of that path of names ending in it.</summary>

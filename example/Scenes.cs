@@ -103,7 +103,13 @@ public static class Scenes
         Hide(shop, "ShopPanel");
         Add<SyranexFreeMode>(Child(menu, "FreeMode")).subsGenerated = null;
         Hide(Add<SyranexTerms>(Child(menu, "Terms")), "TermsPanel");
-        Hide(Add<SyranexBenefitsSignup>(Child(menu, "BenefitsSignup")), "BenefitsOfSignup");
+        var benefits = Add<SyranexBenefitsSignup>(Child(menu, "BenefitsSignup")).transform.Find("BenefitsOfSignup");
+        string[] banners = { "Why sign up?", "Learn while you play", "See how your child is doing" };
+        for (int i = 0; i < 3; i++)
+        {
+            benefits.Find("ScreenShot" + (i + 1) + "/Banner/Text").GetComponent<TMPro.TextMeshProUGUI>().text = banners[i];
+            benefits.Find("ScreenShot" + (i + 1)).gameObject.SetActive(false);
+        }
         Hide(Add<SyranexUpdateUser>(Child(menu, "UpdateUser")), "UpdateUserPanel");
         var crossPromotion = Add<SyranexCrossPromotion>(Child(menu, "CrossPromotion"));
         Chain(crossPromotion.transform, "CrossPromoPanel/Scroll View/Viewport/Content");

@@ -310,6 +310,7 @@ public class SyranexPlayerCreator : MonoBehaviour
     public void ChangeSubjectFromMathlab(SubjectType subject, int playerGrade) {
 	    StartCreatingNewPlayer(true, playerGrade, SyranexSetupController.Instance.LoadMainMenuShowMathlab, SyranexSetupController.Instance.FinishedDownloadingAndSavingSubtopics);
 	    _createPlayerScreen.SetActive(false);
+	    _editingPlayer = false;
 	    SyranexWorkingScreen.Instance.ToggleWorkingScreen(true);
 	    // The grade is read back from the label after StartCreatingNewPlayer has stepped it to
 	    // playerGrade.

@@ -123,7 +123,7 @@ namespace Syranex.Sdk
             id = p.id, nickname = p.Nickname, gender = (int)p.Gender, grade = p.Grade, subject = p.Subject == SubjectType.PROGRAMMING ? "prog" : "math", subtopicId = p.subtopicId
         };
 
-        /// <summary>Makes the account current with its players; a remembered or only player becomes the current one.</summary>
+        /// <summary>Makes the account current with its players; the remembered player, else the first, becomes the current one.</summary>
         internal static void SignedIn(Account a, string playerId)
         {
             lock (Sync)
@@ -131,7 +131,7 @@ namespace Syranex.Sdk
                 User = new User { id = a.id, Email = a.email, Guest = a.guest };
                 var records = _server.Players(a.id);
                 Players = records.Select(Model).ToList();
-                var r = records.FirstOrDefault(p => p.id == playerId) ?? (records.Count == 1 ? records[0] : null);
+                var r = records.FirstOrDefault(p => p.id == playerId) ?? records.FirstOrDefault();
                 Player = r == null ? null : Model(r);
                 Progress = r;
             }
