@@ -52,6 +52,10 @@ public static class Scenes
         setup.mainMenuPrefab = MainMenu(prefabs);
         setup.registrationPrefab = Template<SyranexRegistration>("RegistrationPanels", prefabs).gameObject;
         setup.registrationPrefab.transform.Find("InitialScreen");
+        // The fields' error marks start off until a check marks them.
+        foreach (var field in new[] { "_signinScreen/EmailField", "_signinScreen/PasswordField", "_signinScreen/ForgotPasswordPanel/ForgottenPasswordField",
+            "_createAccountScreen/EmailField", "_createAccountScreen/PasswordField", "_createAccountScreen/TermsToggle" })
+            setup.registrationPrefab.transform.Find(field + "/ErrorImage").GetComponent<Image>().enabled = false;
         Hide(setup.registrationPrefab.transform, "_signinScreen/ForgotPasswordPanel");
         setup.mathQuestionsPrefab = MathQuestions(prefabs);
         setup.progQuestionsPrefab = ProgQuestions(prefabs);

@@ -1,0 +1,173 @@
+using System.IO;
+using Syranex.Sdk;
+using Syranex.Sdk.Interface;
+using SyranexServer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class AccountTests
+{
+    static bool Marked(string field) => Program.Find(field).transform.Find("ErrorImage").GetComponent<Image>().enabled;
+
+    static void FillCreateAccount(string email, string password, bool terms)
+    {
+        Host.Tap("SyranexRegistration.NewUserGoToCreateAccountScreen", "false");
+        Host.Type("_createAccountScreen/EmailField", email);
+        Host.Type("_createAccountScreen/PasswordField", password);
+        if (!terms) return;
+        Program.Toggle("TermsToggle");
+        Host.Tap("SyranexRegistration.ToggleTerms");
+        Host.Tap("SyranexTerms.AcceptTerms");
+    }
+
+    static void SignIn(string email, string password)
+    {
+        Host.Tap("SyranexRegistration.InitialSignIn");
+        Host.Type("_signinScreen/EmailField", email);
+        Host.Type("_signinScreen/PasswordField", password);
+        Host.Tap("SyranexRegistration.AlreadyHaveAccount");
+    }
+
+    /// <summary>A new device whose server already holds an account with these players.</summary>
+    public static string DeviceWithAccount(string email, string password, params string[] players)
+    {
+        var device = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+        var server = new GameServer(device);
+        var account = server.Register(email, password, true);
+        foreach (var p in players) server.SavePlayer(account.id, new PlayerRecord { nickname = p, subject = "math" });
+        return device;
+    }
+
+    [Fact]
+    public void CreatingAnAccountStoresItAndPlayerCreationFollows()
+    {
+        Host.Boot();
+        FillCreateAccount("ann@mail.test", "secret1", true);
+        Host.Tap("SyranexRegistration.RegisterUser");
+
+        Assert.True(Host.Showing("CreatePlayerScreen"));
+        Assert.False(Host.Showing("_createAccountScreen"));
+        Assert.Equal("ann@mail.test", SdkState.Server.SignIn("ann@mail.test", "secret1").email);
+        Assert.True(UserInterface.GetInstance().HasSignedUp());
+    }
+
+    [Fact]
+    public void CreateAccountRefusesAShortPasswordAnEmptyEmailAndTermsLeftOff()
+    {
+        Host.Boot();
+        FillCreateAccount("", "abc", false);
+        Host.Tap("SyranexRegistration.RegisterUser");
+
+        Assert.Equal("Password should be at least 6 characters long", Host.Text("InfoMessageText"));
+        Assert.True(Marked("_createAccountScreen/PasswordField") && Marked("_createAccountScreen/EmailField") && Marked("TermsToggle"));
+        Assert.False(UserInterface.GetInstance().HasUser());
+        Assert.True(Host.Showing("_createAccountScreen"));
+    }
+
+    [Fact]
+    public void SignInGoesToPlayerCreationHomeOrPickerByPlayerCount()
+    {
+        (string[] players, string screen)[] cases = { (new string[0], "CreatePlayerScreen"), (new[] { "Ann" }, "homeGameScreen"), (new[] { "Ann", "Cid" }, "PickPlayerPanel") };
+        foreach (var (players, screen) in cases)
+        {
+            Host.Boot(DeviceWithAccount("ann@mail.test", "secret1", players));
+            SignIn("ann@mail.test", "secret1");
+            Assert.True(Host.Showing(screen), screen);
+            Assert.False(Host.Showing("_signinScreen"));
+        }
+        Assert.Empty(UnityHost.Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SignInRefusesAnEmptyFieldAndAWrongPassword()
+    {
+        Host.Boot(DeviceWithAccount("ann@mail.test", "secret1", "Ann"));
+        SignIn("ann@mail.test", "");
+        Assert.True(Marked("_signinScreen/PasswordField"));
+        Assert.False(Marked("_signinScreen/EmailField"));
+
+        Host.Type("_signinScreen/PasswordField", "secret2");
+        Host.Tap("SyranexRegistration.AlreadyHaveAccount");
+        Assert.Equal("Password mismatch", Host.Text("InfoMessageText"));
+        Assert.False(UserInterface.GetInstance().HasUser());
+        Assert.True(Host.Showing("_signinScreen"));
+        Assert.False(Host.Showing("workingPanel"));
+    }
+
+    [Fact]
+    public void SkippingSignupMakesAGuestThenPlayerCreation()
+    {
+        Host.Boot();
+        Host.Tap("SyranexRegistration.SkipSignup");
+
+        Assert.True(Host.Showing("CreatePlayerScreen"));
+        Assert.False(Host.Showing("InitialScreen"));
+        Assert.True(UserInterface.GetInstance().HasUser() && !UserInterface.GetInstance().HasSignedUp());
+    }
+
+    [Fact]
+    public void ForgotPasswordShowsTheServersAnswerAndRefusesAnEmptyEmail()
+    {
+        Host.Boot(DeviceWithAccount("ann@mail.test", "secret1"));
+        Host.Tap("SyranexRegistration.InitialSignIn");
+        Host.Tap("SyranexRegistration.ToggleForgotPasswordPanel");
+        Host.Tap("SyranexRegistration.ForgotPassword");
+        Assert.True(Marked("ForgottenPasswordField"));
+        Assert.False(Host.Showing("InfoMessageText"));
+
+        Host.Type("ForgottenPasswordField", "ann@mail.test");
+        Host.Tap("SyranexRegistration.ForgotPassword");
+        Assert.Equal("Please check your email: a new password was sent to ann@mail.test", Host.Text("InfoMessageText"));
+        Assert.Throws<ServerError>(() => SdkState.Server.SignIn("ann@mail.test", "secret1"));
+    }
+
+    [Fact]
+    public void AGuestSignsUpBeforeTheStatisticsThenTheyOpen()
+    {
+        Host.Boot();
+        Host.Tap("SyranexRegistration.SkipSignup");
+        Host.Type("NicknameField", "Bob");
+        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen");
+        Host.Tap("GarteRix.OpenStatistics");
+        Assert.True(Host.Showing("UpdateUserPanel"));
+
+        Host.Type("UpdateUserPanel/EmailField", "bob@mail.test");
+        Host.Type("UpdateUserPanel/PasswordField", "secret1");
+        Host.Tap("SyranexUpdateUser.SignupUser");
+        Assert.True(UserInterface.GetInstance().HasSignedUp());
+        Assert.Equal("Bob", PlayerInterface.GetInstance().GetPlayerName());
+        Assert.False(Host.Showing("UpdateUserPanel"));
+        Assert.True(Host.Showing("StatsPanel"));
+        Assert.False(Host.Showing("workingPanel"));
+    }
+
+    [Fact]
+    public void TermsAcceptAndDeclineRunTheirCallbacksAndTheBenefitsPagesStep()
+    {
+        Host.Boot();
+        FillCreateAccount("ann@mail.test", "secret1", false);
+        var terms = Program.Find("TermsToggle").GetComponent<Toggle>();
+        Program.Toggle("TermsToggle");
+        Host.Tap("SyranexRegistration.ToggleTerms");
+        Assert.True(Host.Showing("TermsPanel"));
+        Host.Tap("SyranexTerms.DeclineTerms");
+        Assert.False(terms.isOn || Host.Showing("TermsPanel"));
+
+        Host.Tap("SyranexRegistration.RegisterUser");
+        Assert.True(Marked("TermsToggle"));
+        Program.Toggle("TermsToggle");
+        Host.Tap("SyranexRegistration.ToggleTerms");
+        Host.Tap("SyranexTerms.AcceptTerms");
+        Assert.True(terms.isOn && !Marked("TermsToggle"));
+
+        Host.Tap("SyranexRegistration.ShowSignupBenefits");
+        Assert.True(Host.Showing("ScreenShot1"));
+        Host.Tap("SyranexBenefitsSignup.ShowScreenTwo");
+        Host.Tap("SyranexBenefitsSignup.ShowScreenThree");
+        Assert.True(Host.Showing("ScreenShot3") && !Host.Showing("ScreenShot1") && !Host.Showing("ScreenShot2"));
+        Host.Tap("SyranexBenefitsSignup.HideScreens");
+        Assert.False(Host.Showing("ScreenShot3"));
+    }
+}
