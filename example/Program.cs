@@ -86,7 +86,7 @@ public static class Program
 
     /// <summary>
     /// Clicks a button made in code, as a finger would: the active object of that name or path, or else the one showing that
-    /// text, up to its nearest button (onClick, if interactable) or toggle (turned on).
+    /// text, up to its nearest button (onClick, if interactable) or toggle (flipped, as its group allows).
     /// </summary>
     public static void Click(string target)
     {
@@ -96,7 +96,7 @@ public static class Program
         for (var t = g.transform; t != null; t = t.parent)
         {
             if (t.GetComponents<UnityEngine.UI.Button>().FirstOrDefault() is UnityEngine.UI.Button button) { if (button.interactable) button.onClick.Invoke(); return; }
-            if (t.GetComponents<UnityEngine.UI.Toggle>().FirstOrDefault() is UnityEngine.UI.Toggle toggle) { toggle.isOn = true; return; }
+            if (t.GetComponents<UnityEngine.UI.Toggle>().FirstOrDefault() is UnityEngine.UI.Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
         }
         throw new Exception("no button at " + target);
     }

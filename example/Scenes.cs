@@ -56,6 +56,10 @@ public static class Scenes
         setup.mainMenuPrefab = MainMenu(prefabs);
         setup.registrationPrefab = Template<SyranexRegistration>("RegistrationPanels", prefabs).gameObject;
         setup.registrationPrefab.transform.Find("InitialScreen");
+        // The fields' error marks start off until a check marks them.
+        foreach (var field in new[] { "_signinScreen/EmailField", "_signinScreen/PasswordField", "_signinScreen/ForgotPasswordPanel/ForgottenPasswordField",
+            "_createAccountScreen/EmailField", "_createAccountScreen/PasswordField", "_createAccountScreen/TermsToggle" })
+            setup.registrationPrefab.transform.Find(field + "/ErrorImage").GetComponent<Image>().enabled = false;
         Hide(setup.registrationPrefab.transform, "_signinScreen/ForgotPasswordPanel");
         setup.mathQuestionsPrefab = MathQuestions(prefabs);
         setup.progQuestionsPrefab = ProgQuestions(prefabs);
@@ -162,7 +166,13 @@ public static class Scenes
         Hide(shop, "ShopPanel");
         Add<SyranexFreeMode>(Child(menu, "FreeMode")).subsGenerated = null;
         Hide(Add<SyranexTerms>(Child(menu, "Terms")), "TermsPanel");
-        Hide(Add<SyranexBenefitsSignup>(Child(menu, "BenefitsSignup")), "BenefitsOfSignup");
+        var benefits = Add<SyranexBenefitsSignup>(Child(menu, "BenefitsSignup")).transform.Find("BenefitsOfSignup");
+        string[] banners = { "Why sign up?", "Learn while you play", "See how your child is doing" };
+        for (int i = 0; i < 3; i++)
+        {
+            benefits.Find("ScreenShot" + (i + 1) + "/Banner/Text").GetComponent<TMPro.TextMeshProUGUI>().text = banners[i];
+            benefits.Find("ScreenShot" + (i + 1)).gameObject.SetActive(false);
+        }
         Hide(Add<SyranexUpdateUser>(Child(menu, "UpdateUser")), "UpdateUserPanel");
         var crossPromotion = Add<SyranexCrossPromotion>(Child(menu, "CrossPromotion"));
         Chain(crossPromotion.transform, "CrossPromoPanel/Scroll View/Viewport/Content");
