@@ -26,10 +26,13 @@ public static class Program
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "click": Click(line.Trim().Substring(6)); break;
+                    case "link": Link(parts[1]); break;
+                    case "slide": Slide(parts[1], float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | click Object-or-label | link TextObject | slide Object value | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -60,6 +63,41 @@ public static class Program
         field.GetType().GetProperty("text").SetValue(field, text);
     }
 
+    /// <summary>
+    /// Clicks a button made in code, as a finger would: the active object of that name or path, or else the one showing that
+    /// text, up to its nearest button (onClick, if interactable) or toggle on it or beside it (turned on).
+    /// </summary>
+    public static void Click(string target)
+    {
+        var g = Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.name == target || Path(o).EndsWith("/" + target))
+            ?? Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.GetComponents<Component>().Any(c => c.GetType().GetProperty("text")?.GetValue(c) as string == target))
+            ?? throw new Exception("no active " + target);
+        for (var t = g.transform; t != null; t = t.parent)
+        {
+            if (t.TryGetComponent(out UnityEngine.UI.Button button)) { if (button.interactable) button.onClick.Invoke(); return; }
+            var toggle = t.GetComponentsInChildren<UnityEngine.UI.Toggle>().FirstOrDefault(x => x.transform == t || x.transform.parent == t);
+            if (toggle != null) { toggle.isOn = true; return; }
+        }
+        throw new Exception("no button at " + target);
+    }
+
+    /// <summary>Runs a finger along the text on the object of that name and taps the first link it meets.</summary>
+    public static void Link(string name)
+    {
+        var text = Find(name).GetComponent<TMPro.TMP_Text>() ?? throw new Exception("no text on " + name);
+        var c = new Vector3[4];
+        text.rectTransform.GetWorldCorners(c);
+        for (float x = c[0].x; x <= c[2].x; x += (c[2].x - c[0].x) / 200)
+        {
+            var point = new Vector3(x, (c[0].y + c[2].y) / 2);
+            if (TMPro.TMP_TextUtilities.FindIntersectingLink(text, point, null) >= 0) { Engine.PointerClick(text.gameObject, point); return; }
+        }
+        throw new Exception("no link in " + name);
+    }
+
+    /// <summary>Drags the slider on the object of that name to the value.</summary>
+    public static void Slide(string name, float value) => Find(name).GetComponent<UnityEngine.UI.Slider>().value = value;
+
     /// <summary>The active object of that name, or of that path of names ending in it.</summary>
     public static GameObject Find(string name) =>
         Engine.Objects.Where(g => g.activeInHierarchy).FirstOrDefault(g => g.name == name || Path(g).EndsWith("/" + name)) ?? throw new Exception("no active " + name);
@@ -73,7 +111,8 @@ public static class Program
         {
             var scripts = g.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.GetType().Assembly != typeof(Engine).Assembly).Select(m => m.GetType().Name).ToList();
             var text = g.GetComponents<Component>().Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0 || t.GetComponents<Component>().Length == 1)).Select(t => t.name).ToList();
+            var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0
+                || t.GetComponents<Component>().All(c => c is Transform || c is UnityEngine.UI.Image i && i.enabled))).Select(t => t.name).ToList();
             if (scripts.Count > 0 && panels.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " showing " + string.Join(", ", panels));
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
         }

@@ -68,10 +68,15 @@ public static class Scenes
         mathlab._homeGamesPanel = home.homeGameScreen;
         Chain(mathlab.transform, "MathPanel/Scroll View/Viewport/Content", "MathPanel/LevelsTop/Progress/Fill");
         Hide(mathlab.transform, "MathPanel");
+        foreach (var body in new[] { "DataText", "UnsubscribeText", "BugText", "HelpText", "MoreSyranexText" })
+            Hide(mathlab, "_helpPanel/Scroll View/Viewport/Content/" + body); // the FAQ answers stay folded until their item is pressed
         mathlab.TopicPrefab = Topic(prefabs, "Topic", "TopicName", "Progress/Fill", "ProgressImage", "ProgressText", "Outline", "LoadImage", "StarBackground", "Star 1", "Star 2", "Star 3");
-        mathlab.LevelPrefab = Topic(prefabs, "Level", "TopicName", "TopicImage", "Shadow", "Outline", "OutlineEmpty");
+        Off(mathlab.TopicPrefab.transform, "Progress/Fill", "Outline", "LoadImage", "StarBackground", "Star 1", "Star 2", "Star 3");
+        mathlab.LevelPrefab = Topic(prefabs, "Level", "TopicName", "TopicImage", "Shadow", "Outline", "OutlineEmpty", "StarBackground", "Star 1", "Star 2", "Star 3");
+        Off(mathlab.LevelPrefab.transform, "Outline", "StarBackground", "Star 1", "Star 2", "Star 3");
         mathlab.LevelPrefab.AddComponent<ToggleGroup>();
-        mathlab.SubtopicPrefab = Topic(prefabs, "Subtopic", "TopicName", "TopicImage", "Toggle");
+        mathlab.SubtopicPrefab = Topic(prefabs, "Subtopic", "TopicName", "TopicImage", "Toggle", "StarBackground", "Star 1", "Star 2", "Star 3");
+        Off(mathlab.SubtopicPrefab.transform, "StarBackground", "Star 1", "Star 2", "Star 3");
         mathlab.subsPrefab = Subscription(prefabs);
         home.gameButton = Template("GameButton", prefabs);
         home.gameButton.AddComponent<Button>();
@@ -117,7 +122,7 @@ public static class Scenes
     static GameObject Topic(GameObject prefabs, string name, params string[] children)
     {
         var topic = Template<SyranexTopic>(name, prefabs).gameObject;
-        topic.AddComponent<Button>();
+        if (name != "Subtopic") topic.AddComponent<Button>(); // a subtopic is chosen by its toggle
         Chain(topic.transform, children);
         return topic;
     }
@@ -253,6 +258,12 @@ public static class Scenes
     static void Chain(Transform root, params string[] paths)
     {
         foreach (var path in paths) root.Find(path);
+    }
+
+    /// <summary>Turns off the images on these paths (outlines, stars, fills), as the prefab holds them until the code lights them.</summary>
+    static void Off(Transform root, params string[] paths)
+    {
+        foreach (var path in paths) root.Find(path).gameObject.AddComponent<Image>().enabled = false;
     }
 
     /// <summary>Hides the panels on these paths, as the scene keeps them until the code shows them.</summary>

@@ -97,6 +97,23 @@ namespace UnityHost
         /// <summary>Tells every active script that the application was paused or resumed.</summary>
         public static void Pause(bool paused) { foreach (var mb in Behaviours()) if (mb.isActiveAndEnabled) Call(mb, "OnApplicationPause", new object[] { paused }, true); }
 
+        /// <summary>
+        /// A finger lifted at a screen point over the object: the pointer moves there and the event system sends the click to the
+        /// nearest object up from it that has click handlers.
+        /// </summary>
+        public static void PointerClick(GameObject target, Vector3 position)
+        {
+            Input.mousePosition = position;
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<MonoBehaviour>().Where(m => m.isActiveAndEnabled).OfType<UnityEngine.EventSystems.IPointerClickHandler>().ToList();
+                foreach (var h in handlers)
+                    try { h.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { pointerEnter = target }); }
+                    catch (Exception e) { Report(e); }
+                if (handlers.Count > 0) return;
+            }
+        }
+
         static List<MonoBehaviour> Behaviours() => objects.Where(g => !g.destroyed).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(m => !m.destroyed).ToList();
 
         static void RunStarts()
