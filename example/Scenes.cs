@@ -55,6 +55,7 @@ public static class Scenes
         Hide(setup.registrationPrefab.transform, "_signinScreen/ForgotPasswordPanel");
         setup.mathQuestionsPrefab = MathQuestions(prefabs);
         setup.progQuestionsPrefab = ProgQuestions(prefabs);
+        setup.crossPromotionPrefab = Template("CrossPromotionAdvert", prefabs);
 
         canvas.SetActive(true);
     }

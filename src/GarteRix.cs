@@ -727,6 +727,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                     // may be the localised form of _topicName.
                     if (_mainTopics != null)
                         UpdateTopicStats(_mainTopics, _topicNameText.text);
+                    UpdateStats(_levels);
                 }
             }
         }
@@ -750,6 +751,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                 progress.GetComponent<RectTransform>().sizeDelta = new Vector2(progressSize.sizeDelta.x * percent, progressSize.sizeDelta.y);
                 progress.GetComponent<RectMask2D>().enabled = true;
                 progress.GetChild(0).GetComponent<Image>().enabled = true;
+                levelFound = true;
             }
             else
             {

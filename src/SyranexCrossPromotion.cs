@@ -264,7 +264,7 @@ public class SyranexCrossPromotion : MonoBehaviour
         DateTime myNow = DateTime.Now;
         long currentDate = Convert.ToInt64(PlayerPrefs.GetString("crossPromotionCurrentDate", myNow.Ticks.ToString()));
         var date = new DateTime(currentDate);
-        if (myNow.Date.Subtract(date.Date) > new TimeSpan())
+        if (myNow.Date.Subtract(date.Date) > new TimeSpan() || !PlayerPrefs.HasKey("crossPromotionCurrentDate"))
         {
             PlayerPrefs.SetInt("crossPromotionShown", 0);
             PlayerPrefs.SetString("crossPromotionCurrentDate", myNow.Ticks.ToString());

@@ -201,6 +201,7 @@ public class SyranexFreeMode : MonoBehaviour, IStoreListener
 
     private void CrossPromotionSettings(Hashtable settings)
     {
+        SyranexCrossPromotion.Instance.CrossPromotionSettingsReceived(settings);
     }
 
     public void DownloadedSessionRule(SessionRule sessionRule)

@@ -28,6 +28,8 @@ public class SyranexSetupController : MonoBehaviour
     public GameObject registrationPrefab;
     public GameObject mathQuestionsPrefab;
     public GameObject progQuestionsPrefab;
+    [Tooltip("The cross-promotion advert, offered once a session.")]
+    public GameObject crossPromotionPrefab;
     [Tooltip("Where instantiated panels go; this object when empty.")]
     public Transform panelParent;
 
@@ -45,6 +47,7 @@ public class SyranexSetupController : MonoBehaviour
     private GameObject _registrationPanel;
     private GameObject _questionsPanel;
     private int _soundsGrade = -1;
+    private bool _crossPromotionOffered;
     private string _soundsLanguage;
 
     /// <summary>The screen is taller than it is wide.</summary>
@@ -319,6 +322,12 @@ public class SyranexSetupController : MonoBehaviour
             LoadQuestionsPanel(subject);
         }
         GarteRix.Instance.ShowLoadScreenForMathlab();
+        // The session's settings have arrived with the free mode's setup: the advert counts this session once.
+        if (!_crossPromotionOffered)
+        {
+            _crossPromotionOffered = true;
+            SyranexCrossPromotion.GenerateCrossPromotion(crossPromotionPrefab);
+        }
     }
 
     /// <summary>

@@ -3,42 +3,237 @@ using System.Linq;
 using Syranex.Sdk;
 using Syranex.Sdk.Interface;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityHost;
 using Xunit;
-using Xunit.Abstractions;
 
+/// <summary>The Mathlab menu, its settings and help, the home screen and cross promotion (jobs 11-13).</summary>
 public class MathlabTests
 {
-    readonly ITestOutputHelper o;
-    public MathlabTests(ITestOutputHelper o) { this.o = o; }
-
-    void Gate() { Program.Slide("ParentCheckPanel/Slider", 1); Engine.RunSeconds(2); }
-
-    [Fact]
-    public void Explore()
+    /// <summary>A guest device with one player (grade 1 unless told, maths or programming); returns the device.</summary>
+    static string Player(int grade = 1, bool programming = false)
     {
-        Host.Boot();
+        var device = Host.Boot();
         Host.Tap("SyranexRegistration.SkipSignup");
         Host.Type("NicknameField", "Bob");
+        for (int i = 0; i < grade; i++) Host.Tap("SyranexPlayerCreator.IncreaseGrade");
+        if (programming) Host.Tap("SyranexPlayerCreator.IncreaseSubject");
         Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        return device;
+    }
+
+    static string PlayerId => MonoInterface<PlayerInterface>.GetInstance().GetPlayerId();
+
+    static void OpenMathlab()
+    {
+        Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen");
         Engine.RunSeconds(2);
-        var buttons = Engine.Objects.Where(g => g.name == "GameButton(Clone)").ToList();
-        o.WriteLine("games " + buttons.Count + " working " + Host.Showing("WorkingScreen") + " " + string.Join(",", Engine.Objects.Where(g=>g.activeInHierarchy && g.transform.parent?.name=="WorkingScreen").Select(g=>g.name)));
-        Program.Click("GameButton(Clone)"); Engine.RunSeconds(1); o.WriteLine("gate " + Host.Showing("ParentCheckPanel"));
-        Gate(); o.WriteLine("urls " + string.Join(" ", Engine.OpenedUrls));
+    }
+
+    static void Click(string label)
+    {
+        Program.Click(label);
+        Engine.RunSeconds(1);
+    }
+
+    /// <summary>A grown-up drags the real slider of the parental gate (or the decoy) to its end.</summary>
+    static void Gate(string slider = "Slider")
+    {
+        Program.Slide("ParentCheckPanel/" + slider, 1);
+        Engine.RunSeconds(2);
+    }
+
+    /// <summary>The labels of the menu's buttons, in their order on screen.</summary>
+    static string[] Labels() => Program.Find("MathPanel/Scroll View/Viewport/Content").transform.Cast<Transform>()
+        .Select(t => t.Find("TopicName").GetComponent<TMPro.TMP_Text>().text).ToArray();
+
+    static Transform Button(string label) => Engine.Objects.First(g => g.activeInHierarchy && g.name == "TopicName" && g.GetComponent<TMPro.TMP_Text>().text == label).transform.parent;
+
+    /// <summary>The lit stars of a topic, level or subtopic button.</summary>
+    static int Stars(string label) => new[] { "Star 1", "Star 2", "Star 3" }.Count(s => Button(label).Find(s).GetComponent<Image>().enabled);
+
+    [Fact]
+    public void MenuListsTopicsLevelsAndSubtopicsWithStarsFromAnswersAndPlaysTheChosenSubtopic()
+    {
+        var device = Player();
+        for (int i = 0; i < 5; i++)
+        {
+            SdkState.Server.RecordAnswer(PlayerId, "num-3", true, 3, 1);
+            SdkState.Server.RecordAnswer(PlayerId, "add-3", i < 3, 3, 1);
+        }
+        Host.Boot(device);
+        OpenMathlab();
+        Assert.Equal(new[] { "Start Here", "Numbers", "Addition", "Subtraction", "Geometry" }, Labels());
+        Assert.Equal((3, "1 / 1"), (Stars("Numbers"), Button("Numbers").Find("ProgressText").GetComponent<Text>().text));
+        Assert.Equal(1, Stars("Addition"));
+        Assert.Equal(0, Stars("Subtraction"));
+
+        Click("Addition");
+        Assert.Equal(new[] { "Level 1 - 2", "Level 3", "Level 4", "Level 5 - 5" }, Labels());
+        Assert.False(Button("Level 1 - 2").GetComponent<Button>().interactable);
+        Assert.False(Button("Level 5 - 5").GetComponent<Button>().interactable);
+        Assert.Equal(2, Stars("Level 3")); // shown as the topic opens, before any level is clicked
+        Assert.Equal(50, Program.Find("LevelsTop/Progress").GetComponent<RectTransform>().sizeDelta.x);
+
+        Click("Level 4");
+        Assert.Equal(new[] { "Level 1 - 2", "Level 3", "Level 4", "Sum grid", "Level 5 - 5" }, Labels());
+        Click("Sum grid");
+        Host.Tap("GarteRix.StartPlay");
+        Assert.True(Host.Showing("homeGameScreen"));
+        Assert.False(Host.Showing("MathPanel"));
+        Assert.Equal("add-4", SdkState.Server.Players(MonoInterface<UserInterface>.GetInstance().GetUser().id)[0].subtopicId);
+
+        Host.Tap("SyranexShop.OpenShop");
+        Host.Tap("SyranexShop.GoldSmall");
+        Host.Tap("SyranexRewardSystemMath.StartQuestions");
+        Engine.RunSeconds(2);
+        Assert.True(Host.Showing("QuestionPanel"));
+        Assert.Equal("add-4", SyranexQuestionsBase.Instance.CurrentQuestion.subtopicId);
+    }
+
+    [Fact]
+    public void MysteryQuestionsPlayRandomTopicsUntilASubtopicIsChosen()
+    {
+        Player();
+        OpenMathlab();
+        Click("Start Here");
+        Assert.True(SyranexQuestionsBase.RandomTopics);
+        Assert.True(Host.Showing("homeGameScreen"));
+
+        OpenMathlab();
+        Click("Numbers");
+        Click("Level 2");
+        Click("Greater up to 50");
+        Assert.False(SyranexQuestionsBase.RandomTopics);
+    }
+
+    [Fact]
+    public void BackAndHomeReturnFromTheLevelsToTheTopicsAndFromTheTopicsToTheHomeScreen()
+    {
+        Player();
+        OpenMathlab();
+        Click("Addition");
+        Host.Tap("GarteRix.TopicBack");
+        Assert.True(Host.Showing("TopicsTop"));
+        Click("Addition");
+        Host.Tap("GarteRix.Home");
+        Assert.Equal((true, false), (Host.Showing("TopicsTop"), Host.Showing("LevelsTop")));
+        Host.Tap("GarteRix.Home");
+        Assert.False(Host.Showing("MathPanel"));
+        Assert.True(Host.Showing("homeGameScreen"));
+    }
+
+    [Fact]
+    public void ProgrammingShowsPassedLevelsAsOneRangeTheCurrentOneAndTheLockedRestWithItsProgress()
+    {
+        var device = Player(0, programming: true);
+        SdkState.Server.SetProgress(PlayerId, 5, 0, null);
+        Host.Boot(device);
+        OpenMathlab();
+        Assert.Equal("4 / 20", Button("Move The Character").Find("ProgressText").GetComponent<Text>().text);
+        Click("Move The Character");
+        Assert.Equal(new[] { "Level 1 - 4", "Level 5", "Level 6 - 20" }, Labels());
+        Assert.Equal(20, Program.Find("LevelsTop/Progress").GetComponent<RectTransform>().sizeDelta.x, 3);
+    }
+
+    [Fact]
+    public void SettingsAndHelpOpenBehindTheParentalGateCloseAgainAndOpenTheirAddresses()
+    {
+        Player();
+        OpenMathlab();
+        Host.Tap("GarteRix.SettingsButtonPressed");
+        Host.Tap("SyranexParentalControl.BackClicked");
+        Assert.True(Host.Showing("MathPanel"));
+        Assert.False(Host.Showing("settingsPanel"));
+
+        Host.Tap("GarteRix.SettingsButtonPressed");
+        Assert.False(Host.Showing("MathPanel"));
+        Gate();
+        Assert.True(Host.Showing("settingsPanel"));
+        Host.Tap("GarteRix.HelpOpen");
+        Host.Tap("GarteRix.PressedFAQListItem", "Content/MoreSyranex");
+        Program.Link("MoreSyranexText");
+        Host.Tap("GarteRix.PressedFAQListItem", "Content/MoreSyranex");
+        Assert.False(Host.Showing("MoreSyranexText"));
+        Host.Tap("GarteRix.HelpClose");
+        Host.Tap("GarteRix.PrivacyOpen");
+        Host.Tap("GarteRix.GoToManageSubscriptions");
+        Assert.Equal(new[] { "https://learning-apps.example/portfolio/", "http://learning-apps.example/privacy-policy/", "https://play.google.com/store/account/subscriptions" }, Engine.OpenedUrls);
+        Host.Tap("GarteRix.SubscriptionOpen");
+        Assert.True(Host.Showing("SubscribeBundle(Clone)")); // unsubscribed: the offer, not the subscriber's screen
+        Assert.False(Host.Showing("_subscriptionPanel"));
+        Host.Tap("GarteRix.MenuClose");
+        Assert.Equal((false, true), (Host.Showing("settingsPanel"), Host.Showing("MathPanel")));
+
+        Host.Tap("GarteRix.OnHelpClicked");
+        Gate("SliderFake");
+        Assert.False(Host.Showing("_helpPanel"));
+        Host.Tap("GarteRix.OnHelpClicked");
+        Gate();
+        Assert.True(Host.Showing("_helpPanel"));
+    }
+
+    [Fact]
+    public void HomeScreenShowsThePlayerSubscribeAndTheServersGamesWhichOpenBehindTheGate()
+    {
+        Player(2);
+        Assert.Equal(("Bob", "GRADE 2", "Math"), (Host.Text("playerName"), Host.Text("playerGrade"), Host.Text("playerSubject")));
+        Assert.NotNull(Program.Find("homeGameScreen").transform.parent.GetComponent<SyranexHomeGameScreen>().avatarImage.sprite);
+        Assert.Equal((false, true), (Host.Showing("playButton"), Host.Showing("subscribePanel")));
+        Assert.False(Host.Showing("workingPanel"));
+        var games = Engine.Objects.Where(g => g.activeInHierarchy && g.name == "GameButton(Clone)").ToList();
+        Assert.Equal(3, games.Count); // the iOS list without this game: mathlab, wordcastle, shapezoo
+
+        games[2].GetComponent<Button>().onClick.Invoke();
+        Engine.RunSeconds(1);
+        Assert.Empty(Engine.OpenedUrls);
+        Gate();
+        Assert.Equal(new[] { "https://games.example/shapezoo" }, Engine.OpenedUrls);
+    }
+
+    [Fact]
+    public void MoreGamesListComesFromTheServerAndOpensItsLinksOnlyPastTheRealSlider()
+    {
+        Player();
         Host.Tap("SyranexCrossPromotion.OpenCrossPromoPanel", "false");
-        Program.Click("Word Castle"); Gate(); o.WriteLine("urls " + string.Join(" ", Engine.OpenedUrls));
-        Host.Tap("SyranexCrossPromotion.CloseCrossPromoPanel"); o.WriteLine("cp " + Host.Showing("CrossPromoPanel"));
-        Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen"); Engine.RunSeconds(2);
-        Host.Tap("GarteRix.SettingsButtonPressed"); o.WriteLine("gate " + Host.Showing("ParentCheckPanel") + " math " + Host.Showing("MathPanel"));
-        Gate(); o.WriteLine("settings " + Host.Showing("settingsPanel"));
-        Host.Tap("GarteRix.HelpOpen"); o.WriteLine("help " + Host.Showing("_helpPanel"));
-        Host.Tap("GarteRix.PressedFAQListItem", "Content/Data"); o.WriteLine("data " + Host.Showing("DataText")); Program.Link("DataText");
-        o.WriteLine("urls " + string.Join(" ", Engine.OpenedUrls));
-        Host.Tap("GarteRix.HelpClose"); o.WriteLine("help " + Host.Showing("_helpPanel"));
-        Host.Tap("GarteRix.PrivacyOpen"); Host.Tap("GarteRix.GoToManageSubscriptions"); o.WriteLine("urls " + string.Join(" ", Engine.OpenedUrls));
-        Host.Tap("GarteRix.SubscriptionOpen"); Engine.RunSeconds(3); o.WriteLine("sub " + Host.Showing("_subscriptionPanel") + " free " + Host.Showing("SubscribeBundle(Clone)"));
-        Host.Tap("GarteRix.MenuClose"); o.WriteLine("settings " + Host.Showing("settingsPanel") + " math " + Host.Showing("MathPanel"));
-        foreach (var e in Engine.Exceptions) o.WriteLine(e.ToString());
+        Assert.True(Host.Showing("SubscribeButton"));
+        var names = Engine.Objects.Where(g => g.activeInHierarchy && g.name == "CrossPromotionGame(Clone)").Select(g => g.GetComponentInChildren<Text>().text);
+        Assert.Equal(new[] { "Mathlab", "Word Castle" }, names);
+        Click("Word Castle");
+        Gate("SliderFake");
+        Assert.Empty(Engine.OpenedUrls);
+        Click("Word Castle");
+        Gate();
+        Assert.Equal(new[] { "https://games.example/get?from=alarmy" }, Engine.OpenedUrls);
+        Host.Tap("SyranexCrossPromotion.CloseCrossPromoPanel");
+        Assert.False(Host.Showing("CrossPromoPanel"));
+    }
+
+    [Fact]
+    public void AdvertShowsEveryThirdSessionWithTheServersTextAndLinkUpToTheDailyLimitWhichResetsNextDay()
+    {
+        var device = Player();
+        int shown = 0;
+        for (int session = 2; session <= 12; session++)
+        {
+            PlayerPrefs.Save(); // as the app saves them when it closes
+            Host.Boot(device);
+            if (!Host.Showing("CrossPromotionAdvert(Clone)")) continue;
+            shown++;
+            Assert.Equal("Try Mathlab, our new maths game!", Host.Text("DownloadText"));
+            Click("DownloadButton");
+            Gate();
+            Assert.Equal(new[] { "https://games.example/mathlab" }, Engine.OpenedUrls);
+            Click("CloseButton");
+            Assert.False(Host.Showing("CrossPromotionAdvert(Clone)"));
+        }
+        Assert.Equal(3, shown); // sessions 3, 6 and 9; the limit of three a day stops the one of session 12
+
+        var day = new DateTime(long.Parse(PlayerPrefs.GetString("crossPromotionCurrentDate")));
+        PlayerPrefs.SetString("crossPromotionCurrentDate", day.AddDays(-1).Ticks.ToString());
+        PlayerPrefs.SetInt("sessionsWithoutCrossPromotion", 3); // the third session since the last advert
+        PlayerPrefs.Save();
+        Host.Boot(device);
+        Assert.True(Host.Showing("CrossPromotionAdvert(Clone)"));
     }
 }
