@@ -29,13 +29,15 @@ public static class Program
                     case "send": Send(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "swipe": Swipe(parts[1], parts.Length > 2 ? parts[2] : ""); break;
                     case "click": Click(line.Trim().Substring(6)); break;
+                    case "link": Link(parts[1]); break;
+                    case "slide": Slide(parts[1], float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "pause": Engine.Pause(true); break;
                     case "resume": Engine.Pause(false); break;
                     case "push": if (parts[1] == "token") Push.Token(parts[2]); else Push.Message(parts[2]); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | send Object Message [Other] | swipe fromX toX | click Object-or-label | wait seconds | pause | resume | push token|message text | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | send Object Message [Other] | swipe fromX toX | click Object-or-label | link TextObject | slide Object value | wait seconds | pause | resume | push token|message text | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -96,7 +98,8 @@ public static class Program
         for (var t = g.transform; t != null; t = t.parent)
         {
             if (t.GetComponents<UnityEngine.UI.Button>().FirstOrDefault() is UnityEngine.UI.Button button) { if (button.interactable) button.onClick.Invoke(); return; }
-            if (t.GetComponents<UnityEngine.UI.Toggle>().FirstOrDefault() is UnityEngine.UI.Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
+            var toggle = t.GetComponentsInChildren<UnityEngine.UI.Toggle>().FirstOrDefault(x => x.transform == t || x.transform.parent == t);
+            if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
         }
         throw new Exception("no button at " + target);
     }
@@ -107,6 +110,23 @@ public static class Program
         var field = Find(name).GetComponents<Component>().FirstOrDefault(c => c.GetType().Name.EndsWith("InputField")) ?? throw new Exception("no input field on " + name);
         field.GetType().GetProperty("text").SetValue(field, text);
     }
+
+    /// <summary>Runs a finger along the text on the object of that name and taps the first link it meets.</summary>
+    public static void Link(string name)
+    {
+        var text = Find(name).GetComponent<TMPro.TMP_Text>() ?? throw new Exception("no text on " + name);
+        var c = new Vector3[4];
+        text.rectTransform.GetWorldCorners(c);
+        for (float x = c[0].x; x <= c[2].x; x += (c[2].x - c[0].x) / 200)
+        {
+            var point = new Vector3(x, (c[0].y + c[2].y) / 2);
+            if (TMPro.TMP_TextUtilities.FindIntersectingLink(text, point, null) >= 0) { Engine.PointerClick(text.gameObject, point); return; }
+        }
+        throw new Exception("no link in " + name);
+    }
+
+    /// <summary>Drags the slider on the object of that name to the value.</summary>
+    public static void Slide(string name, float value) => Find(name).GetComponent<UnityEngine.UI.Slider>().value = value;
 
     /// <summary>The active object of that name, or of that path of names ending in it.</summary>
     public static GameObject Find(string name) =>
@@ -121,7 +141,8 @@ public static class Program
         {
             var scripts = g.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.GetType().Assembly != typeof(Engine).Assembly).Select(m => m.GetType().Name).ToList();
             var text = g.GetComponents<Component>().Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0 || t.GetComponents<Component>().Length == 1)).Select(t => t.name).ToList();
+            var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0
+                || t.GetComponents<Component>().All(c => c is Transform || c is UnityEngine.UI.Image i && i.enabled))).Select(t => t.name).ToList();
             if (scripts.Count > 0 && panels.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " showing " + string.Join(", ", panels));
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
         }
