@@ -26,10 +26,12 @@ public static class Program
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "click": Click(line.Trim().Substring(6)); break;
+                    case "slide": Slide(parts[1], float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | click Object-or-label | slide Object value | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -60,6 +62,26 @@ public static class Program
         field.GetType().GetProperty("text").SetValue(field, text);
     }
 
+    /// <summary>
+    /// Clicks a button made in code, as a finger would: the active object of that name or path, or else the one showing that
+    /// text, up to its nearest button (onClick, if interactable) or toggle (turned on).
+    /// </summary>
+    public static void Click(string target)
+    {
+        var g = Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.name == target || Path(o).EndsWith("/" + target))
+            ?? Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.GetComponents<Component>().Any(c => c.GetType().GetProperty("text")?.GetValue(c) as string == target))
+            ?? throw new Exception("no active " + target);
+        for (var t = g.transform; t != null; t = t.parent)
+        {
+            if (t.TryGetComponent(out UnityEngine.UI.Button button)) { if (button.interactable) button.onClick.Invoke(); return; }
+            if (t.TryGetComponent(out UnityEngine.UI.Toggle toggle)) { toggle.isOn = true; return; }
+        }
+        throw new Exception("no button at " + target);
+    }
+
+    /// <summary>Drags the slider on the object of that name to the value.</summary>
+    public static void Slide(string name, float value) => Find(name).GetComponent<UnityEngine.UI.Slider>().value = value;
+
     /// <summary>The active object of that name, or of that path of names ending in it.</summary>
     public static GameObject Find(string name) =>
         Engine.Objects.Where(g => g.activeInHierarchy).FirstOrDefault(g => g.name == name || Path(g).EndsWith("/" + name)) ?? throw new Exception("no active " + name);
@@ -73,7 +95,8 @@ public static class Program
         {
             var scripts = g.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.GetType().Assembly != typeof(Engine).Assembly).Select(m => m.GetType().Name).ToList();
             var text = g.GetComponents<Component>().Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0 || t.GetComponents<Component>().Length == 1)).Select(t => t.name).ToList();
+            var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0
+                || t.GetComponents<Component>().All(c => c is Transform || c is UnityEngine.UI.Image i && i.enabled || c is UnityEngine.UI.Button))).Select(t => t.name).ToList();
             if (scripts.Count > 0 && panels.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " showing " + string.Join(", ", panels));
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
         }

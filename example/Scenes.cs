@@ -101,7 +101,9 @@ public static class Scenes
             Chain(bar.ProgressBar, "Fill");
         }
         Hide(shop, "ShopPanel");
-        Add<SyranexFreeMode>(Child(menu, "FreeMode")).subsGenerated = null;
+        var freeMode = Add<SyranexFreeMode>(Child(menu, "FreeMode"));
+        freeMode.subsGenerated = null;
+        Hide(freeMode, "_freeModePanel/ContinueToGamePanel");
         Hide(Add<SyranexTerms>(Child(menu, "Terms")), "TermsPanel");
         Hide(Add<SyranexBenefitsSignup>(Child(menu, "BenefitsSignup")), "BenefitsOfSignup");
         Hide(Add<SyranexUpdateUser>(Child(menu, "UpdateUser")), "UpdateUserPanel");
@@ -128,12 +130,15 @@ public static class Scenes
         var offer = Template<SyranexAssetBundle>("SubscribeBundle", prefabs).transform;
         Chain(offer, "VideoBox", "BackButton", "TimeLimit/Text", "TimeLimit/TimeLimitText", "BottomButtons/PrivacyPolicy", "BottomButtons/Terms");
         string[] deals = { "monthly", "annual", "BuyOnlyThisBundle" };
+        // The store's price list for these products (the bundle id of SyranexSettings before each small id).
+        decimal[] prices = { 4.99m, 39.99m, 9.99m };
         for (int i = 0; i < deals.Length; i++)
         {
             var deal = Add<SyranexDeal>(Child(offer, "Deals/" + deals[i]));
             deal.gameObject.AddComponent<Button>();
             deal.DealOrder = i;
             deal.ProductIdSmallIOS = deal.ProductIdSmallAndroid = deals[i].ToLowerInvariant();
+            Store.Prices["com.example.alarmy." + deal.ProductIdSmallAndroid] = prices[i];
             Chain(deal.transform, "Price/PriceText", "GameIcon");
         }
         return offer.gameObject;

@@ -1085,6 +1085,9 @@ public class SyranexFreeMode : MonoBehaviour, IStoreListener
             if (!subscribeState)
             {
                 SyranexError.ThrowSyranexError("Could not validate purchase. Please email support@helpdesk.example for help.", "unable to validate purchase", new System.Diagnostics.StackTrace(), false);
+                SyranexWorkingScreen.Instance.FreezeScreen = false;
+                SyranexWorkingScreen.Instance.ToggleWorkingScreen(false);
+                return;
             }
 
             String playerId = Syranex.Sdk.Interface.MonoInterface<Syranex.Sdk.Interface.PlayerInterface>.GetInstance().GetPlayerId();

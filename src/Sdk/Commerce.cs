@@ -28,13 +28,17 @@ namespace Syranex.Sdk.Interface
             }
         }
 
-        /// <summary>Coroutine: sends a store receipt; the server validates none and its answer is told through onInfo.</summary>
+        /// <summary>
+        /// Coroutine: sends a store receipt; the server validates none. Its answer is told through onInfo, then onDone runs
+        /// (the caller reads the purchased flag there).
+        /// </summary>
         public IEnumerator SendReceipt(string receipt, string productId, string gameName, string bundleId, Action<string> onInfo, Action<string, Hashtable> onError, Action onDone)
         {
             yield return null;
             string message = SdkState.Server.ValidateReceipt(receipt, productId);
             SyranexLog.write(message + " (" + gameName + ", " + bundleId + ")", SyranexLogType.Warning);
             onInfo?.Invoke(message);
+            onDone?.Invoke();
         }
 
         /// <summary>
