@@ -27,7 +27,9 @@ public class SyranexAssetBundle : MonoBehaviour
     private int _slideIndex;
     private SyranexDeal _selectedDeal;
     private SyranexDeal _dealClicked;
-    private float _timePassedSinceCheckLimit = 0;
+    // Unscaled time keeps the countdown running while the game is paused or time scale is zero.
+    private float _limitCheckedAt;
+    private float _timePassedSinceCheckLimit { get => Time.unscaledTime - _limitCheckedAt; set => _limitCheckedAt = Time.unscaledTime - value; }
     public Button _loginButton;
     public Text _limitRemainingText;
 
@@ -50,9 +52,6 @@ public class SyranexAssetBundle : MonoBehaviour
     }
     private void Update()
     {
-        // Unscaled time keeps the countdown running while the game is paused or time scale is
-        // zero.
-        _timePassedSinceCheckLimit += Time.unscaledDeltaTime;
         // Time keeps adding up while the panel is inactive, so the shown time is correct when it
         // reopens.
         if (gameObject.activeSelf)

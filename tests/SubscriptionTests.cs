@@ -52,6 +52,11 @@ public class SubscriptionTests
         Assert.False(Host.Showing("BackButton"));
         var left = System.TimeSpan.Parse(Host.Text("TimeLimitText"));
         Assert.InRange((System.DateTime.UtcNow.Date.AddDays(1) - System.DateTime.UtcNow - left).TotalMinutes, -1, 2);
+        // It keeps counting while the offer is closed.
+        Host.Tap("SyranexFreeMode.ClosePanel");
+        Engine.RunSeconds(300);
+        Host.Tap("SyranexFreeMode.openSubscription");
+        Assert.Equal(left - System.TimeSpan.FromSeconds(301), System.TimeSpan.Parse(Host.Text("TimeLimitText")));
         Assert.Empty(Engine.Exceptions);
     }
 
