@@ -46,7 +46,7 @@ namespace UnityHost
             lock (Logs) Logs.Clear();
             Exceptions.Clear(); OpenedUrls.Clear();
             sceneToLoad = null; ActiveScene = -1; QuitRequested = false; inFrame = false;
-            Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
+            Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
             PlayerPrefs.Forget();
         }
 
@@ -69,7 +69,7 @@ namespace UnityHost
         {
             inFrame = true;
             Time.deltaTime = Step * Time.timeScale; Time.unscaledDeltaTime = Step;
-            Time.time += Time.deltaTime; Time.frameCount++;
+            Time.time += Time.deltaTime; Time.unscaledTime += Step; Time.frameCount++;
             RunStarts();
             foreach (var mb in Behaviours()) if (started.Contains(mb) && mb.isActiveAndEnabled) Call(mb, "Update", null, true);
             foreach (var inv in invokes.ToList())
