@@ -26,10 +26,11 @@ public static class Program
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "click": Click(parts[1]); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | click Object | type Object text | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -53,9 +54,18 @@ public static class Program
         Engine.Call(component, method, argument == null ? null : new[] { value });
     }
 
-    /// <summary>Sets the text of the active input field on the object of that name, as typing would.</summary>
+    /// <summary>Clicks the button on the object of that name (path), as a tap on it would while it is interactable.</summary>
+    public static void Click(string name)
+    {
+        var button = Find(name).GetComponents<UnityEngine.UI.Button>().FirstOrDefault(b => b.IsActive() && b.interactable) ?? throw new Exception("no clickable button on " + name);
+        button.onClick.Invoke();
+    }
+
+    /// <summary>Sets the text of the active input field on the object of that name, as typing would, or moves its slider to that value.</summary>
     public static void Type(string name, string text)
     {
+        var slider = Find(name).GetComponents<UnityEngine.UI.Slider>().FirstOrDefault();
+        if (slider != null) { slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture); return; }
         var field = Find(name).GetComponents<Component>().FirstOrDefault(c => c.GetType().Name.EndsWith("InputField")) ?? throw new Exception("no input field on " + name);
         field.GetType().GetProperty("text").SetValue(field, text);
     }

@@ -95,9 +95,10 @@ public static class Scenes
         display.gameObject.SetActive(false);
 
         var shop = Add<SyranexShop>(Child(menu, "Shop"));
-        foreach (var size in new[] { "small", "medium", "large" })
+        foreach (var (size, count) in new[] { ("small", 5), ("medium", 15), ("large", 30) })
         {
             var bar = Add<SyranexProgressBar>(Child(shop.transform, "ShopPanel/ItemPanel/" + size));
+            bar.MaxQuestions = count;
             Chain(bar.ProgressBar, "Fill");
         }
         Hide(shop, "ShopPanel");
@@ -145,8 +146,23 @@ public static class Scenes
         var panel = Template<SyranexQuestionsMath>("MathQuestionsPanel", prefabs).transform;
         Add<SyranexVisualHintCreator>(panel.gameObject);
         Add<SyranexRewardSystemMath>(Child(panel, "RewardPanel"));
-        Add<SyranexQuestionSlider>(Child(panel, "QuestionPanel/Bar/Slider")).gameObject.AddComponent<Slider>();
+        var numbers = Add<SyranexQuestionSlider>(Child(panel, "QuestionPanel/Bar/Slider"));
+        var slider = numbers.gameObject.AddComponent<Slider>();
         for (int i = 0; i <= 10; i++) Chain(panel, "QuestionPanel/Bar/NumbersSmall/" + i + "/Text", "QuestionPanel/Bar/NumbersBig/" + i + "/Text");
+        var math = panel.GetComponent<SyranexQuestionsMath>();
+        Engine.Wire(slider.onValueChanged, numbers, "ValueChange");
+        Engine.Wire(slider.onValueChanged, math, "AlternativeValueChange");
+        Engine.Wire(panel.Find("QuestionPanel/Textbox/InputField").gameObject.AddComponent<InputField>().onValueChanged, math, "AlternativeValueChange");
+        // The answer buttons and the keypad keys, with their art (the code reads the sprites' names) and the keys' digits.
+        var art = Resources.Load<Sprite>("Syranex/Images/ButtonStd");
+        foreach (var button in new[] { "2/AnswerButton2_1", "2/AnswerButton2_2", "3/AnswerButton3_1", "3/AnswerButton3_2", "3/AnswerButton3_3" })
+            panel.Find("QuestionPanel/MultiplechoiceDone/Answers" + button + "/Image").GetComponent<Image>().sprite = art;
+        foreach (var key in new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "0", "Decimal", "Delete" })
+        {
+            var button = panel.Find("QuestionPanel/Textbox/IndexPanel/" + (key.Length == 1 ? "Number" + key : key + "Button"));
+            button.GetComponent<Image>().sprite = art;
+            Child(button, "Text").AddComponent<TMPro.TextMeshProUGUI>().text = key.Length == 1 ? key : "";
+        }
         Chain(panel, "QuestionPanel/InfoPanel/ProgressContainer/Progress/Fill", "CancelPanel/AvatarPanel/ProgressContainer/Progress/Fill",
             "RewardPanel/EndPanel/AvatarPanel/ProgressContainer/Progress/Fill");
         Hide(panel, "QuestionPanel", "CancelPanel", "RewardPanel/StartPanel", "RewardPanel/EndPanel");

@@ -392,6 +392,10 @@ namespace UnityHost
             }
         }
 
+        /// <summary>Wires a scene event to a script's method, as the inspector does; passValue hands the event's value on.</summary>
+        public static void Wire(UnityEngine.Events.UnityEventBase ev, Object target, string method, bool passValue = false) =>
+            ev.persistent.Add(new UnityEngine.Events.PersistentCall { target = target, method = method, passValue = passValue });
+
         /// <summary>Calls a method of the target by name, as a scene's wiring would; an exception in it is logged as Unity logs it.</summary>
         public static object Call(object target, string method, object[] args, bool optional = false)
         {

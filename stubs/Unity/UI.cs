@@ -152,8 +152,10 @@ namespace UnityEngine.UI
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [SerializeField] string m_Text = "";
         [SerializeField] Graphic m_Placeholder;
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public ContentType contentType { get; set; }
         public int characterLimit { get; set; }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; ForceLabelUpdate(); } }
 
         /// <summary>Setting cuts the text to characterLimit (when above 0) and shows the placeholder only while it is empty.</summary>
@@ -167,6 +169,7 @@ namespace UnityEngine.UI
                 if (m_Text == value) return;
                 m_Text = value;
                 ForceLabelUpdate();
+                onValueChanged.Invoke(value);
             }
         }
 

@@ -1,0 +1,152 @@
+using System.Linq;
+using Syranex.Sdk;
+using Syranex.Sdk.Interface;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityHost;
+using Xunit;
+
+public class MathsTests
+{
+    static SyranexQuestionsBase Questions => SyranexQuestionsBase.Instance;
+
+    /// <summary>A fresh grade-5 player whose chosen subtopic is this one (as the Mathlab's subtopic toggle sets it) opens the shop.</summary>
+    static void NewPlayer(string subtopicId)
+    {
+        Host.Boot();
+        Host.Tap("SyranexRegistration.SkipSignup");
+        Host.Type("NicknameField", "Bob");
+        for (int i = 0; i < 5; i++) Host.Tap("SyranexPlayerCreator.IncreaseGrade");
+        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        SyranexQuestionsBase.RandomTopics = false;
+        GarteRix.Instance.StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(subtopicId, "", "", Syranex.Core.Subject.SubjectType.math, null, null));
+        Questions.ResetNextQuestion();
+        Host.Tap("SyranexShop.OpenShop");
+    }
+
+    /// <summary>The large set of the shop: its first question of the subtopic is shown.</summary>
+    static void Ask(string subtopicId)
+    {
+        NewPlayer(subtopicId);
+        Host.Tap("SyranexShop.GoldLarge");
+        Engine.RunSeconds(2);
+        Assert.True(Questions.AreQuestionsShowing());
+        Assert.Equal(subtopicId, Questions.CurrentQuestion.subtopicId);
+    }
+
+    static System.Collections.Generic.List<SyranexServer.AnswerRecord> Recorded() =>
+        SdkState.Server.Answers(MonoInterface<PlayerInterface>.GetInstance().GetPlayer().id);
+
+    static void Choose(int option)
+    {
+        Host.Tap("SyranexQuestionsMath.MultipleChoiceButtonPressed", "AnswerButton" + Questions.CurrentQuestion.options.Count + "_" + (option + 1));
+        Host.Tap("SyranexQuestionsMath.AnswerQuestionAlternative");
+    }
+
+    static string Sprite(string button) => Program.Find(button + "/Image").GetComponent<Image>().sprite.name;
+
+    [Fact]
+    public void RightChoiceOfThreeIsRecordedAndTheNextQuestionFollows()
+    {
+        Ask("add-1");
+        var first = Questions.CurrentQuestion;
+        Assert.Equal(first.varVals["X"] + " + " + first.varVals["Y"] + " = ?", Host.Text("QText"));
+        Assert.Equal(first.options[1], Host.Text("AnswerButton3_2/Text"));
+        Choose(first.answer[0]);
+        Engine.RunSeconds(2);
+        Assert.True(Recorded().Single().correct);
+        Assert.NotSame(first, Questions.CurrentQuestion);
+        Assert.True(Questions.AreQuestionsShowing());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void WrongChoiceOfTwoShowsTheRightOneThenASimilarQuestionFollows()
+    {
+        Ask("num-2");
+        var q = Questions.CurrentQuestion;
+        Choose(1 - q.answer[0]);
+        Assert.Contains("multipleChoiceWrong", Sprite("AnswerButton2_" + (2 - q.answer[0])));
+        Assert.Contains("multipleChoiceCorrect", Sprite("AnswerButton2_" + (q.answer[0] + 1)));
+        Assert.Empty(Recorded());
+        Host.Tap("SyranexQuestionsMath.AlternativeNext");
+        Engine.RunSeconds(2);
+        Assert.False(Recorded().Single().correct);
+        Assert.NotSame(q, Questions.CurrentQuestion);
+        Assert.Equal("num-2", Questions.CurrentQuestion.subtopicId);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void WrongBarAnswerWalksTheBarToTheRightNumber()
+    {
+        Ask("num-1");
+        var right = Questions.CurrentQuestion.answer[0];
+        Host.Type("Bar/Slider", (right == 0 ? 5 : 0).ToString());
+        Host.Tap("SyranexQuestionsMath.AnswerQuestionAlternative");
+        Assert.Equal(right, Program.Find("Bar/Slider").GetComponent<Slider>().value);
+        Assert.Contains("SliderFieldCorrect", Program.Find("NumbersSmall/" + right).GetComponent<Image>().sprite.name);
+        Host.Tap("SyranexQuestionsMath.AlternativeNext");
+        Engine.RunSeconds(2);
+        Assert.False(Recorded().Single().correct);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void KeypadAnswerIsTypedIntoTheBoxAndChecked()
+    {
+        Ask("add-3");
+        var answer = Questions.CurrentQuestion.options[0];
+        foreach (var digit in answer) Host.Tap("SyranexQuestionsMath.GetIndexValue", "IndexPanel/Number" + digit);
+        Assert.Equal(answer, Host.Text("Textbox/InputField"));
+        Host.Tap("SyranexQuestionsMath.AnswerQuestionAlternative");
+        Assert.Contains("TextFieldCorrect", Program.Find("Textbox/InputField").GetComponent<Image>().sprite.name);
+        Engine.RunSeconds(2);
+        Assert.True(Recorded().Single().correct);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Theory]
+    [InlineData("add-4")]
+    [InlineData("geo-1")]
+    public void GridCellsTappedOnTheVisualHintAreChecked(string subtopicId)
+    {
+        Ask(subtopicId);
+        var q = Questions.CurrentQuestion;
+        var cells = q.varVals.TryGetValue("solution", out var solution)
+            ? solution.Split(';').Select(c => c.Split(',')).Select(c => "colorgridCell" + (int.Parse(c[1]) * 6 + int.Parse(c[0])))
+            : q.answer.Select(i => "gridbuttonsCell" + i);
+        foreach (var cell in cells) Program.Click(cell);
+        Host.Tap("SyranexQuestionsMath.DoneButtonPressed");
+        Assert.True(Recorded().Single().correct);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ShopSetKeepsItsProgressAndPaysItsGoldWhenDone()
+    {
+        float paid = 0;
+        SyranexRewardSystem.RewardHandler reward = (id, amount) => paid += amount;
+        SyranexRewardSystem.RewardEvent += reward;
+        try
+        {
+            NewPlayer("add-1");
+            Host.Tap("SyranexShop.GoldSmall");
+            Choose(Questions.CurrentQuestion.answer[0]);
+            Engine.RunSeconds(2);
+            Host.Tap("SyranexQuestionsMath.CancelButtonPressed");
+            Assert.False(Questions.AreQuestionsShowing());
+            Assert.Equal(0, paid);
+            Assert.Equal("1/5 questions", Host.Text("ItemPanel/small/QuestionCountText").ToLowerInvariant());
+
+            Host.Tap("SyranexShop.GoldSmall");
+            for (int i = 1; i < 5; i++) { Choose(Questions.CurrentQuestion.answer[0]); Engine.RunSeconds(2); }
+            Assert.True(Host.Showing("EndPanel"));
+            Host.Tap("SyranexRewardSystemMath.GiveUp");
+            Assert.Equal(30, paid);
+            Assert.Equal(0, PlayerPrefs.GetInt("SyranexReward-goldsmall"));
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally { SyranexRewardSystem.RewardEvent -= reward; }
+    }
+}
