@@ -26,10 +26,11 @@ public static class Program
                 {
                     case "tap": Tap(parts[1], parts.Length > 2 ? parts[2] : null); break;
                     case "type": Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                    case "click": Click(parts[1]); break;
                     case "wait": Engine.RunSeconds(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "quit": return;
                     case "": break;
-                    default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | wait seconds | quit"); continue;
+                    default: Console.WriteLine("commands: tap Component.Method [argument] | click Object | type Object text | wait seconds | quit"); continue;
                 }
             }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
@@ -51,6 +52,14 @@ public static class Program
             : parameter?.ParameterType == typeof(int) ? int.Parse(argument)
             : parameter?.ParameterType == typeof(bool) ? bool.Parse(argument) : argument;
         Engine.Call(component, method, argument == null ? null : new[] { value });
+    }
+
+    /// <summary>Clicks the button on the active object of that name (or path ending): its listeners run when it is interactable.</summary>
+    public static void Click(string name)
+    {
+        var button = Find(name).GetComponent<UnityEngine.UI.Button>();
+        if (button.isActiveAndEnabled && button.interactable) button.onClick.Invoke();
+        else Console.WriteLine("! " + name + " is not interactable");
     }
 
     /// <summary>Sets the text of the active input field on the object of that name, as typing would.</summary>

@@ -172,7 +172,8 @@ public static class Scenes
         commands.PictureConsoleLine = Command(prefabs, "PictureConsoleLine", "Number", "Line/Picture");
         commands.HybridConsoleLine = Command(prefabs, "HybridConsoleLine", "Number", "Line/Picture", "Line/Label");
         commands.TextConsoleLine = Command(prefabs, "TextConsoleLine", "Number", "Line/Text");
-        commands.IndexPanel = Command(prefabs, "IndexPanel", "1/Text", "2/Text", "3/Text", "4/Text", "5/Text");
+        commands.IndexPanel = Command(prefabs, "IndexPanel", "1/Text", "2/Text", "3/Text", "4/Text", "5/Text", "Delete");
+        for (int i = 1; i <= 5; i++) commands.IndexPanel.transform.Find(i + "/Text").gameObject.AddComponent<Text>().text = i.ToString();
         commands.TotuHandPrefab = Template("TutorialHand", prefabs);
         return panel.gameObject;
     }

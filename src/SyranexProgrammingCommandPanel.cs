@@ -1066,6 +1066,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             }
         }
         visualLine.transform.SetParent(_console.transform, false);
+        if (!SyranexQuestionsBase.Instance.IsTutorial) visualLine.GetComponent<Button>().onClick.AddListener(() => HighlightCommandInConsole(visualLine));
         if (_selected)
         {
             // A new line goes just after the selected line, and its number is fixed up next frame
@@ -1367,7 +1368,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                     {
                         angle = _direction.transform.eulerAngles.z.ToString();
                     }
-                    else if (SyranexQuestionsBase.Instance.CurrentQuestion.varVals["typeOfCommands"] == "4directionsIndex")
+                    else
                     {
                         // step is used as the list index of the command that hit the wall.
                         switch(_consoleList[step].name)
