@@ -164,7 +164,7 @@ public static class Scenes
             "QuestionPanel/CommandPanel/ConsoleView/Viewport/Content/Lines", "QuestionPanel/InfoPanel/ProgressContainer/Progress/Fill",
             "CancelPanel/AvatarPanel/ProgressContainer/Progress/Fill", "RewardPanel/ProgEndPanel/AvatarPanel/ProgressContainer/Progress/Fill");
         for (int i = 0; i < 4; i++) Chain(panel, "QuestionPanel/InformationButton/" + i);
-        Hide(panel, "QuestionPanel", "CancelPanel", "ErrorPanel", "TutorialPanel", "RewardPanel/StartPanel", "RewardPanel/ProgEndPanel");
+        Hide(panel, "QuestionPanel/ErrorPanel", "QuestionPanel/TutorialPanel", "QuestionPanel", "CancelPanel", "RewardPanel/StartPanel", "RewardPanel/ProgEndPanel");
         commands.PictureCom = Command(prefabs, "PictureCom", "Background", "Frame", "Picture");
         commands.HybridCom = Command(prefabs, "HybridCom", "Background", "Frame", "Picture", "Label");
         commands.TextCom = Command(prefabs, "TextCom", "Background", "Frame", "Text");

@@ -199,7 +199,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                         }
                     }
 
-                    for(int j = 0; j < multistep; j++)
+                    for(int j = 0; j < multistep && !_startAnimation; j++)
                     {
                         // A repeat that reaches the first off-path step ends the run at the wall
                         // and shows the error panel.
@@ -221,32 +221,32 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                         {
                             case "right":
                                 // Undoing the previous step (left, then right) goes back one path
-                                // cell. The decrement here plus the increment after the switch
-                                // leaves moveCounter unchanged.
+                                // cell. The two taken here and the increment after the switch
+                                // leave moveCounter one lower.
                                 if(i>0 && _consoleList[i - 1].name == "left")
                                 {
-                                    moveCounter--;
+                                    moveCounter -= 2;
                                 }
                                 _endPos = new Vector2(_startPos.x + _gridCellsizeAndSpacing, _startPos.y);
                                 break;
                             case "up":
                                 if (i > 0 && _consoleList[i - 1].name == "down")
                                 {
-                                    moveCounter--;
+                                    moveCounter -= 2;
                                 }
                                 _endPos = new Vector2(_startPos.x, _startPos.y + _gridCellsizeAndSpacing);
                                 break;
                             case "down":
                                 if (i > 0 && _consoleList[i - 1].name == "up")
                                 {
-                                    moveCounter--;
+                                    moveCounter -= 2;
                                 }
                                 _endPos = new Vector2(_startPos.x, _startPos.y - _gridCellsizeAndSpacing);
                                 break;
                             case "left":
                                 if (i > 0 && _consoleList[i - 1].name == "right")
                                 {
-                                    moveCounter--;
+                                    moveCounter -= 2;
                                 }
                                 _endPos = new Vector2(_startPos.x - _gridCellsizeAndSpacing, _startPos.y);
                                 break;
@@ -446,11 +446,12 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        // A nonzero BufferAttempts keeps the lives used before a tutorial detour. Otherwise the
+        // A nonzero BufferAttempts keeps the lives used before a tutorial detour, once. Otherwise the
         // count starts at zero.
         if(BufferAttempts != 0)
         {
             Attempts = BufferAttempts;
+            BufferAttempts = 0;
         }
         else
         {

@@ -42,7 +42,13 @@ public class ProgrammingTests
         return Enumerable.Range(1, p.Length - 1).Select(i => p[i].x > p[i - 1].x ? "right" : p[i].x < p[i - 1].x ? "left" : p[i].y > p[i - 1].y ? "down" : "up").ToList();
     }
 
-    static void Click(string name) { Program.Click(name); Engine.RunSeconds(0.5f); }
+    static void Click(string name)
+    {
+        var button = Program.Find(name).GetComponent<UnityEngine.UI.Button>();
+        Assert.True(button.interactable && button.enabled, name + " is not clickable");
+        Program.Click(name);
+        Engine.RunSeconds(0.5f);
+    }
     static void Play() { Host.Tap("SyranexProgrammingCommandPanel.ExecuteButton", "PlayButton"); Engine.RunSeconds(4); }
 
     static readonly string[] Directions = { "right", "up", "left", "down" };
@@ -86,67 +92,146 @@ public class ProgrammingTests
         return Directions[Enumerable.Range(0, 4).First(d => !p.Contains((p[0].x + step[d].x, p[0].y + step[d].y)))];
     }
 
-    [Theory]
-    [InlineData(9)]
-    [InlineData(10)]
-    [InlineData(14)]
-    [InlineData(15)]
-    [InlineData(16)]
-    public void ExploreLevel(int level)
-    {
-        StartProgramming(level, "PART_01", "PART_02", "PART_03", "PART_04", "PART_05", "PART_06", "PART_07", "PART_08", "PART_09");
-        Assert.False(Prog.IsTutorial);
-        System.Console.WriteLine(level + " " + Prog.CurrentQuestion.tag + " " + Vars["typeOfCommands"] + " " + Vars["path"]);
-        EnterSolution();
-        Play();
-        System.Console.WriteLine(string.Join("\n", Engine.Logs.TakeLast(40)));
-        System.Console.WriteLine(string.Join("\n", Engine.Exceptions));
-        Assert.True(Host.Showing("ProgEndPanel"));
-        Assert.Empty(Engine.Exceptions);
-        Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
-        Engine.RunSeconds(2);
-        var wm = WallMove();
-        if (Vars["typeOfCommands"] == "3forwardTurns") { int f = System.Array.IndexOf(Directions, Moves()[0]), w = System.Array.IndexOf(Directions, wm); if (w == (f + 1) % 4) Click("turnleft"); else if (w != f) Click("turnright"); if (w == (f + 2) % 4) Click("turnright"); Click("forward"); }
-        else if (Vars["typeOfCommands"] == "4directionsIndex") { Click(wm); Click("IndexPanel(Clone)/1"); }
-        else Click(wm);
-        Play();
-        Assert.True(Host.Showing("ErrorPanel"));
-        Assert.Empty(Engine.Exceptions);
-        Assert.True(Host.Showing("HittingAWall"));
-    }
+    static SyranexProgrammingCommandPanel Commands => SyranexProgrammingCommandPanel.INSTANCE;
+    static bool ErrorShown => Prog.QuestionPanel.transform.Find("ErrorPanel").gameObject.activeSelf;
+    static List<AnswerRecordView> Answers => SdkState.Server.Answers(PlayerPrefs.GetString("syranex_playerId")).Select(a => new AnswerRecordView(a.subtopicId, a.correct)).ToList();
+    record AnswerRecordView(string Subtopic, bool Correct);
 
     [Fact]
-    public void Explore()
+    public void SolvedMazeIsRecordedRightAndTheNextQuestionFollows()
     {
-        StartProgramming();
+        StartProgramming(3);
+        var question = Prog.CurrentQuestion;
+        EnterSolution();
+        Play();
+        Assert.True(Host.Showing("ProgEndPanel"));
+        Assert.Equal("Code complete", Host.Text("ProgEndPanel/TitlePanel/Text"));
+        Assert.Equal(new[] { new AnswerRecordView("prog-03", true) }, Answers);
+        Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+        Assert.NotSame(question, Prog.CurrentQuestion);
+        Assert.True(Host.Showing("QuestionPanel") && !Host.Showing("ProgEndPanel"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>In text style with four directions, the wall marker is drawn from the command's name.</summary>
+    [Fact]
+    public void EachWallHitCostsALifeAndTheThirdAnswersWrong()
+    {
+        StartProgramming(14, "PART_06");
+        for (int life = 1; life <= 3; life++)
+        {
+            Click(WallMove());
+            Play();
+            Assert.True(ErrorShown && Host.Showing("HittingAWall"));
+            Assert.Equal(life, Commands.Attempts);
+            Assert.Equal(life == 3, Host.Showing("ProgEndPanel"));
+            if (life < 3) { Host.Tap("SyranexProgrammingCommandPanel.CloseErrorPanel"); Host.Tap("SyranexProgrammingCommandPanel.RefreshButton"); }
+        }
+        Assert.Equal("Code incomplete", Host.Text("ProgEndPanel/TitlePanel/Text"));
+        Assert.Equal(new[] { new AnswerRecordView("prog-14", false) }, Answers);
+        Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+        Assert.False(ErrorShown);
+        Assert.Equal(0, Commands.Attempts);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(1, "PART_01", "down")]
+    [InlineData(2, "PART_02", "down right")]
+    [InlineData(4, "PART_07", "down left delete right")]
+    [InlineData(6, "PART_04", "forward turnright forward turnleft forward")]
+    [InlineData(9, "PART_03", "wait right up right right down right")]
+    [InlineData(11, "PART_08", "forward turnright forward turnleft forward")]
+    [InlineData(14, "PART_06", "wait left down down right right down down down right")]
+    [InlineData(16, "PART_05", "down IndexPanel(Clone)/3")]
+    [InlineData(18, "PART_09", "left up left line1 delete")]
+    public void TutorialWalksItsStepsToTheLevelsQuestion(int level, string part, string steps)
+    {
+        StartProgramming(level);
         Assert.True(Prog.IsTutorial);
-        foreach (var m in Moves()) Click(m);
+        Assert.Equal(part, Prog.CurrentTutorialId.ToString());
+        foreach (var step in steps.Split(' '))
+        {
+            if (step == "wait") Engine.RunSeconds(3);
+            else if (step == "delete") Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine");
+            else if (step == "line1") { GameObject.Find("Lines").transform.GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); Engine.RunSeconds(0.5f); }
+            else Click(step);
+        }
         Play();
         Assert.True(Host.Showing("TutorialPanel"));
         Host.Tap("SyranexProgrammingCommandPanel.StopTutorial");
-        Engine.RunSeconds(2);
         Assert.False(Prog.IsTutorial);
-        Assert.Equal("prog-01", Prog.CurrentQuestion.subtopicId);
-        foreach (var m in Moves()) Click(m);
+        Assert.Equal("prog-" + level.ToString("00"), Prog.CurrentQuestion.subtopicId);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void CourseIsCompletedAfterTheLastLevelsQuestions()
+    {
+        StartProgramming(20, "PART_01", "PART_02", "PART_03", "PART_04", "PART_05", "PART_06", "PART_07", "PART_08", "PART_09");
+        for (int i = 0; i < Syranex.Sdk.Interface.QuestionInterface.QuestionsPerLevel; i++)
+        {
+            Assert.False(Host.Showing("CompletionPanel"));
+            EnterSolution();
+            Play();
+            Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+        }
+        Assert.True(Host.Showing("CompletionPanel"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void StepBackIsNotAWinAndAWinMidRepeatCostsNoLife()
+    {
+        StartProgramming(3);
+        var moves = Moves();
+        foreach (var m in moves) Click(m);
+        Click(Directions[(System.Array.IndexOf(Directions, moves[^1]) + 2) % 4]);
+        Play();
+        Assert.True(ErrorShown);
+        Assert.False(Host.Showing("ProgEndPanel"));
+
+        StartProgramming(17, "PART_05");
+        moves = Moves();
+        for (int i = 0; i < moves.Count;)
+        {
+            int k = 1;
+            while (i + k < moves.Count && moves[i + k] == moves[i]) k++;
+            Click(moves[i]);
+            Click("IndexPanel(Clone)/" + (i + k == moves.Count && k < 5 ? k + 1 : k));
+            i += k;
+        }
         Play();
         Assert.True(Host.Showing("ProgEndPanel"));
+        Assert.False(ErrorShown);
         Assert.Empty(Engine.Exceptions);
-        var first = Prog.CurrentQuestion;
+    }
+
+    [Fact]
+    public void SelectedLineIsDeletedAndLivesUsedBeforeATutorialDetourDoNotCarryOn()
+    {
+        StartProgramming(3);
+        var moves = Moves();
+        Click(moves[0]);
+        Click(WallMove());
+        Click(moves[1]);
+        Assert.Equal(3, GameObject.Find("Lines").transform.childCount);
+        GameObject.Find("Lines").transform.GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine");
+        Assert.Equal(2, GameObject.Find("Lines").transform.childCount);
+        Host.Tap("SyranexProgrammingCommandPanel.RefreshButton");
+
+        Click(WallMove());
+        Play();
+        Host.Tap("SyranexProgrammingCommandPanel.CloseErrorPanel");
+        Host.Tap("SyranexProgrammingCommandPanel.ShowToturialForSubtopic");
+        Assert.True(Prog.IsTutorial);
+        Host.Tap("SyranexProgrammingCommandPanel.StopTutorial");
+        Assert.Equal("prog-03", Prog.CurrentQuestion.subtopicId);
+        EnterSolution();
+        Play();
         Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
-        Engine.RunSeconds(2);
-        Assert.NotSame(first, Prog.CurrentQuestion);
-        Assert.True(Host.Showing("QuestionPanel"));
-        var commands = SyranexProgrammingCommandPanel.INSTANCE;
-        for (int life = 1; life <= 3; life++)
-        {
-            var wrong = new[] { "right", "up", "left", "down" }.First(m => m != Moves()[0]);
-            Click(wrong);
-            Play();
-            Assert.Equal(life, commands.Attempts);
-            System.Console.WriteLine("life " + life + " error " + Host.Showing("ErrorPanel") + " end " + Host.Showing("ProgEndPanel") + " " + string.Join(";", Engine.Exceptions.Select(e => e.Message)));
-            if (life < 3) { Host.Tap("SyranexProgrammingCommandPanel.CloseErrorPanel"); Host.Tap("SyranexProgrammingCommandPanel.RefreshButton"); }
-        }
-        Assert.True(Host.Showing("ProgEndPanel"));
+        Assert.Equal(0, Commands.Attempts);
         Assert.Empty(Engine.Exceptions);
     }
 }
