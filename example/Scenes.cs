@@ -260,7 +260,7 @@ public static class Scenes
             "QuestionPanel/CommandPanel/ConsoleView/Viewport/Content/Lines", "QuestionPanel/InfoPanel/ProgressContainer/Progress/Fill",
             "CancelPanel/AvatarPanel/ProgressContainer/Progress/Fill", "RewardPanel/ProgEndPanel/AvatarPanel/ProgressContainer/Progress/Fill");
         for (int i = 0; i < 4; i++) Chain(panel, "QuestionPanel/InformationButton/" + i);
-        Hide(panel, "QuestionPanel", "CancelPanel", "ErrorPanel", "TutorialPanel", "RewardPanel/StartPanel", "RewardPanel/ProgEndPanel");
+        Hide(panel, "QuestionPanel/ErrorPanel", "QuestionPanel/TutorialPanel", "QuestionPanel", "CancelPanel", "RewardPanel/StartPanel", "RewardPanel/ProgEndPanel");
         commands.PictureCom = Command(prefabs, "PictureCom", "Background", "Frame", "Picture");
         commands.HybridCom = Command(prefabs, "HybridCom", "Background", "Frame", "Picture", "Label");
         commands.TextCom = Command(prefabs, "TextCom", "Background", "Frame", "Text");
@@ -268,7 +268,8 @@ public static class Scenes
         commands.PictureConsoleLine = Command(prefabs, "PictureConsoleLine", "Number", "Line/Picture");
         commands.HybridConsoleLine = Command(prefabs, "HybridConsoleLine", "Number", "Line/Picture", "Line/Label");
         commands.TextConsoleLine = Command(prefabs, "TextConsoleLine", "Number", "Line/Text");
-        commands.IndexPanel = Command(prefabs, "IndexPanel", "1/Text", "2/Text", "3/Text", "4/Text", "5/Text");
+        commands.IndexPanel = Command(prefabs, "IndexPanel", "1/Text", "2/Text", "3/Text", "4/Text", "5/Text", "Delete");
+        for (int i = 1; i <= 5; i++) commands.IndexPanel.transform.Find(i + "/Text").gameObject.AddComponent<Text>().text = i.ToString();
         commands.TotuHandPrefab = Template("TutorialHand", prefabs);
         return panel.gameObject;
     }
