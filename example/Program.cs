@@ -145,6 +145,28 @@ public static class Program
                 || t.GetComponents<Component>().All(c => c is Transform || c is UnityEngine.UI.Image i && i.enabled || c is UnityEngine.UI.Button))).Select(t => t.name).ToList();
             if (scripts.Count > 0 && panels.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " showing " + string.Join(", ", panels));
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
+            if (g.name == "pathgrid" && g.GetComponent<SyranexVisualHintGrid>() is SyranexVisualHintGrid maze) ShowMaze(maze);
+        }
+    }
+
+    /// <summary>Draws the maze as it is on screen: # the path, G a checkpoint, C the character (with its turn), . the rest.</summary>
+    static void ShowMaze(SyranexVisualHintGrid maze)
+    {
+        var panel = maze.transform.parent;
+        var character = panel.Find("movechar").GetComponent<RectTransform>();
+        var goals = panel.Find("cpgrid");
+        for (int row = 0; row < maze.rows; row++)
+        {
+            var line = "";
+            for (int column = 0; column < maze.columns; column++)
+            {
+                int i = column + row * maze.columns;
+                var cell = (maze.GetComponent<RectTransform>().anchoredPosition + maze.GetCellPosition(column, row)) - character.anchoredPosition;
+                line += cell.magnitude < maze.cellSize / 2 ? 'C'
+                    : goals.childCount > i && goals.GetChild(i).GetComponent<UnityEngine.UI.Image>() is var goal && goal.sprite != null && goal.color.a > 0 ? 'G'
+                    : maze.transform.GetChild(i).GetComponent<UnityEngine.UI.Image>().sprite?.name == "grid_path" ? '#' : '.';
+            }
+            Console.WriteLine("  maze " + line + (row == 0 ? "   character turned " + character.localEulerAngles.z + " degrees" : ""));
         }
     }
 }
