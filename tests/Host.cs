@@ -22,6 +22,19 @@ static class Host
         return Engine.DataPath;
     }
 
+    /// <summary>A new device with a guest and the player Bob of that grade and subject, on the home screen.</summary>
+    public static string NewPlayer(int grade = 0, bool programming = false)
+    {
+        var device = Boot();
+        Tap("SyranexRegistration.SkipSignup");
+        Type("NicknameField", "Bob");
+        for (int i = 0; i < grade; i++) Tap("SyranexPlayerCreator.IncreaseGrade");
+        if (programming) Tap("SyranexPlayerCreator.IncreaseSubject");
+        Tap("SyranexPlayerCreator.RegisterPlayer");
+        Engine.RunSeconds(2);
+        return device;
+    }
+
     public static void Tap(string target, string argument = null)
     {
         Program.Tap(target, argument);

@@ -11,16 +11,7 @@ using Xunit;
 public class MathlabTests
 {
     /// <summary>A guest device with one player (grade 1 unless told, maths or programming); returns the device.</summary>
-    static string Player(int grade = 1, bool programming = false)
-    {
-        var device = Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        for (int i = 0; i < grade; i++) Host.Tap("SyranexPlayerCreator.IncreaseGrade");
-        if (programming) Host.Tap("SyranexPlayerCreator.IncreaseSubject");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
-        return device;
-    }
+    static string Player(int grade = 1, bool programming = false) => Host.NewPlayer(grade, programming);
 
     static string PlayerId => MonoInterface<PlayerInterface>.GetInstance().GetPlayerId();
 

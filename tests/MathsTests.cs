@@ -13,11 +13,7 @@ public class MathsTests
     /// <summary>A fresh grade-5 player whose chosen subtopic is this one (as the Mathlab's subtopic toggle sets it) opens the shop.</summary>
     static void NewPlayer(string subtopicId)
     {
-        Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        for (int i = 0; i < 5; i++) Host.Tap("SyranexPlayerCreator.IncreaseGrade");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Host.NewPlayer(5);
         SyranexQuestionsBase.RandomTopics = false;
         GarteRix.Instance.StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(subtopicId, "", "", Syranex.Core.Subject.SubjectType.math, null, null));
         Questions.ResetNextQuestion();

@@ -13,10 +13,7 @@ public class PlayerTests
     /// <summary>A guest with one maths player, Bob, on the Mathlab menu.</summary>
     static void GuestOnMathlab()
     {
-        Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Host.NewPlayer();
         Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen");
     }
 

@@ -10,11 +10,7 @@ public class ProgrammingTests
     /// <summary>A new programming player who takes the small shop set; reaching a level first plays its tutorial.</summary>
     static string StartProgramming(int level = 1, params string[] tutorialsSeen)
     {
-        var device = Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Ada");
-        Host.Tap("SyranexPlayerCreator.IncreaseSubject");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        var device = Host.NewPlayer(programming: true);
         if (level > 1 || tutorialsSeen.Length > 0)
         {
             var id = PlayerPrefs.GetString("syranex_playerId");

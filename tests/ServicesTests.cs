@@ -7,15 +7,6 @@ using Xunit;
 
 public class ServicesTests
 {
-    static string Guest()
-    {
-        var device = Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
-        Engine.RunSeconds(2);
-        return device;
-    }
 
     /// <summary>The object on this path of names, shown or not.</summary>
     static GameObject At(string path) => Engine.Objects.Last(g => Path(g).EndsWith("/" + path));
@@ -26,7 +17,7 @@ public class ServicesTests
     [Fact]
     public void ErrorPopupShowsDetailsCopiesAndCloses()
     {
-        Guest();
+        Host.NewPlayer();
         Host.Tap("SyranexFreeMode.RestorePurchases");
         Assert.True(Shown("ErrorView/Panel/InfoScreen"));
         Assert.Equal("An unexpected error occured! Please try restarting the game.", Text("Layout/InfoMessageText"));
@@ -83,7 +74,7 @@ public class ServicesTests
         Application.systemLanguage = SystemLanguage.German;
         try
         {
-            Guest();
+            Host.NewPlayer();
             Assert.Contains(Engine.Logs, l => l.Contains("Syranex Language: Failed to load language file!"));
             Assert.Equal("", Text("Content/Restore/Text"));
             Assert.Equal("Math", Host.Text("playerSubject"));
@@ -95,7 +86,7 @@ public class ServicesTests
     [Fact]
     public void SoundsMusicAndTheGradesVoiceOverPlayAndStop()
     {
-        Guest();
+        Host.NewPlayer();
         Assert.True(SoundManager.instance.musicSource.isPlaying);
         Program.Tap("SyranexFreeMode.RestorePurchases", null);
         Assert.True(At("AudioManager/ButtonClick").GetComponent<AudioSource>().isPlaying);
@@ -138,7 +129,7 @@ public class ServicesTests
     [Fact]
     public void ReviewIsAskedOnResumeAfterFifteenPlaysAndSevenDays()
     {
-        var device = Guest();
+        var device = Host.NewPlayer();
         PlayerPrefs.SetInt("SyranexTimesPlayed", 14);
         PlayerPrefs.Save();
         Host.Boot(device);

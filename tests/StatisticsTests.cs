@@ -11,10 +11,7 @@ public class StatisticsTests
     /// <summary>A parent who signed up from the statistics (a guest is asked to) and whose child answered these questions.</summary>
     static void SignedUpParent(params bool[] answers)
     {
-        Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Host.NewPlayer();
         Host.Tap("GarteRix.OpenStatistics");
         Assert.True(Host.Showing("UpdateUserPanel"));
         Host.Type("EmailField", "bob@example.com");

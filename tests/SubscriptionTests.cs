@@ -6,16 +6,6 @@ using Xunit;
 
 public class SubscriptionTests
 {
-    /// <summary>A new device: a guest with the player Bob on the home screen.</summary>
-    static string Guest()
-    {
-        var device = Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
-        Engine.RunSeconds(2);
-        return device;
-    }
 
     static void Slide(string slider)
     {
@@ -26,7 +16,7 @@ public class SubscriptionTests
     [Fact]
     public void PastTheDailyLimitTheGrownUpScreenShowsAndAGrownUpReachesTheInterruptScreen()
     {
-        Guest();
+        Host.NewPlayer();
         Host.Tap("SyranexRewardSystemMath.StartQuestions");
         Assert.True(Host.Showing("QuestionPanel"));
         Assert.False(Host.Showing("grownUpScreen"));
@@ -63,7 +53,7 @@ public class SubscriptionTests
     [Fact]
     public void TheOfferShowsTheStoresPricesAndSavingsFromTheHomeScreenAndTheCrossPromotion()
     {
-        Guest();
+        Host.NewPlayer();
         Host.Tap("GarteRix.SubscriptionOpen");
         Assert.True(Host.Showing("Deals"));
         Assert.Equal("4.99 USD", Host.Text("monthly/Price/PriceText"));
@@ -84,7 +74,7 @@ public class SubscriptionTests
     [Fact]
     public void AGuestBuyingADealPassesTheGateAndMakesAnAccountThenTheStoreRefusesAndNothingUnlocks()
     {
-        Guest();
+        Host.NewPlayer();
         Host.Tap("GarteRix.SubscriptionOpen");
         Program.Click("Deals/monthly");
         Assert.True(Host.Showing("ParentCheckPanel"));
@@ -118,7 +108,7 @@ public class SubscriptionTests
     [Fact]
     public void ASoldPurchasesReceiptIsRefusedByTheServerNowAndWhenSentAgainAtTheNextStart()
     {
-        var device = Guest();
+        var device = Host.NewPlayer();
         Host.Tap("GarteRix.SubscriptionOpen");
         Program.Click("Deals/annual");
         Slide("Slider");
@@ -153,7 +143,7 @@ public class SubscriptionTests
     [Fact]
     public void TheParentalGatePassesOnTheRealSliderAndFailsOnTheDecoyOrBack()
     {
-        Guest();
+        Host.NewPlayer();
         Host.Tap("GarteRix.SettingsButtonPressed");
         Assert.True(Host.Showing("ParentCheckPanel"));
         Slide("SliderFake");
