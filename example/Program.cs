@@ -140,11 +140,12 @@ public static class Program
         foreach (var g in Engine.Objects.Where(g => g.activeInHierarchy))
         {
             var scripts = g.GetComponents<MonoBehaviour>().Where(m => m.enabled && m.GetType().Assembly != typeof(Engine).Assembly).Select(m => m.GetType().Name).ToList();
-            var text = g.GetComponents<Component>().Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+            var text = g.GetComponents<Component>().Where(c => !(c is Behaviour b) || b.enabled).Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t));
             var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0
                 || t.GetComponents<Component>().All(c => c is Transform || c is UnityEngine.UI.Image i && i.enabled || c is UnityEngine.UI.Button))).Select(t => t.name).ToList();
             if (scripts.Count > 0 && panels.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " showing " + string.Join(", ", panels));
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
+            if (g.GetComponent<WMG_Series>() is WMG_Series series) Console.WriteLine("  " + Path(g).TrimStart('/') + ": points " + string.Join(" ", series.pointValues.Select(p => p.y)));
             if (g.name == "pathgrid" && g.GetComponent<SyranexVisualHintGrid>() is SyranexVisualHintGrid maze) ShowMaze(maze);
         }
     }

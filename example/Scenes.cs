@@ -161,6 +161,29 @@ public static class Scenes
         display._subjectStats = Many<SyranexSubjectStats>(display.transform, "SubjectStats", 2);
         display._subjectDistribution = Many<SyranexSubjectStats>(display.transform, "SubjectDistribution", 2);
         display._weeklyStats = Many<SyranexWeekStatsDisplay>(display.transform, "WeekStats", 4);
+        // The skill and period toggles (a group each; Strong and Weekly on), the skill rows' list and templates, the graphs and the edit-player button.
+        foreach (var (group, names) in new[] { ("SkillGroup", new[] { "Strong", "Good", "Weak" }), ("PeriodGroup", new[] { "Weekly", "Monthly", "Quarterly" }) })
+        {
+            var toggles = Child(display, group).AddComponent<ToggleGroup>();
+            foreach (var name in names)
+            {
+                var toggle = Child(display, name + "Toggle").AddComponent<Toggle>();
+                toggle.isOn = name == names[0];
+                toggle.group = toggles;
+                Engine.Wire(toggle.onValueChanged, stats, "Set" + name);
+            }
+        }
+        Chain(display.transform, "Ratings/Viewport/Content");
+        stats.RatingsPrefab = Template("RatingsRow", prefabs);
+        foreach (var part in new[] { "Subtopic", "TimeAverage", "GradePercentage" }) Child(stats.RatingsPrefab.transform, "Panel/" + part).AddComponent<Text>();
+        stats.RatingsEndPrefab = Template("RatingsEnd", prefabs);
+        foreach (var (series, columns) in new[] { ("ProgressGraph/Series", 12), ("QuestionStyleGraph/Series1", 3), ("QuestionStyleGraph/Series2", 3) })
+        {
+            var points = Child(display.transform, series).AddComponent<WMG_Series>().pointValues;
+            for (int i = 0; i < columns; i++) points.Add(new Vector2(i + 1, 0));
+        }
+        for (int i = 0; i < 12; i++) Child(display.transform, "ProgressGraph/ColumnNumbers/" + i).AddComponent<Text>().text = (i + 1).ToString();
+        Engine.Wire(Child(display, "EditPlayerButton").AddComponent<Button>().onClick, mathlab, "OpenUpdatePlayerPageFromStatistics");
         display.gameObject.SetActive(false);
 
         var shop = Add<SyranexShop>(Child(menu, "Shop"));

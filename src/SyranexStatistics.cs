@@ -119,6 +119,12 @@ public class SyranexStatistics : MonoBehaviour
         _weeklyToggle = panel.Find("WeeklyToggle").GetComponent<Toggle>();
         _monthlyToggle = panel.Find("MonthlyToggle").GetComponent<Toggle>();
         _quarterlyToggle = panel.Find("QuarterlyToggle").GetComponent<Toggle>();
+        _scrollContent = panel.Find("Ratings/Viewport/Content").GetComponent<RectTransform>();
+        _progressGraphSeries = panel.Find("ProgressGraph/Series").GetComponent<WMG_Series>();
+        _progressXAxisType = panel.Find("ProgressGraph/XAxisType").GetComponent<Text>();
+        _progressColumnNumbers = panel.Find("ProgressGraph/ColumnNumbers").GetComponentsInChildren<Text>(true);
+        _questionStyleGraphSeries1 = panel.Find("QuestionStyleGraph/Series1").GetComponent<WMG_Series>();
+        _questionStyleGraphSeries2 = panel.Find("QuestionStyleGraph/Series2").GetComponent<WMG_Series>();
     }
 
     #endregion
@@ -274,6 +280,7 @@ public class SyranexStatistics : MonoBehaviour
 
     private void SetupRatings()
     {
+        UpdateRatings(_summary.Subtopics);
     }
 
     private void SetupSummary()
@@ -285,10 +292,14 @@ public class SyranexStatistics : MonoBehaviour
 
     private void SetupProgressGraph()
     {
+        _progressXAxisType.text = SyranexLocalisation.Instance.StatsTexts[TimeP.ToString()];
+        StartCoroutine(UpdateProgressGraph(TimeP == TimePeriod.Weekly ? _summary.Weeks :
+            TimeP == TimePeriod.Monthly ? _summary.Months : _summary.Quarters));
     }
 
     private void SetupQuestionStyleGraph()
     {
+        StartCoroutine(UpdateQuestionStyleGraph(_summary.QuestionStyles));
     }
 
     #endregion
@@ -616,10 +627,38 @@ public class SyranexStatistics : MonoBehaviour
 
     public void SetWeekly()
     {
+        if (_weeklyToggle.isOn)
+        {
+            if (!_dontSetTime)
+            {
+                SyranexAudioManager.Instance.Play("buttonclick");
+
+                TimeP = TimePeriod.Weekly;
+
+                SetupSummary();
+                SetupProgressGraph();
+            }
+
+            _dontSetTime = false;
+        }
     }
 
     public void SetMonthly()
     {
+        if (_monthlyToggle.isOn)
+        {
+            if (!_dontSetTime)
+            {
+                SyranexAudioManager.Instance.Play("buttonclick");
+
+                TimeP = TimePeriod.Monthly;
+
+                SetupSummary();
+                SetupProgressGraph();
+            }
+
+            _dontSetTime = false;
+        }
     }
 
     /// <summary>
@@ -663,6 +702,7 @@ public class SyranexStatistics : MonoBehaviour
 
     public void ToggleAllowEditPlayer(bool enabled)
     {
+        _statisticsPanel.transform.Find("EditPlayerButton").gameObject.SetActive(enabled);
     }
 
     #endregion

@@ -8,7 +8,8 @@ using Xunit;
 
 public class StatisticsTests
 {
-    /// <summary>A parent who signed up from the statistics (a guest is asked to) and whose child answered these questions.</summary>
+
+    /// <summary>A parent who signed up from the statistics (a guest is asked to) and whose child answered these questions of add-1.</summary>
     static void SignedUpParent(params bool[] answers)
     {
         Host.NewPlayer();
@@ -18,6 +19,7 @@ public class StatisticsTests
         Host.Type("PasswordField", "secret1");
         Host.Tap("SyranexUpdateUser.SignupUser");
         var questions = MonoInterface<QuestionInterface>.GetInstance();
+        GarteRix.Instance.StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic("add-1", "", "", Syranex.Core.Subject.SubjectType.math, null, null));
         foreach (bool correct in answers)
         {
             var question = questions.AskQuestion(0, false, false, "en", false);
@@ -35,6 +37,8 @@ public class StatisticsTests
         Program.Click(target);
         Engine.RunSeconds(1);
     }
+
+    static float[] Points(string series) => Program.Find(series).GetComponent<WMG_Series>().pointValues.ConvertAll(p => p.y).ToArray();
 
     static string Ago(int days) => DateTime.UtcNow.AddDays(-days).ToString("o");
 
@@ -61,6 +65,16 @@ public class StatisticsTests
         Assert.Equal(300, Program.Find("SubjectStats0/_bar").GetComponent<RectTransform>().sizeDelta.y, 1);
         Assert.Equal("67%", Host.Text("WeekStats3/_percent"));
         Assert.Equal("0%", Host.Text("WeekStats2/_percent"));
+        // This week's column, and the standalone questions against all players of grade 0 (Bob alone), each answered in 4 s.
+        Assert.Equal(66.7, Points("ProgressGraph/Series")[0], 1);
+        Assert.Equal(0, Points("ProgressGraph/Series")[1]);
+        Assert.Equal(new[] { 0, 66.7f, 0 }, Points("QuestionStyleGraph/Series1"));
+        Assert.Equal(new[] { 0, 66.7f, 0 }, Points("QuestionStyleGraph/Series2"));
+        Assert.False(Host.Showing("RatingsRow(Clone)"));
+        Click("GoodToggle");
+        Assert.Equal("Add within 10", Host.Text("RatingsRow(Clone)/Panel/Subtopic"));
+        Assert.Equal("66.7% / 66.7%", Host.Text("RatingsRow(Clone)/Panel/GradePercentage"));
+        Assert.Equal("4s / 4s", Host.Text("RatingsRow(Clone)/Panel/TimeAverage"));
         Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions));
     }
 
@@ -87,6 +101,12 @@ public class StatisticsTests
         Assert.Equal("67%", Host.Text("_summaryPercent"));
         Assert.Equal("50%", Host.Text("WeekStats3/_percent"));
         Assert.Equal("100%", Host.Text("WeekStats2/_percent"));
+        // Last week's and this week's columns; this month's alone.
+        Assert.Equal(new[] { 100f, 50, 0 }, Points("ProgressGraph/Series")[..3]);
+        Click("MonthlyToggle");
+        Assert.Equal("Monthly", Host.Text("XAxisType"));
+        Assert.Equal(66.7, Points("ProgressGraph/Series")[0], 1);
+        Assert.Equal(0, Points("ProgressGraph/Series")[1]);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -124,11 +124,15 @@ namespace Syranex.Core.Entities.Statistic
         public double GradeAnswersPercent, AverageTime, GradeAverageTime;
     }
 
-    /// <summary>Subjects holds the counts under "mathamount"/"progamount" and the percents correct under "mathcorrect"/"progcorrect" (read with (int) and (float) casts); Weekly[0] is this week.</summary>
+    /// <summary>
+    /// Subjects holds the counts under "mathamount"/"progamount" and the percents correct under "mathcorrect"/"progcorrect" (read with (int) and (float) casts); Weekly[0] is this week.
+    /// Subtopics: the answered subtopics; QuestionStyles: "Integrated", "Standalone", "Language"; Weeks/Months/Quarters: the progress columns, oldest first, up to 12.
+    /// </summary>
     public class Summary : ASummary
     {
         public int Grade;
         public Dictionary<string, float> Subjects = new Dictionary<string, float>();
-        public ASummary[] Weekly = new ASummary[0];
+        public ASummary[] Weekly = new ASummary[0], Weeks = new ASummary[0], Months = new ASummary[0], Quarters = new ASummary[0];
+        public SubtopicSummary[] Subtopics = new SubtopicSummary[0], QuestionStyles = new SubtopicSummary[0];
     }
 }

@@ -3,10 +3,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Syranex.Core;
 using Syranex.Core.Entities.Statistic;
 using Syranex.Core.Subject;
 using Syranex.Sdk.Model.Player;
 using SyranexServer;
+using Answer = (string subtopicId, bool correct, System.DateTime time, double seconds);
 
 namespace Syranex.Sdk.Interface
 {
@@ -141,12 +143,15 @@ namespace Syranex.Sdk.Interface
             lock (SdkState.Sync) if (SdkState.Progress?.id == saved.id) SdkState.Progress = saved;
         }
 
-        /// <summary>The player's summary from its answers: totals, per subject, and the last four weeks (Weekly[0] this week).</summary>
+        /// <summary>
+        /// The player's summary from its answers: totals, per subject, the last four weeks (Weekly[0] this week), per subtopic and
+        /// per question style against all players of the grade, and the weekly, monthly and quarterly progress columns.
+        /// </summary>
         public Summary GetSummary(string playerId, int grade) =>
-            playerId == null ? null : Summarise(Answers(playerId).Select(a => (a.subtopicId, a.correct, a.time)), grade);
+            playerId == null ? null : Summarise(Answers(playerId).Select(a => (a.subtopicId, a.correct, a.time, (double)a.seconds)), grade);
 
         /// <summary>
-        /// A summary from a table of answers (a Google Classroom student's): {"grade": n, "answers": [{"subtopicId", "correct", "time" (ISO date)}]}.
+        /// A summary from a table of answers (a Google Classroom student's): {"grade": n, "answers": [{"subtopicId", "correct", "time" (ISO date), "seconds"}]}.
         /// With useDefaultGrade and grade 0 the table's grade is used.
         /// </summary>
         public Summary GetSummaryFromHashtable(Hashtable data, int grade, bool useDefaultGrade)
@@ -154,14 +159,34 @@ namespace Syranex.Sdk.Interface
             if (data == null) return null;
             if (useDefaultGrade && grade == 0 && data["grade"] != null) grade = Convert.ToInt32(data["grade"]);
             var answers = (data["answers"] as ArrayList ?? new ArrayList()).OfType<Hashtable>().Select(a =>
-                ((string)a["subtopicId"], Convert.ToBoolean(a["correct"]), a["time"] == null ? DateTime.UtcNow : DateTime.Parse((string)a["time"]).ToUniversalTime()));
+                ((string)a["subtopicId"], Convert.ToBoolean(a["correct"]), a["time"] == null ? DateTime.UtcNow : DateTime.Parse((string)a["time"]).ToUniversalTime(),
+                 a["seconds"] == null ? 0 : Convert.ToDouble(a["seconds"])));
             return Summarise(answers, grade);
         }
 
-        static Summary Summarise(IEnumerable<(string subtopicId, bool correct, DateTime time)> source, int grade)
+        /// <summary>The graph's question styles: a visual hint within the question (questionvh, vhgrid_*) is Integrated, a question told in words (switched, WordProblem) Language.</summary>
+        static string StyleGroup(string subtopicId) => QuestionStyle.Parse(SdkState.Find(subtopicId)?.Sub.style) switch
+        {
+            QuestionStyle.QuestionStyleType.questionvh or QuestionStyle.QuestionStyleType.vhgrid_multichoice or QuestionStyle.QuestionStyleType.vhgrid_colorgrid => "Integrated",
+            QuestionStyle.QuestionStyleType.switched or QuestionStyle.QuestionStyleType.WordProblem => "Language",
+            _ => "Standalone",
+        };
+
+        static Summary Summarise(IEnumerable<Answer> source, int grade)
         {
             var answers = source.ToList();
-            double Percent(IEnumerable<(string, bool correct, DateTime)> list) { var l = list.ToList(); return l.Count == 0 ? 0 : 100.0 * l.Count(a => a.correct) / l.Count; }
+            var gradeAnswers = SdkState.Server.GradeAnswers(grade).Select(a => (a.subtopicId, a.correct, a.time, (double)a.seconds)).ToList();
+            double Percent(IEnumerable<Answer> list) { var l = list.ToList(); return l.Count == 0 ? 0 : 100.0 * l.Count(a => a.correct) / l.Count; }
+            // The player's figures against the grade's, rounded to a tenth as the panel shows them.
+            SubtopicSummary Compare(string name, Func<string, bool> wanted)
+            {
+                List<Answer> mine = answers.Where(a => wanted(a.subtopicId)).ToList(), all = gradeAnswers.Where(a => wanted(a.subtopicId)).ToList();
+                return new SubtopicSummary
+                {
+                    LocalisedName = name, QuestionsAnswered = mine.Count, CorrectAnswersPercent = Math.Round(Percent(mine), 1), GradeAnswersPercent = Math.Round(Percent(all), 1),
+                    AverageTime = Math.Round(mine.Select(a => a.seconds).DefaultIfEmpty(0).Average(), 1), GradeAverageTime = Math.Round(all.Select(a => a.seconds).DefaultIfEmpty(0).Average(), 1),
+                };
+            }
             var summary = new Summary { Grade = grade, QuestionsAnswered = answers.Count, CorrectAnswersPercent = Percent(answers) };
             foreach (var (key, subject) in new[] { ("math", SubjectType.MATHEMATICS), ("prog", SubjectType.PROGRAMMING) })
             {
@@ -170,12 +195,24 @@ namespace Syranex.Sdk.Interface
                 summary.Subjects[key + "amount"] = mine.Count;
                 summary.Subjects[key + "correct"] = (float)Percent(mine);
             }
+            summary.Subtopics = answers.Select(a => a.subtopicId).Distinct().Select(id => Compare(SdkState.Find(id)?.Sub.name ?? id, s => s == id)).ToArray();
+            summary.QuestionStyles = new[] { "Integrated", "Standalone", "Language" }.Select(n => Compare(n, s => StyleGroup(s) == n)).ToArray();
+            // Period k back ends k periods before now; the progress graph has a column from the period of the oldest answer on, 12 at most.
             var now = DateTime.UtcNow;
-            summary.Weekly = Enumerable.Range(0, 4).Select(w =>
+            DateTime End(int months, int days, int k) => now.AddMonths(-months * k).AddDays(-days * k);
+            ASummary[] Periods(int months, int days, int count) => Enumerable.Range(0, count).Select(k =>
             {
-                var week = answers.Where(a => a.time <= now.AddDays(-7 * w) && a.time > now.AddDays(-7 * (w + 1))).ToList();
-                return new ASummary { QuestionsAnswered = week.Count, CorrectAnswersPercent = Percent(week) };
+                var part = answers.Where(a => a.time <= End(months, days, k) && a.time > End(months, days, k + 1)).ToList();
+                return new ASummary { QuestionsAnswered = part.Count, CorrectAnswersPercent = Percent(part) };
             }).ToArray();
+            ASummary[] Columns(int months, int days)
+            {
+                int n = 1;
+                while (n < 12 && answers.Any(a => a.time <= End(months, days, n))) n++;
+                return Periods(months, days, n).Reverse().ToArray();
+            }
+            summary.Weekly = Periods(0, 7, 4);
+            (summary.Weeks, summary.Months, summary.Quarters) = (Columns(0, 7), Columns(1, 0), Columns(3, 0));
             return summary;
         }
     }

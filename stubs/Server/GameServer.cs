@@ -200,6 +200,9 @@ namespace SyranexServer
 
         public List<AnswerRecord> Answers(string playerId) => Locked(() => _store.answers.Where(a => a.playerId == playerId).ToList(), false);
 
+        /// <summary>The answers of all players now in that grade.</summary>
+        public List<AnswerRecord> GradeAnswers(int grade) => Locked(() => _store.answers.Where(a => _store.players.Any(p => p.id == a.playerId && p.grade == grade)).ToList(), false);
+
         RuleData Rule(string game, string platform) =>
             _curriculum.rules.FirstOrDefault(r => r.game == game && r.platform == platform) ?? _curriculum.rules.FirstOrDefault(r => r.game == game) ?? _curriculum.rules.First(r => r.game == "default");
 
