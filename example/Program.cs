@@ -132,7 +132,7 @@ public static class Program
     public static GameObject Find(string name) =>
         Engine.Objects.Where(g => g.activeInHierarchy).FirstOrDefault(g => g.name == name || Path(g).EndsWith("/" + name)) ?? throw new Exception("no active " + name);
 
-    static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
+    public static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
 
     /// <summary>Prints the panels that the game's scripts show, and every visible text, by path.</summary>
     public static void Show()

@@ -9,8 +9,7 @@ public class ServicesTests
 {
 
     /// <summary>The object on this path of names, shown or not.</summary>
-    static GameObject At(string path) => Engine.Objects.Last(g => Path(g).EndsWith("/" + path));
-    static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
+    static GameObject At(string path) => Engine.Objects.Last(g => Program.Path(g).EndsWith("/" + path));
     static string Text(string path) => At(path).GetComponent<TMPro.TextMeshProUGUI>().text;
     static bool Shown(string path) => At(path).activeInHierarchy;
 
