@@ -107,6 +107,10 @@ public class ServicesTests
         lock (FB.Events) FB.Events.Clear();
         lock (Firebase.Analytics.FirebaseAnalytics.Events) Firebase.Analytics.FirebaseAnalytics.Events.Clear();
         Host.Boot();
+        // Firebase's dependency check answers on the thread pool, as on a device; events wait for it.
+        var firebase = Program.Find("FirebaseAnalytics").GetComponent<FirebaseAnalytics>();
+        var ready = typeof(FirebaseAnalytics).GetField("isInitialised", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => (bool)ready.GetValue(firebase), 5000));
         Host.Tap("SyranexRegistration.SkipSignup");
 
         Assert.Contains(FB.Events, e => e.Name == "fb_mobile_activate_app");
