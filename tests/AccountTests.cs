@@ -1,4 +1,3 @@
-using System.IO;
 using Syranex.Sdk;
 using Syranex.Sdk.Interface;
 using SyranexServer;
@@ -10,7 +9,7 @@ public class AccountTests
 {
     static bool Marked(string field) => Program.Find(field).transform.Find("ErrorImage").GetComponent<Image>().enabled;
 
-    static void FillCreateAccount(string email, string password, bool terms)
+    public static void FillCreateAccount(string email, string password, bool terms)
     {
         Host.Tap("SyranexRegistration.NewUserGoToCreateAccountScreen", "false");
         Host.Type("_createAccountScreen/EmailField", email);
@@ -21,7 +20,7 @@ public class AccountTests
         Host.Tap("SyranexTerms.AcceptTerms");
     }
 
-    static void SignIn(string email, string password)
+    public static void SignIn(string email, string password)
     {
         Host.Tap("SyranexRegistration.InitialSignIn");
         Host.Type("_signinScreen/EmailField", email);
@@ -32,7 +31,7 @@ public class AccountTests
     /// <summary>A new device whose server already holds an account with these players.</summary>
     public static string DeviceWithAccount(string email, string password, params string[] players)
     {
-        var device = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+        var device = Host.NewDevice();
         var server = new GameServer(device);
         var account = server.Register(email, password, true);
         foreach (var p in players) server.SavePlayer(account.id, new PlayerRecord { nickname = p, subject = "math" });
@@ -125,10 +124,7 @@ public class AccountTests
     [Fact]
     public void AGuestSignsUpBeforeTheStatisticsThenTheyOpen()
     {
-        Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Host.NewPlayer();
         Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen");
         Host.Tap("GarteRix.OpenStatistics");
         Assert.True(Host.Showing("UpdateUserPanel"));

@@ -108,10 +108,7 @@ public class AlarmClockTests
     [Fact]
     public void TheGameOpensTheLearningModuleAndStopsItsMusic()
     {
-        Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Host.NewPlayer();
         Host.Tap("SyranexHomeGameScreen.ClosePanel");
         Assert.True(SoundManager.instance.musicSource.isPlaying);
         Host.Tap("ShowMathlabScript.DisplayMathlabScreen");

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Syranex.Sdk;
+using Syranex.Sdk.Interface;
 using SyranexServer;
 using UnityEngine;
 using UnityHost;
@@ -11,10 +12,13 @@ using Xunit;
 /// <summary>Starts the game as its users do, on a device of its own (a fresh data folder) or on the same one again.</summary>
 static class Host
 {
+    /// <summary>The data folder of a device never used before.</summary>
+    public static string NewDevice() => Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+
     public static string Boot(string device = null, bool toSceneOne = true)
     {
         Engine.Reset();
-        Engine.DataPath = device ?? Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+        Engine.DataPath = device ?? NewDevice();
         SdkState.Server = new GameServer(Engine.DataPath);
         Scenes.Register();
         Engine.LoadScene(0);
@@ -40,6 +44,16 @@ static class Host
         Program.Tap(target, argument);
         Engine.RunSeconds(1);
     }
+
+    public static void Click(string target)
+    {
+        Program.Click(target);
+        Engine.RunSeconds(1);
+    }
+
+    /// <summary>Makes this the current player's chosen subtopic, as the Mathlab's subtopic toggle does.</summary>
+    public static void ChooseSubtopic(string subtopicId) =>
+        GarteRix.Instance.StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(subtopicId, "", "", Syranex.Core.Subject.SubjectType.math, null, null));
 
     public static void Type(string field, string text) => Program.Type(field, text);
 

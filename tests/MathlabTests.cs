@@ -11,8 +11,6 @@ using Xunit;
 public class MathlabTests
 {
     /// <summary>A guest device with one player (grade 1 unless told, maths or programming); returns the device.</summary>
-    static string Player(int grade = 1, bool programming = false) => Host.NewPlayer(grade, programming);
-
     static string PlayerId => MonoInterface<PlayerInterface>.GetInstance().GetPlayerId();
 
     static void OpenMathlab()
@@ -21,14 +19,8 @@ public class MathlabTests
         Engine.RunSeconds(2);
     }
 
-    static void Click(string label)
-    {
-        Program.Click(label);
-        Engine.RunSeconds(1);
-    }
-
     /// <summary>A grown-up drags the real slider of the parental gate (or the decoy) to its end.</summary>
-    static void Gate(string slider = "Slider")
+    public static void Gate(string slider = "Slider")
     {
         Program.Slide("ParentCheckPanel/" + slider, 1);
         Engine.RunSeconds(2);
@@ -46,7 +38,7 @@ public class MathlabTests
     [Fact]
     public void MenuListsTopicsLevelsAndSubtopicsWithStarsFromAnswersAndPlaysTheChosenSubtopic()
     {
-        var device = Player();
+        var device = Host.NewPlayer(1);
         for (int i = 0; i < 5; i++)
         {
             SdkState.Server.RecordAnswer(PlayerId, "num-3", true, 3, 1);
@@ -59,16 +51,16 @@ public class MathlabTests
         Assert.Equal(1, Stars("Addition"));
         Assert.Equal(0, Stars("Subtraction"));
 
-        Click("Addition");
+        Host.Click("Addition");
         Assert.Equal(new[] { "Level 1 - 2", "Level 3", "Level 4", "Level 5 - 5" }, Labels());
         Assert.False(Button("Level 1 - 2").GetComponent<Button>().interactable);
         Assert.False(Button("Level 5 - 5").GetComponent<Button>().interactable);
         Assert.Equal(2, Stars("Level 3")); // shown as the topic opens, before any level is clicked
         Assert.Equal(50, Program.Find("LevelsTop/Progress").GetComponent<RectTransform>().sizeDelta.x);
 
-        Click("Level 4");
+        Host.Click("Level 4");
         Assert.Equal(new[] { "Level 1 - 2", "Level 3", "Level 4", "Sum grid", "Level 5 - 5" }, Labels());
-        Click("Sum grid");
+        Host.Click("Sum grid");
         Host.Tap("GarteRix.StartPlay");
         Assert.True(Host.Showing("homeGameScreen"));
         Assert.False(Host.Showing("MathPanel"));
@@ -85,28 +77,28 @@ public class MathlabTests
     [Fact]
     public void MysteryQuestionsPlayRandomTopicsUntilASubtopicIsChosen()
     {
-        Player();
+        Host.NewPlayer(1);
         OpenMathlab();
-        Click("Start Here");
+        Host.Click("Start Here");
         Assert.True(SyranexQuestionsBase.RandomTopics);
         Assert.True(Host.Showing("homeGameScreen"));
 
         OpenMathlab();
-        Click("Numbers");
-        Click("Level 2");
-        Click("Greater up to 50");
+        Host.Click("Numbers");
+        Host.Click("Level 2");
+        Host.Click("Greater up to 50");
         Assert.False(SyranexQuestionsBase.RandomTopics);
     }
 
     [Fact]
     public void BackAndHomeReturnFromTheLevelsToTheTopicsAndFromTheTopicsToTheHomeScreen()
     {
-        Player();
+        Host.NewPlayer(1);
         OpenMathlab();
-        Click("Addition");
+        Host.Click("Addition");
         Host.Tap("GarteRix.TopicBack");
         Assert.True(Host.Showing("TopicsTop"));
-        Click("Addition");
+        Host.Click("Addition");
         Host.Tap("GarteRix.Home");
         Assert.Equal((true, false), (Host.Showing("TopicsTop"), Host.Showing("LevelsTop")));
         Host.Tap("GarteRix.Home");
@@ -117,12 +109,12 @@ public class MathlabTests
     [Fact]
     public void ProgrammingShowsPassedLevelsAsOneRangeTheCurrentOneAndTheLockedRestWithItsProgress()
     {
-        var device = Player(0, programming: true);
+        var device = Host.NewPlayer(0, programming: true);
         SdkState.Server.SetProgress(PlayerId, 5, 0, null);
         Host.Boot(device);
         OpenMathlab();
         Assert.Equal("4 / 20", Button("Move The Character").Find("ProgressText").GetComponent<Text>().text);
-        Click("Move The Character");
+        Host.Click("Move The Character");
         Assert.Equal(new[] { "Level 1 - 4", "Level 5", "Level 6 - 20" }, Labels());
         Assert.Equal(20, Program.Find("LevelsTop/Progress").GetComponent<RectTransform>().sizeDelta.x, 3);
     }
@@ -130,7 +122,7 @@ public class MathlabTests
     [Fact]
     public void SettingsAndHelpOpenBehindTheParentalGateCloseAgainAndOpenTheirAddresses()
     {
-        Player();
+        Host.NewPlayer(1);
         OpenMathlab();
         Host.Tap("GarteRix.SettingsButtonPressed");
         Host.Tap("SyranexParentalControl.BackClicked");
@@ -167,7 +159,7 @@ public class MathlabTests
     [Fact]
     public void HomeScreenShowsThePlayerSubscribeAndTheServersGamesWhichOpenBehindTheGate()
     {
-        Player(2);
+        Host.NewPlayer(2);
         Assert.Equal(("Bob", "GRADE 2", "Math"), (Host.Text("playerName"), Host.Text("playerGrade"), Host.Text("playerSubject")));
         Assert.NotNull(Program.Find("homeGameScreen").transform.parent.GetComponent<SyranexHomeGameScreen>().avatarImage.sprite);
         Assert.Equal((false, true), (Host.Showing("playButton"), Host.Showing("subscribePanel")));
@@ -185,15 +177,15 @@ public class MathlabTests
     [Fact]
     public void MoreGamesListComesFromTheServerAndOpensItsLinksOnlyPastTheRealSlider()
     {
-        Player();
+        Host.NewPlayer(1);
         Host.Tap("SyranexCrossPromotion.OpenCrossPromoPanel", "false");
         Assert.True(Host.Showing("SubscribeButton"));
         var names = Engine.Objects.Where(g => g.activeInHierarchy && g.name == "CrossPromotionGame(Clone)").Select(g => g.GetComponentInChildren<Text>().text);
         Assert.Equal(new[] { "Mathlab", "Word Castle" }, names);
-        Click("Word Castle");
+        Host.Click("Word Castle");
         Gate("SliderFake");
         Assert.Empty(Engine.OpenedUrls);
-        Click("Word Castle");
+        Host.Click("Word Castle");
         Gate();
         Assert.Equal(new[] { "https://games.example/get?from=alarmy" }, Engine.OpenedUrls);
         Host.Tap("SyranexCrossPromotion.CloseCrossPromoPanel");
@@ -203,7 +195,7 @@ public class MathlabTests
     [Fact]
     public void AdvertShowsEveryThirdSessionWithTheServersTextAndLinkUpToTheDailyLimitWhichResetsNextDay()
     {
-        var device = Player();
+        var device = Host.NewPlayer(1);
         int shown = 0;
         for (int session = 2; session <= 12; session++)
         {
@@ -212,10 +204,10 @@ public class MathlabTests
             if (!Host.Showing("CrossPromotionAdvert(Clone)")) continue;
             shown++;
             Assert.Equal("Try Mathlab, our new maths game!", Host.Text("DownloadText"));
-            Click("DownloadButton");
+            Host.Click("DownloadButton");
             Gate();
             Assert.Equal(new[] { "https://games.example/mathlab" }, Engine.OpenedUrls);
-            Click("CloseButton");
+            Host.Click("CloseButton");
             Assert.False(Host.Showing("CrossPromotionAdvert(Clone)"));
         }
         Assert.Equal(3, shown); // sessions 3, 6 and 9; the limit of three a day stops the one of session 12

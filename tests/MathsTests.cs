@@ -15,7 +15,7 @@ public class MathsTests
     {
         Host.NewPlayer(5);
         SyranexQuestionsBase.RandomTopics = false;
-        GarteRix.Instance.StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(subtopicId, "", "", Syranex.Core.Subject.SubjectType.math, null, null));
+        Host.ChooseSubtopic(subtopicId);
         Questions.ResetNextQuestion();
         Host.Tap("SyranexShop.OpenShop");
     }

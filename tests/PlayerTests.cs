@@ -70,10 +70,7 @@ public class PlayerTests
     public void EditingFromTheStatisticsGoesBackToThem()
     {
         Host.Boot(AccountTests.DeviceWithAccount("ann@mail.test", "secret1", "Ann"));
-        Host.Tap("SyranexRegistration.InitialSignIn");
-        Host.Type("_signinScreen/EmailField", "ann@mail.test");
-        Host.Type("_signinScreen/PasswordField", "secret1");
-        Host.Tap("SyranexRegistration.AlreadyHaveAccount");
+        AccountTests.SignIn("ann@mail.test", "secret1");
         Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen");
         Host.Tap("GarteRix.OpenStatistics");
         Host.Tap("GarteRix.OpenUpdatePlayerPageFromStatistics");
@@ -89,10 +86,7 @@ public class PlayerTests
     public void PickingAPlayerLogsItInAndShowsIt()
     {
         Host.Boot(AccountTests.DeviceWithAccount("ann@mail.test", "secret1", "Ann", "Cid"));
-        Host.Tap("SyranexRegistration.InitialSignIn");
-        Host.Type("_signinScreen/EmailField", "ann@mail.test");
-        Host.Type("_signinScreen/PasswordField", "secret1");
-        Host.Tap("SyranexRegistration.AlreadyHaveAccount");
+        AccountTests.SignIn("ann@mail.test", "secret1");
         Assert.Equal("Ann", Host.Text("PickPlayerPanel/Avatar/Text"));
         Host.Tap("SyranexPickPlayer.IncreasePlayer");
         Host.Tap("SyranexPickPlayer.SelectPlayer");

@@ -68,16 +68,22 @@ public class ProgrammingTests
         }
         else if (type == "4directionsIndex")
         {
-            for (int i = 0; i < moves.Count;)
-            {
-                int n = 1;
-                while (i + n < moves.Count && moves[i + n] == moves[i]) n++;
-                Click(moves[i]);
-                Click("IndexPanel(Clone)/" + n);
-                i += n;
-            }
+            EnterRuns(moves);
         }
         else foreach (var m in moves) Click(m);
+    }
+
+    /// <summary>Each run of one move as the move and its repeat count; the last run may be given one step too many.</summary>
+    static void EnterRuns(List<string> moves, bool overshootLast = false)
+    {
+        for (int i = 0; i < moves.Count;)
+        {
+            int n = 1;
+            while (i + n < moves.Count && moves[i + n] == moves[i]) n++;
+            Click(moves[i]);
+            Click("IndexPanel(Clone)/" + (overshootLast && i + n == moves.Count && n < 5 ? n + 1 : n));
+            i += n;
+        }
     }
 
     /// <summary>A first command that leaves the path.</summary>
@@ -189,14 +195,7 @@ public class ProgrammingTests
 
         StartProgramming(17, "PART_05");
         moves = Moves();
-        for (int i = 0; i < moves.Count;)
-        {
-            int k = 1;
-            while (i + k < moves.Count && moves[i + k] == moves[i]) k++;
-            Click(moves[i]);
-            Click("IndexPanel(Clone)/" + (i + k == moves.Count && k < 5 ? k + 1 : k));
-            i += k;
-        }
+        EnterRuns(moves, overshootLast: true);
         Play();
         Assert.True(Host.Showing("ProgEndPanel"));
         Assert.False(ErrorShown);

@@ -38,16 +38,11 @@ public class ServicesTests
     public void ErrorsWaitTheirTurnWithACountAndRepeatsAreDropped()
     {
         Host.Boot();
-        Host.Tap("SyranexRegistration.NewUserGoToCreateAccountScreen", "false");
-        Host.Type("_createAccountScreen/EmailField", "a@b.cd");
-        Host.Type("_createAccountScreen/PasswordField", "abc");
+        AccountTests.FillCreateAccount("a@b.cd", "abc", false);
         Host.Tap("SyranexRegistration.RegisterUser");
         Host.Tap("SyranexRegistration.RegisterUser");
         Host.Tap("SyranexRegistration.BackFromCreateAccountScreen");
-        Host.Tap("SyranexRegistration.InitialSignIn");
-        Host.Type("_signinScreen/EmailField", "nobody@b.cd");
-        Host.Type("_signinScreen/PasswordField", "abcdefg");
-        Host.Tap("SyranexRegistration.AlreadyHaveAccount");
+        AccountTests.SignIn("nobody@b.cd", "abcdefg");
 
         // The server's refusal waits behind the password notice; the repeated notice was dropped.
         Assert.Equal("Password should be at least 6 characters long", Text("Layout/InfoMessageText"));

@@ -24,10 +24,7 @@ public class StartTests
     [Fact]
     public void ReturningDeviceGetsItsPlayersHomeScreen()
     {
-        var device = Host.Boot();
-        Host.Tap("SyranexRegistration.SkipSignup");
-        Host.Type("NicknameField", "Bob");
-        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        var device = Host.NewPlayer();
 
         Host.Boot(device);
         Assert.False(Host.Showing("InitialScreen"));

@@ -19,7 +19,7 @@ public class StatisticsTests
         Host.Type("PasswordField", "secret1");
         Host.Tap("SyranexUpdateUser.SignupUser");
         var questions = MonoInterface<QuestionInterface>.GetInstance();
-        GarteRix.Instance.StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic("add-1", "", "", Syranex.Core.Subject.SubjectType.math, null, null));
+        Host.ChooseSubtopic("add-1");
         foreach (bool correct in answers)
         {
             var question = questions.AskQuestion(0, false, false, "en", false);
@@ -30,12 +30,6 @@ public class StatisticsTests
         }
         Host.Tap("SyranexStatistics.BackToMathlab");
         Host.Tap("GarteRix.OpenStatistics");
-    }
-
-    static void Click(string target)
-    {
-        Program.Click(target);
-        Engine.RunSeconds(1);
     }
 
     static float[] Points(string series) => Program.Find(series).GetComponent<WMG_Series>().pointValues.ConvertAll(p => p.y).ToArray();
@@ -71,7 +65,7 @@ public class StatisticsTests
         Assert.Equal(new[] { 0, 66.7f, 0 }, Points("QuestionStyleGraph/Series1"));
         Assert.Equal(new[] { 0, 66.7f, 0 }, Points("QuestionStyleGraph/Series2"));
         Assert.False(Host.Showing("RatingsRow(Clone)"));
-        Click("GoodToggle");
+        Host.Click("GoodToggle");
         Assert.Equal("Add within 10", Host.Text("RatingsRow(Clone)/Panel/Subtopic"));
         Assert.Equal("66.7% / 66.7%", Host.Text("RatingsRow(Clone)/Panel/GradePercentage"));
         Assert.Equal("4s / 4s", Host.Text("RatingsRow(Clone)/Panel/TimeAverage"));
@@ -84,7 +78,7 @@ public class StatisticsTests
         SignedUpParent(true);
         Classroom();
         Host.Tap("SyranexGoogleClassroom.OpenGoogleClassroomPanel", "true");
-        Click("Class 4B");
+        Host.Click("Class 4B");
         Assert.True(Host.Showing("s1") && Host.Showing("s2"));
 
         Host.Tap("SyranexGoogleClassroom.ToogleAnnouncementPanel", "true");
@@ -95,7 +89,7 @@ public class StatisticsTests
         Assert.Contains("Ten questions of multiplication", File.ReadAllText(Path.Combine(Engine.DataPath, "classroom.json")));
 
         Host.Tap("SyranexGoogleClassroom.ToogleStudentPanel", "true");
-        Click("Ann");
+        Host.Click("Ann");
         Assert.False(Host.Showing("ClassRoomPanel"));
         Assert.Equal("3", Host.Text("_summaryQuestions"));
         Assert.Equal("67%", Host.Text("_summaryPercent"));
@@ -103,7 +97,7 @@ public class StatisticsTests
         Assert.Equal("100%", Host.Text("WeekStats2/_percent"));
         // Last week's and this week's columns; this month's alone.
         Assert.Equal(new[] { 100f, 50, 0 }, Points("ProgressGraph/Series")[..3]);
-        Click("MonthlyToggle");
+        Host.Click("MonthlyToggle");
         Assert.Equal("Monthly", Host.Text("XAxisType"));
         Assert.Equal(66.7, Points("ProgressGraph/Series")[0], 1);
         Assert.Equal(0, Points("ProgressGraph/Series")[1]);
@@ -116,15 +110,15 @@ public class StatisticsTests
         SignedUpParent(true);
         Classroom();
         Host.Tap("SyranexGoogleClassroom.OpenGoogleClassroomPanel", "true");
-        Click("Class 5A");
+        Host.Click("Class 5A");
         Assert.True(Host.Showing("NoStudentsFoundText"));
 
         Host.Tap("SyranexGoogleClassroom.ToogleAnnouncementPanel", "true");
         Host.Tap("SyranexGoogleClassroom.MakeAnnouncement");
         Assert.Equal("Announcement Failed", Host.Text("AnnouncementStatus"));
 
-        Click("Class 4B");
-        Click("Ann");
+        Host.Click("Class 4B");
+        Host.Click("Ann");
         Assert.Equal("3", Host.Text("_summaryQuestions"));
         Host.Tap("SyranexGoogleClassroom.OpenGoogleClassroomPanel", "true");
         Host.Tap("SyranexGoogleClassroom.CloseGoogleClassroomPanel");

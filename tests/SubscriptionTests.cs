@@ -6,13 +6,6 @@ using Xunit;
 
 public class SubscriptionTests
 {
-
-    static void Slide(string slider)
-    {
-        Program.Slide("ParentCheckPanel/" + slider, 1);
-        Engine.RunSeconds(2);
-    }
-
     [Fact]
     public void PastTheDailyLimitTheGrownUpScreenShowsAndAGrownUpReachesTheInterruptScreen()
     {
@@ -31,7 +24,7 @@ public class SubscriptionTests
 
         Host.Tap("SyranexFreeMode.GrownUpContinue");
         Assert.True(Host.Showing("ParentCheckPanel"));
-        Slide("Slider");
+        MathlabTests.Gate();
         Assert.False(Host.Showing("grownUpScreen"));
         Assert.True(Host.Showing("interrupt"));
         Assert.Equal(ScreensHandler.AllScreens.interrupt, Object.FindObjectOfType<ScreensHandler>().CurrentScreen);
@@ -78,7 +71,7 @@ public class SubscriptionTests
         Host.Tap("GarteRix.SubscriptionOpen");
         Program.Click("Deals/monthly");
         Assert.True(Host.Showing("ParentCheckPanel"));
-        Slide("Slider");
+        MathlabTests.Gate();
         Assert.True(Host.Showing("_createAccountScreen"));
         Assert.DoesNotContain("com.example.alarmy.monthly", Store.Requests);
 
@@ -111,7 +104,7 @@ public class SubscriptionTests
         var device = Host.NewPlayer();
         Host.Tap("GarteRix.SubscriptionOpen");
         Program.Click("Deals/annual");
-        Slide("Slider");
+        MathlabTests.Gate();
         Host.Type("EmailField", "bo@mail.example");
         Host.Type("PasswordField", "secret1");
         Program.Click("TermsToggle");
@@ -122,7 +115,7 @@ public class SubscriptionTests
         // Signed up now, the buyer goes straight to the store, which this time sells.
         Store.SellNext = true;
         Program.Click("Deals/annual");
-        Slide("Slider");
+        MathlabTests.Gate();
         Assert.False(Store.SellNext);
         Assert.Equal("The receipt for com.example.alarmy.annual could not be validated", Host.Text("InfoMessageText"));
         Assert.Equal("", PlayerPrefs.GetString("syranex_Purchased"));
@@ -146,7 +139,7 @@ public class SubscriptionTests
         Host.NewPlayer();
         Host.Tap("GarteRix.SettingsButtonPressed");
         Assert.True(Host.Showing("ParentCheckPanel"));
-        Slide("SliderFake");
+        MathlabTests.Gate("SliderFake");
         Assert.False(Host.Showing("ParentCheckPanel"));
         Assert.True(Host.Showing("MathPanel"));
         Assert.False(Host.Showing("settingsPanel"));
@@ -162,7 +155,7 @@ public class SubscriptionTests
         Engine.RunSeconds(2);
         Assert.Equal(0, Program.Find("ParentCheckPanel/Slider").GetComponent<UnityEngine.UI.Slider>().value);
         Assert.True(Host.Showing("ParentCheckPanel"));
-        Slide("Slider");
+        MathlabTests.Gate();
         Assert.True(Host.Showing("settingsPanel"));
         Assert.Empty(Engine.Exceptions);
     }
