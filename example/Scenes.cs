@@ -81,7 +81,6 @@ public static class Scenes
         // The surfaces that the clock meets, by the tags that it reads.
         foreach (var (name, tag) in new[] { ("Floor", "Untagged"), ("Spikes", "spyke"), ("Electricity", "electricity"), ("Coffee", "coffee") })
             new GameObject(name, typeof(CircleCollider2D), typeof(Animator)) { tag = tag };
-        Make<SoundManager>("SoundManager").startMusic = Resources.Load<AudioClip>("Sounds/music");
         Make<ShowMathlabScript>("HomeScreenManager");
         var gdpr = Make<GDPRMenu>("GDPRMenu", typeof(Animator));
         Chain(gdpr.transform, "Dialog");
@@ -352,7 +351,7 @@ public static class Scenes
                 if (type == typeof(Transform)) continue;
                 if (type == typeof(GameObject)) { var g = Child(c, f.Name); g.SetActive(false); f.SetValue(c, g); }
                 else if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(Engine).Assembly && !type.IsAbstract)
-                    f.SetValue(c, type == typeof(Transform) ? Child(c, f.Name).transform : Child(c, f.Name).AddComponent(type));
+                    f.SetValue(c, Child(c, f.Name).AddComponent(type));
                 else if (type == typeof(string)) f.SetValue(c, "");
                 else if (type.IsArray) f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
                 else if (typeof(IList).IsAssignableFrom(type) || type.IsSerializable && !type.IsValueType && !typeof(Delegate).IsAssignableFrom(type) && type.Assembly != typeof(Engine).Assembly)

@@ -262,9 +262,9 @@ public class SyranexCrossPromotion : MonoBehaviour
     private void SetCurrentDaySessions()
     {
         DateTime myNow = DateTime.Now;
-        long currentDate = Convert.ToInt64(PlayerPrefs.GetString("crossPromotionCurrentDate", myNow.Ticks.ToString()));
+        long currentDate = Convert.ToInt64(PlayerPrefs.GetString("crossPromotionCurrentDate", "0"));
         var date = new DateTime(currentDate);
-        if (myNow.Date.Subtract(date.Date) > new TimeSpan() || !PlayerPrefs.HasKey("crossPromotionCurrentDate"))
+        if (myNow.Date.Subtract(date.Date) > new TimeSpan())
         {
             PlayerPrefs.SetInt("crossPromotionShown", 0);
             PlayerPrefs.SetString("crossPromotionCurrentDate", myNow.Ticks.ToString());

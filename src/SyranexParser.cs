@@ -363,7 +363,7 @@ public static class SyranexParser {
         return val;
     }
 
-    static float GetFloatValue(System.Object obj, Question question, int index)
+    internal static float GetFloatValue(System.Object obj, Question question, int index)
     {
         // Bare literals must be boxed float values. A boxed int or double is not a float, so it
         // falls to the Hashtable cast and throws.

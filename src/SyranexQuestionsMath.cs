@@ -493,6 +493,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
 
         if (CurrentQuestion.tag == "grid")
         {
+            ClearAllLists();
             VisualHintCreator.SetupQuestionVisual(_questionHash, CurrentQuestion, SyranexSetupController.Instance.GetSyranexSettings(), _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityPathways, _questionEntityLocations);
 
             _visualHintTarget.SetActive(true);

@@ -409,6 +409,7 @@ public class SyranexQuestionsProg : SyranexQuestionsBase
         TextAsset targetFile = (TextAsset)Resources.Load("Syranex/VisualHints/Json/" + CurrentQuestion.operation.ToLower() + "/" + CurrentQuestion.VHName.ToLower(), typeof(TextAsset));
         _questionHash = (Hashtable)Json.JsonDecode(targetFile.text);
         PrepareTemplate(CurrentQuestion);
+        ClearAllLists();
         VisualHintCreator.SetupQuestionVisual(_questionHash, CurrentQuestion, 
             SyranexSetupController.Instance.GetSyranexSettings(), 
             _questionEntityCharacters, _questionEntityCharactersHeight,

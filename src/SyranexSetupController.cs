@@ -137,30 +137,19 @@ public class SyranexSetupController : MonoBehaviour
         }
 
         var players = MonoInterface<PlayerInterface>.GetInstance().GetUsersPlayers();
+        // The SDK has made the remembered player, or else the first, the current one.
         string playerId = MonoInterface<PlayerInterface>.GetInstance().GetPlayerId();
-        bool savedPlayer = false;
-        for (int i = 0; i < players.Count; i++)
-        {
-            if (!string.IsNullOrEmpty(playerId) && players[i].id == playerId)
-            {
-                savedPlayer = true;
-            }
-        }
 
         if (players.Count == 0)
         {
             LoadMainMenuShowCreatePlayer(LoadMainMenuShowMathlab, FinishedDownloadingAndSavingSubtopics);
         }
-        else if (savedPlayer)
+        else
         {
             Debug.Log("Returning device: logging in player " + playerId);
             SyranexWorkingScreen.Instance.ToggleWorkingScreen(true);
             StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().LoginWithPlayer(playerId,
                 SyranexErrorHandler.OnLoginWithPlayerInfo, OnRestorePlayerError, LoadMainMenuShowMathlab, FinishedDownloadingAndSavingSubtopics));
-        }
-        else
-        {
-            LoadMainMenuShowPickPlayer(false, LoadMainMenuShowMathlab, FinishedDownloadingAndSavingSubtopics);
         }
     }
 

@@ -627,53 +627,32 @@ public class SyranexStatistics : MonoBehaviour
 
     public void SetWeekly()
     {
-        if (_weeklyToggle.isOn)
-        {
-            if (!_dontSetTime)
-            {
-                SyranexAudioManager.Instance.Play("buttonclick");
-
-                TimeP = TimePeriod.Weekly;
-
-                SetupSummary();
-                SetupProgressGraph();
-            }
-
-            _dontSetTime = false;
-        }
+        SetTimePeriod(_weeklyToggle, TimePeriod.Weekly);
     }
 
     public void SetMonthly()
     {
-        if (_monthlyToggle.isOn)
-        {
-            if (!_dontSetTime)
-            {
-                SyranexAudioManager.Instance.Play("buttonclick");
+        SetTimePeriod(_monthlyToggle, TimePeriod.Monthly);
+    }
 
-                TimeP = TimePeriod.Monthly;
-
-                SetupSummary();
-                SetupProgressGraph();
-            }
-
-            _dontSetTime = false;
-        }
+    public void SetQuarterly()
+    {
+        SetTimePeriod(_quarterlyToggle, TimePeriod.Quarterly);
     }
 
     /// <summary>
     /// Acts only on the toggle that turned on, because the toggles turned off also call back. A
     /// change made from code by SetupTimePeriod is skipped and the flag is cleared.
     /// </summary>
-    public void SetQuarterly()
+    private void SetTimePeriod(Toggle toggle, TimePeriod period)
     {
-        if (_quarterlyToggle.isOn)
+        if (toggle.isOn)
         {
             if (!_dontSetTime)
             {
                 SyranexAudioManager.Instance.Play("buttonclick");
 
-                TimeP = TimePeriod.Quarterly;
+                TimeP = period;
 
                 SetupSummary();
                 SetupProgressGraph();

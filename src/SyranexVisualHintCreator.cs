@@ -34,7 +34,7 @@ public class SyranexVisualHintCreator : MonoBehaviour
 
     /// <summary>
     /// Replaces the panel's hint by the one the template describes for this question. The entity
-    /// lists are refilled from the template's "entities" (state, substate, name, image).
+    /// lists, which the caller has cleared, are filled from the template's "entities" (state, substate, name, image).
     /// </summary>
     public void SetupQuestionVisual(Hashtable template, Question question, SyranexSettings settings,
         List<SyranexSettings.QuestionEntity> characters, List<SyranexSettings.QuestionEntity> charactersHeight,
@@ -45,11 +45,6 @@ public class SyranexVisualHintCreator : MonoBehaviour
         ResetPanel();
         _question = question;
 
-        var lists = new[] { characters, charactersHeight, powerUps, obstacles, obstaclesHeight, pathways, locations };
-        foreach (var list in lists)
-        {
-            list.Clear();
-        }
         if (template.Contains("entities"))
         {
             foreach (Hashtable entity in (ArrayList)template["entities"])
@@ -266,20 +261,7 @@ public class SyranexVisualHintCreator : MonoBehaviour
     /// </summary>
     float Value(Hashtable element, string key, float fallback, int index)
     {
-        if (!element.Contains(key))
-        {
-            return fallback;
-        }
-        object value = element[key];
-        if (value is float)
-        {
-            return (float)value;
-        }
-        if (value is string)
-        {
-            return SyranexParser.GetVarValue(_question.varVals, (string)value);
-        }
-        return SyranexParser.GetFloatFromHashtable((Hashtable)value, _question, index);
+        return element.Contains(key) ? SyranexParser.GetFloatValue(element[key], _question, index) : fallback;
     }
 
     string Text(object value)

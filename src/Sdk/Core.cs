@@ -2,9 +2,8 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
-using System.Globalization;
 using System.Linq;
-using System.Text;
+using System.Text.Json;
 
 
 namespace Syranex.Core
@@ -68,90 +67,23 @@ namespace Syranex.Core.JsonTools
         public static object JsonDecode(string json)
         {
             if (json == null) return null;
-            int i = 0;
             try
             {
-                var value = Parse(json, ref i);
-                Skip(json, ref i);
-                return i == json.Length ? value : null;
+                using var document = JsonDocument.Parse(json);
+                return Convert(document.RootElement);
             }
-            catch (FormatException) { return null; }
-            catch (IndexOutOfRangeException) { return null; }
+            catch (JsonException) { return null; }
         }
 
-        static void Skip(string s, ref int i) { while (i < s.Length && char.IsWhiteSpace(s[i])) i++; }
-
-        static object Parse(string s, ref int i)
+        static object Convert(JsonElement e) => e.ValueKind switch
         {
-            Skip(s, ref i);
-            char c = s[i];
-            if (c == '{')
-            {
-                var table = new Hashtable();
-                i++; Skip(s, ref i);
-                if (s[i] == '}') { i++; return table; }
-                while (true)
-                {
-                    Skip(s, ref i);
-                    if (s[i] != '"') throw new FormatException();
-                    var key = ParseString(s, ref i);
-                    Skip(s, ref i);
-                    if (s[i++] != ':') throw new FormatException();
-                    table[key] = Parse(s, ref i);
-                    Skip(s, ref i);
-                    if (s[i] == ',') { i++; continue; }
-                    if (s[i++] == '}') return table;
-                    throw new FormatException();
-                }
-            }
-            if (c == '[')
-            {
-                var list = new ArrayList();
-                i++; Skip(s, ref i);
-                if (s[i] == ']') { i++; return list; }
-                while (true)
-                {
-                    list.Add(Parse(s, ref i));
-                    Skip(s, ref i);
-                    if (s[i] == ',') { i++; continue; }
-                    if (s[i++] == ']') return list;
-                    throw new FormatException();
-                }
-            }
-            if (c == '"') return ParseString(s, ref i);
-            foreach (var word in new[] { "true", "false", "null" })
-                if (string.CompareOrdinal(s, i, word, 0, word.Length) == 0)
-                {
-                    i += word.Length;
-                    return word == "null" ? null : (object)(word == "true");
-                }
-            int start = i;
-            while (i < s.Length && "+-0123456789.eE".IndexOf(s[i]) >= 0) i++;
-            return float.Parse(s.Substring(start, i - start), NumberStyles.Float, CultureInfo.InvariantCulture);
-        }
-
-        static string ParseString(string s, ref int i)
-        {
-            var sb = new StringBuilder();
-            i++;
-            while (s[i] != '"')
-            {
-                char c = s[i++];
-                if (c != '\\') { sb.Append(c); continue; }
-                c = s[i++];
-                switch (c)
-                {
-                    case 'n': sb.Append('\n'); break;
-                    case 't': sb.Append('\t'); break;
-                    case 'r': sb.Append('\r'); break;
-                    case 'b': sb.Append('\b'); break;
-                    case 'f': sb.Append('\f'); break;
-                    case 'u': sb.Append((char)int.Parse(s.Substring(i, 4), NumberStyles.HexNumber)); i += 4; break;
-                    default: sb.Append(c); break;
-                }
-            }
-            i++;
-            return sb.ToString();
-        }
+            JsonValueKind.Object => e.EnumerateObject().Aggregate(new Hashtable(), (table, p) => { table[p.Name] = Convert(p.Value); return table; }),
+            JsonValueKind.Array => new ArrayList(e.EnumerateArray().Select(Convert).ToList()),
+            JsonValueKind.String => e.GetString(),
+            JsonValueKind.Number => e.GetSingle(),
+            JsonValueKind.True => true,
+            JsonValueKind.False => false,
+            _ => null,
+        };
     }
 }

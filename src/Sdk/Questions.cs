@@ -71,8 +71,7 @@ namespace Syranex.Sdk.Interface
                         e = SdkState.TutorialSubtopic(tutorial);
                         _firstTime = true;
                         TutorialReturn = level.Sub.id;
-                        var saved = SdkState.Server.SetProgress(playerId, progress.progLevel, progress.progSeen, tutorial);
-                        lock (SdkState.Sync) SdkState.Progress = saved;
+                        SdkState.SaveProgress(playerId, progress.progLevel, progress.progSeen, tutorial);
                     }
                     else e = level;
                 }
@@ -80,9 +79,8 @@ namespace Syranex.Sdk.Interface
             else if (repeatQuestion && _last != null && SdkState.SubjectOf(_last.Topic) == subject) e = _last;
             else if (randomTopics || current == null || SdkState.SubjectOf(current.Topic) != subject)
             {
-                var pool = SdkState.Entries().Where(x => SdkState.SubjectOf(x.Topic) == subject && x.Level.grade >= 0 && x.Level.grade <= grade).ToList();
-                int top = pool.Select(x => x.Level.grade).DefaultIfEmpty(0).Max();
-                pool = pool.Where(x => x.Level.grade == top).ToList();
+                int top = SdkState.ShownGrade(grade);
+                var pool = SdkState.Entries().Where(x => SdkState.SubjectOf(x.Topic) == subject && x.Level.grade == top).ToList();
                 if (pool.Count == 0) throw new InvalidOperationException("No subtopics for grade " + grade);
                 e = randomTopics ? pool[Next(pool.Count)] : pool[0];
             }
@@ -209,11 +207,13 @@ namespace Syranex.Sdk.Interface
                 var cell = vertical ? (Next(cols / 2), Next(rows)) : (Next(cols), Next(rows / 2));
                 if (!pattern.Contains(cell)) pattern.Add(cell);
             }
-            string Join(IEnumerable<(int c, int r)> list) => string.Join(";", list.Select(p => p.c + "," + p.r));
             q.varVals["show"] = "1"; q.varVals["mirror"] = mirror; q.varVals["gridsize"] = gridsize;
             q.varVals["pattern"] = Join(pattern);
             q.varVals["solution"] = Join(pattern.Select(p => vertical ? (cols - 1 - p.c, p.r) : (p.c, rows - 1 - p.r)));
         }
+
+        /// <summary>Cells as "column,row;..." (or "x,y;...").</summary>
+        static string Join(IEnumerable<(int, int)> cells) => string.Join(";", cells.Select(c => c.Item1 + "," + c.Item2));
 
         static readonly (int dx, int dy)[] Directions = { (1, 0), (0, -1), (-1, 0), (0, 1) };
 
@@ -244,7 +244,6 @@ namespace Syranex.Sdk.Interface
             int changes = 0;
             for (int i = 2; i < path.Count; i++)
                 if (path[i].x - path[i - 1].x != path[i - 1].x - path[i - 2].x || path[i].y - path[i - 1].y != path[i - 1].y - path[i - 2].y) changes++;
-            string Join(IEnumerable<(int x, int y)> cells) => string.Join(";", cells.Select(c => c.x + "," + c.y));
             q.tag = get("tag", "picture");
             q.varVals["typeOfCommands"] = get("commands", "4directions");
             q.varVals["turns"] = changes.ToString();
@@ -260,8 +259,9 @@ namespace Syranex.Sdk.Interface
         static double Eval(string expr, Dictionary<string, double> vars)
         {
             int i = 0;
-            double value = Sum(expr.Replace(" ", ""), ref i, vars);
-            if (i != expr.Replace(" ", "").Length) throw new FormatException("Bad expression " + expr);
+            var s = expr.Replace(" ", "");
+            double value = Sum(s, ref i, vars);
+            if (i != s.Length) throw new FormatException("Bad expression " + expr);
             return value;
         }
 
@@ -314,8 +314,7 @@ namespace Syranex.Sdk.Interface
             {
                 int level = progress.progLevel, seen = progress.progSeen + 1;
                 if (seen >= QuestionsPerLevel && level < 20) { level++; seen = 0; }
-                var saved = SdkState.Server.SetProgress(player.id, level, seen, null);
-                lock (SdkState.Sync) SdkState.Progress = saved;
+                var saved = SdkState.SaveProgress(player.id, level, seen, null);
                 if (level != progress.progLevel)
                 {
                     var next = GetSubtopicIdForProgrammingLevel(level);
@@ -323,9 +322,7 @@ namespace Syranex.Sdk.Interface
                     lock (SdkState.Sync) player.subtopicId = next;
                     _updatedPlayer?.Invoke();
                 }
-                PlayerPrefs.SetInt("syranex_CurrentProgrammingLevel" + player.id, saved.progLevel);
-                PlayerPrefs.SetInt("syranex_QuestionsSeenInLevel" + player.id, saved.progSeen);
-                PlayerPrefs.Save();
+                SdkState.RememberProgress(saved);
             }
             FinishedQuestion?.Invoke(correct);
         }

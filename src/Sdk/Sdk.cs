@@ -101,21 +101,26 @@ namespace Syranex.Sdk
 
         public static Entry TutorialSubtopic(string part) => Entries().FirstOrDefault(e => e.Topic.name == TutorialTopic && e.Sub.tutorial == part);
 
-        internal static SubjectType SubjectOf(TopicData t) => t.subject == "prog" ? SubjectType.PROGRAMMING : SubjectType.MATHEMATICS;
+        internal static SubjectType SubjectOf(TopicData t) => SubjectOf(t.subject);
+        static SubjectType SubjectOf(string subject) => subject == "prog" ? SubjectType.PROGRAMMING : SubjectType.MATHEMATICS;
+
+        /// <summary>The grade whose levels a maths player sees: its own, or the nearest lower one that has levels.</summary>
+        internal static int ShownGrade(int grade) =>
+            Entries().Where(e => SubjectOf(e.Topic) == SubjectType.MATHEMATICS && e.Level.grade <= grade).Select(e => e.Level.grade).DefaultIfEmpty(0).Max();
 
         /// <summary>The first subtopic a player of this grade and subject starts with (programming: its current level's).</summary>
         internal static string StartSubtopic(SubjectType subject, int grade, int progLevel)
         {
             var all = Entries().Where(e => SubjectOf(e.Topic) == subject && e.Topic.name != TutorialTopic).ToList();
             if (subject == SubjectType.PROGRAMMING) return all.FirstOrDefault(e => e.Level.number == progLevel)?.Sub.id ?? all.FirstOrDefault()?.Sub.id;
-            var near = all.Where(e => e.Level.grade <= grade).Select(e => e.Level.grade).DefaultIfEmpty(0).Max();
+            var near = ShownGrade(grade);
             return all.FirstOrDefault(e => e.Level.grade == near)?.Sub.id;
         }
 
         internal static PlayerModel Model(PlayerRecord r) => new PlayerModel
         {
             id = r.id, Nickname = r.nickname, Gender = (GenderType)r.gender, Grade = r.grade,
-            Subject = r.subject == "prog" ? SubjectType.PROGRAMMING : SubjectType.MATHEMATICS, subtopicId = r.subtopicId
+            Subject = SubjectOf(r.subject), subtopicId = r.subtopicId
         };
 
         internal static PlayerRecord Record(PlayerModel p) => new PlayerRecord
@@ -145,12 +150,24 @@ namespace Syranex.Sdk
             // Accounts made here sign in by email, never through Google Classroom.
             PlayerPrefs.SetInt("syranex_googleClassroomType", 0);
             PlayerPrefs.SetString("syranex_playerId", Player?.id ?? "");
-            if (Progress != null)
-            {
-                PlayerPrefs.SetInt("syranex_CurrentProgrammingLevel" + Progress.id, Progress.progLevel);
-                PlayerPrefs.SetInt("syranex_QuestionsSeenInLevel" + Progress.id, Progress.progSeen);
-            }
+            if (Progress != null) RememberProgress(Progress);
             PlayerPrefs.Save();
+        }
+
+        /// <summary>Keeps a player's programming level and the questions seen in it where the game reads them (main thread).</summary>
+        internal static void RememberProgress(PlayerRecord p)
+        {
+            PlayerPrefs.SetInt("syranex_CurrentProgrammingLevel" + p.id, p.progLevel);
+            PlayerPrefs.SetInt("syranex_QuestionsSeenInLevel" + p.id, p.progSeen);
+            PlayerPrefs.Save();
+        }
+
+        /// <summary>Saves a player's programming progress on the server; it becomes the current progress if that player is current.</summary>
+        internal static PlayerRecord SaveProgress(string playerId, int level, int seen, string tutorial)
+        {
+            var saved = Server.SetProgress(playerId, level, seen, tutorial);
+            lock (Sync) if (Progress?.id == saved.id) Progress = saved;
+            return saved;
         }
 
         internal static void SetPlayer(PlayerRecord r)

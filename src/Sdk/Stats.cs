@@ -29,8 +29,8 @@ namespace Syranex.Sdk.Interface
         {
             lock (_answers)
             {
-                if (!_answers.TryGetValue(record.playerId, out var list)) _answers[record.playerId] = list = SdkState.Server.Answers(record.playerId);
-                else list.Add(record);
+                // A player not read yet gets all its answers, this one included, on the first read.
+                if (_answers.TryGetValue(record.playerId, out var list)) list.Add(record);
             }
         }
 
@@ -45,10 +45,6 @@ namespace Syranex.Sdk.Interface
 
         static IEnumerable<SdkState.Entry> Entries(SubjectType subject) =>
             SdkState.Entries().Where(e => SdkState.SubjectOf(e.Topic) == subject);
-
-        /// <summary>The grade whose levels a maths player sees: its own, or the nearest lower one that has levels.</summary>
-        static int ShownGrade(int grade) =>
-            Entries(SubjectType.MATHEMATICS).Select(e => e.Level.grade).Where(g => g <= grade).DefaultIfEmpty(0).Max();
 
         static int ProgLevel(PlayerModel player)
         {
@@ -84,7 +80,7 @@ namespace Syranex.Sdk.Interface
         public List<Operation> GetOperations(bool includeStats, PlayerModel player)
         {
             if (player == null) return new List<Operation>();
-            int grade = ShownGrade(player.Grade);
+            int grade = SdkState.ShownGrade(player.Grade);
             var topics = Entries(player.Subject).Where(e => player.Subject == SubjectType.PROGRAMMING || e.Level.grade == grade).GroupBy(e => e.Topic);
             return topics.Select(t =>
             {
@@ -111,7 +107,10 @@ namespace Syranex.Sdk.Interface
             if (player.Subject == SubjectType.PROGRAMMING)
                 entries = entries.Where(e => !levelUnlock || e.Level.number <= Math.Max(1, playerLevel)).ToList();
             else
-                entries = entries.Where(e => e.Level.grade == ShownGrade(player.Grade)).ToList();
+            {
+                int grade = SdkState.ShownGrade(player.Grade);
+                entries = entries.Where(e => e.Level.grade == grade).ToList();
+            }
             return MakeLevels(entries, player, includeStats);
         }
 
@@ -139,8 +138,7 @@ namespace Syranex.Sdk.Interface
             var current = SdkState.Server.Players(SdkState.User?.id).FirstOrDefault(p => p.id == player.id);
             if (current == null) return;
             if (level < current.progLevel || (level == current.progLevel && questionsSeenInLevel <= current.progSeen)) return;
-            var saved = SdkState.Server.SetProgress(player.id, level, questionsSeenInLevel, null);
-            lock (SdkState.Sync) if (SdkState.Progress?.id == saved.id) SdkState.Progress = saved;
+            SdkState.SaveProgress(player.id, level, questionsSeenInLevel, null);
         }
 
         /// <summary>

@@ -67,8 +67,6 @@ namespace SyranexServer
             _curriculum = JsonSerializer.Deserialize<Curriculum>(File.ReadAllText(curriculumFile), Options);
         }
 
-        public List<Mail> Mails => Locked(() => _store.mails, false);
-
         T Locked<T>(Func<T> work, bool save)
         {
             lock (_lock)
@@ -97,13 +95,21 @@ namespace SyranexServer
 
         void SetPassword(Account a, string password) { a.salt = NewId(); a.hash = Hash(a.salt, password); }
 
-        public Account Register(string email, string password, bool terms) => Locked(() =>
+        /// <summary>Gives the account an email and password of its own, once they and the terms are accepted.</summary>
+        void SignUp(Account a, string email, string password, bool terms)
         {
             CheckCredentials(email, password);
             if (!terms) throw new ServerError("Please accept the terms");
-            if (ByEmail(email) != null) throw new ServerError("Email already in use");
-            var a = new Account { id = NewId(), email = email.Trim(), terms = true };
+            var other = ByEmail(email);
+            if (other != null && other != a) throw new ServerError("Email already in use");
+            a.email = email.Trim(); a.guest = false; a.terms = true;
             SetPassword(a, password);
+        }
+
+        public Account Register(string email, string password, bool terms) => Locked(() =>
+        {
+            var a = new Account { id = NewId() };
+            SignUp(a, email, password, terms);
             _store.accounts.Add(a);
             return a;
         }, true);
@@ -127,12 +133,7 @@ namespace SyranexServer
         public Account Upgrade(string userId, string email, string password, bool terms) => Locked(() =>
         {
             var a = ById(userId);
-            CheckCredentials(email, password);
-            if (!terms) throw new ServerError("Please accept the terms");
-            var other = ByEmail(email);
-            if (other != null && other != a) throw new ServerError("Email already in use");
-            a.email = email.Trim(); a.guest = false; a.terms = true;
-            SetPassword(a, password);
+            SignUp(a, email, password, terms);
             return a;
         }, true);
 

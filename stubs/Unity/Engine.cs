@@ -272,9 +272,6 @@ namespace UnityHost
                 root = CloneTree(source, map);
                 foreach (var kv in map.ToList()) if (kv.Key is Component) CopyFields(kv.Key, kv.Value, map);
                 root.name = source.name + "(Clone)";
-                root.transform.localPosition = source.transform.localPosition;
-                root.transform.localRotation = source.transform.localRotation;
-                root.transform.localScale = source.transform.localScale;
                 if (parent != null) root.transform.SetParent(parent, false);
             }
             finally { building = false; }

@@ -71,7 +71,6 @@ namespace UnityEngine
 
     public sealed class Font : Object { }
 
-    /// <summary>A bundle's contents are art and sound that no file here holds: an existing bundle file opens with no assets.</summary>
     /// <summary>A bundle file lists the names of its audio clips, one a line; its assets are blank clips of those names.</summary>
     public sealed class AssetBundle : Object
     {

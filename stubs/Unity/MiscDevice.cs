@@ -31,10 +31,9 @@ namespace UnityEngine
 
 namespace UnityHost
 {
-    /// <summary>The host's side of the device: where the pointer is and how often the phone vibrated.</summary>
+    /// <summary>The host's side of the device: how often the phone vibrated.</summary>
     public static class Device
     {
         public static int Vibrations;
-        public static UnityEngine.Vector3 MousePosition { get => UnityEngine.Input.mousePosition; set => UnityEngine.Input.mousePosition = value; }
     }
 }

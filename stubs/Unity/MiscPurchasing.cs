@@ -77,7 +77,7 @@ namespace UnityEngine.Purchasing
     {
         internal ProductCollection(Product[] all) { this.all = all; }
         public Product[] all { get; }
-        public Product WithID(string id) => all.FirstOrDefault(p => p.definition.id == id || p.definition.storeSpecificId == id);
+        public Product WithID(string id) => all.FirstOrDefault(p => p.definition.id == id);
     }
 
     public class PurchaseEventArgs

@@ -83,7 +83,7 @@ namespace UnityEngine.UI
         public ToggleGroup group
         {
             get => m_Group;
-            set { m_Group = value; if (IsActive()) SetToggleGroup(value, true); }
+            set => SetToggleGroup(value, true);
         }
 
         /// <summary>Setting raises onValueChanged; a toggle turned on in a group turns the others off first, and the group keeps one on.</summary>
