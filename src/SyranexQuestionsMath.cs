@@ -324,11 +324,9 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
         string q_question = SyranexSpriteManager.FormatQuestionText(CurrentQuestion.text, CurrentQuestion.categoryIdQuestion, CurrentQuestion);
         _questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text = q_question;
 
-        if (_subtopicQuestionStyle == QuestionStyle.QuestionStyleType.standalone)
-        {
-            string q_text = SyranexSpriteManager.FormatQuestionText(CurrentQuestion.qText, CurrentQuestion.categoryIdVh, CurrentQuestion);
-            _standaloneVisualPanel.transform.Find("QText").GetComponent<TextMeshProUGUI>().text = q_text;
-        }
+        // Empty where the question is in QuestionText, so no style keeps the last question's text.
+        string q_text = SyranexSpriteManager.FormatQuestionText(CurrentQuestion.qText, CurrentQuestion.categoryIdVh, CurrentQuestion);
+        _standaloneVisualPanel.transform.Find("QText").GetComponent<TextMeshProUGUI>().text = q_text;
 
         if (CurrentQuestion.varVals.ContainsKey("rotationOne") && CurrentQuestion.varVals.ContainsKey("rotationOneImage"))
         {

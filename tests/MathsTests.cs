@@ -62,6 +62,7 @@ public class MathsTests
         Ask("num-2");
         var q = Questions.CurrentQuestion;
         Choose(1 - q.answer[0]);
+        Assert.Equal("Tap the greater number", Host.Text("QText")); // no "?" for the choice to fill in
         Assert.Contains("multipleChoiceWrong", Sprite("AnswerButton2_" + (2 - q.answer[0])));
         Assert.Contains("multipleChoiceCorrect", Sprite("AnswerButton2_" + (q.answer[0] + 1)));
         Assert.Empty(Recorded());
@@ -71,6 +72,24 @@ public class MathsTests
         Assert.NotSame(q, Questions.CurrentQuestion);
         Assert.Equal("num-2", Questions.CurrentQuestion.subtopicId);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ASubtopicChosenAfterAWrongAnswerIsAskedInsteadOfTheRepeat()
+    {
+        NewPlayer("add-3");
+        Host.Tap("SyranexShop.GoldSmall");
+        Host.Tap("SyranexQuestionsMath.GetIndexValue", "IndexPanel/Number0");
+        Host.Tap("SyranexQuestionsMath.AnswerQuestionAlternative");
+        Host.Tap("SyranexQuestionsMath.AlternativeNext");
+        Engine.RunSeconds(2);
+        Host.Tap("SyranexQuestionsMath.CancelButtonPressed");
+        Host.ChooseSubtopic("add-4");
+        Questions.ResetNextQuestion();
+        Host.Tap("SyranexShop.GoldSmall");
+        Engine.RunSeconds(2);
+        Assert.Equal("add-4", Questions.CurrentQuestion.subtopicId);
+        Assert.Equal("add-4", MonoInterface<PlayerInterface>.GetInstance().GetPlayer().subtopicId);
     }
 
     [Fact]

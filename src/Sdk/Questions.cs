@@ -48,8 +48,8 @@ namespace Syranex.Sdk.Interface
 
         /// <summary>
         /// Builds the next question (worker-thread safe). Maths: the player's subtopic, a random subtopic of the grade when
-        /// randomTopics, the last subtopic again when repeatQuestion. Programming: the player's level, or its tutorial the first
-        /// time the level is reached. The template texts are the same in every language.
+        /// randomTopics, the last subtopic again when repeatQuestion and the player is still on it. Programming: the player's
+        /// level, or its tutorial the first time the level is reached. The template texts are the same in every language.
         /// </summary>
         public Question AskQuestion(int grade, bool randomTopics, bool isTutorial, string language, bool repeatQuestion)
         {
@@ -76,7 +76,7 @@ namespace Syranex.Sdk.Interface
                     else e = level;
                 }
             }
-            else if (repeatQuestion && _last != null && SdkState.SubjectOf(_last.Topic) == subject) e = _last;
+            else if (repeatQuestion && _last != null && _last.Sub.id == subtopicId) e = _last;
             else if (randomTopics || current == null || SdkState.SubjectOf(current.Topic) != subject)
             {
                 int top = SdkState.ShownGrade(grade);
