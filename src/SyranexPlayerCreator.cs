@@ -266,11 +266,8 @@ public class SyranexPlayerCreator : MonoBehaviour
 	    MonoInterface<SetupInterface>.GetInstance().ResetQuestionTemplatesSaved();
 	    PlayerPrefs.SetFloat("syranex_baseSaved", 0);
 	    
-	    // The flag is cleared before the coroutine starts, so a failed update leaves the screen
-	    // outside edit mode.
+	    // Edit mode lasts until the update succeeds, so a refused update can be corrected and saved again.
 	    if (_editingPlayer) {
-		    _editingPlayer = false;
-		    
 		    // The server gets gender as two booleans. "No gender" is sent as both false.
 		    StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().UpdatePlayer(_boyGenderImage.enabled,
 			    _girlGenderImage.enabled, _nicknameFieldCreatePlayer.text, grade, _avatarIndex,
@@ -294,6 +291,7 @@ public class SyranexPlayerCreator : MonoBehaviour
     }
 
     private void FinishedUpdatingPlayer() {
+	    _editingPlayer = false;
 	    _createPlayerScreen.SetActive(false);
 	    OnLoginWithNewPlayer();
     }

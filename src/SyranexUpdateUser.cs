@@ -57,6 +57,7 @@ public class SyranexUpdateUser : MonoBehaviour
     public void HideScreen()
     {
         _updateUserPanel.SetActive(false);
+        _finishedUpdatingUser = true;
         SyranexStatistics.Instance.BackToMathlab();
     }
 
@@ -65,7 +66,7 @@ public class SyranexUpdateUser : MonoBehaviour
         SyranexAudioManager.Instance.Play("buttonclick");
 
         // Cleared before the request so GetFinishedUpdatingUser reports false until the
-        // FinishedUpdatingUser callback sets it back.
+        // FinishedUpdatingUser callback, or leaving the panel, sets it back.
         _finishedUpdatingUser = false;
 
         SyranexWorkingScreen.Instance.ToggleWorkingScreen(true);

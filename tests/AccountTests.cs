@@ -3,6 +3,7 @@ using Syranex.Sdk.Interface;
 using SyranexServer;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityHost;
 using Xunit;
 
 public class AccountTests
@@ -136,6 +137,23 @@ public class AccountTests
         Assert.Equal("Bob", PlayerInterface.GetInstance().GetPlayerName());
         Assert.False(Host.Showing("UpdateUserPanel"));
         Assert.True(Host.Showing("StatsPanel"));
+        Assert.False(Host.Showing("workingPanel"));
+    }
+
+    [Fact]
+    public void BackingOutOfARefusedSignupBeforeTheStatisticsLeavesNothingWaiting()
+    {
+        Host.NewPlayer();
+        Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen");
+        Host.Tap("GarteRix.OpenStatistics");
+        Host.Type("UpdateUserPanel/EmailField", "bob@mail.test");
+        Host.Type("UpdateUserPanel/PasswordField", "abc");
+        Host.Tap("SyranexUpdateUser.SignupUser");
+        Assert.False(UserInterface.GetInstance().HasSignedUp());
+
+        Host.Tap("SyranexUpdateUser.HideScreen");
+        Engine.RunSeconds(1);
+        Assert.True(Host.Showing("MathPanel"));
         Assert.False(Host.Showing("workingPanel"));
     }
 

@@ -67,6 +67,20 @@ public class PlayerTests
     }
 
     [Fact]
+    public void EditingAfterARefusedSaveStillRenamesThePlayer()
+    {
+        GuestOnMathlab();
+        Host.Tap("GarteRix.OpenUpdatePlayerPage");
+        Host.Type("NicknameField", "");
+        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Assert.Equal("Please enter a nickname", Host.Text("InfoMessageText"));
+
+        Host.Type("NicknameField", "Rob");
+        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Assert.Equal("Rob", Assert.Single(Stored()).nickname);
+    }
+
+    [Fact]
     public void EditingFromTheStatisticsGoesBackToThem()
     {
         Host.Boot(AccountTests.DeviceWithAccount("ann@mail.test", "secret1", "Ann"));
