@@ -35,7 +35,7 @@ public static class Program
                     case "pause": Engine.Pause(true); break;
                     case "resume": Engine.Pause(false); break;
                     case "push": if (parts[1] == "token") Push.Token(parts[2]); else Push.Message(parts[2]); break;
-                    case "quit": return;
+                    case "quit": Application.Quit(); continue;
                     case "": break;
                     default: Console.WriteLine("commands: tap Component.Method [argument] | type Object text | send Object Message [Other] | swipe fromX toX | click Object-or-label | link TextObject | slide Object value | wait seconds | pause | resume | push token|message text | quit"); continue;
                 }
@@ -44,6 +44,7 @@ public static class Program
             Engine.RunFrames(2);
             Show();
         }
+        Engine.End();
     }
 
     /// <summary>Calls a scene button's handler on the active component of that type, as the scene's wiring would.</summary>
@@ -64,7 +65,7 @@ public static class Program
     /// <summary>
     /// Sends a contact with the other object's collider as the physics engine reports it (OnCollision*: a collision at the
     /// other object's position; OnTrigger*: the collider), or calls the method on the object's scripts, even a hidden one's,
-    /// as an animation event or another script (the menu that the game shows at its start) would.
+    /// as an animation event or another script would.
     /// </summary>
     public static void Send(string name, string message)
     {

@@ -64,6 +64,7 @@ public static class Scenes
         setup.mathQuestionsPrefab = MathQuestions(prefabs);
         setup.progQuestionsPrefab = ProgQuestions(prefabs);
         setup.crossPromotionPrefab = Template("CrossPromotionAdvert", prefabs);
+        Labels(setup.registrationPrefab.transform, setup.mainMenuPrefab.transform, ui);
 
         canvas.SetActive(true);
         AlarmClockGame();
@@ -72,7 +73,7 @@ public static class Scenes
     /// <summary>The alarm-clock level (camera, clock, monster and the surfaces it meets) and the game's menus.</summary>
     static void AlarmClockGame()
     {
-        Make<Universe>("Main Camera", typeof(Camera));
+        var universe = Make<Universe>("Main Camera", typeof(Camera));
         var alarmy = Make<Alarmy>("Alarmy", typeof(Rigidbody2D), typeof(Animator), typeof(CircleCollider2D));
         var pop = Add<AlarmyPop>(alarmy.FX);
         for (int i = 0; i < 3; i++) pop.parts.Add(Child(pop, "Part" + i).AddComponent<Rigidbody2D>());
@@ -85,6 +86,7 @@ public static class Scenes
         var gdpr = Make<GDPRMenu>("GDPRMenu", typeof(Animator));
         Chain(gdpr.transform, "Dialog");
         gdpr.gameObject.SetActive(false);
+        universe.gdprMenu = gdpr;
 
         var levels = Make<SwipeMenu>("SwipeMenu", false);
         levels.WW = 720;
@@ -123,6 +125,9 @@ public static class Scenes
         mathlab._homeGamesPanel = home.homeGameScreen;
         Chain(mathlab.transform, "MathPanel/Scroll View/Viewport/Content", "MathPanel/LevelsTop/Progress/Fill");
         Hide(mathlab.transform, "MathPanel");
+        // The settings labels are in the settings panel, the subscriber's page's labels in its panel.
+        Nest(mathlab.settingsPanel, mathlab.settingsText.gameObject, mathlab.subsText.gameObject, mathlab.privacyText.gameObject, mathlab.faqText.gameObject);
+        Nest(mathlab._subscriptionPanel, mathlab.subsPanelTopText.gameObject, mathlab.subsOtherText.gameObject);
         foreach (var body in new[] { "DataText", "UnsubscribeText", "BugText", "HelpText", "MoreSyranexText" })
             Hide(mathlab, "_helpPanel/Scroll View/Viewport/Content/" + body); // the FAQ answers stay folded until their item is pressed
         mathlab.TopicPrefab = Topic(prefabs, "Topic", "TopicName", "Progress/Fill", "ProgressImage", "ProgressText", "Outline", "LoadImage", "StarBackground", "Star 1", "Star 2", "Star 3");
@@ -198,12 +203,7 @@ public static class Scenes
         Hide(freeMode, "_freeModePanel/ContinueToGamePanel");
         Hide(Add<SyranexTerms>(Child(menu, "Terms")), "TermsPanel");
         var benefits = Add<SyranexBenefitsSignup>(Child(menu, "BenefitsSignup")).transform.Find("BenefitsOfSignup");
-        string[] banners = { "Why sign up?", "Learn while you play", "See how your child is doing" };
-        for (int i = 0; i < 3; i++)
-        {
-            benefits.Find("ScreenShot" + (i + 1) + "/Banner/Text").GetComponent<TMPro.TextMeshProUGUI>().text = banners[i];
-            benefits.Find("ScreenShot" + (i + 1)).gameObject.SetActive(false);
-        }
+        for (int i = 0; i < 3; i++) benefits.Find("ScreenShot" + (i + 1)).gameObject.SetActive(false);
         Hide(Add<SyranexUpdateUser>(Child(menu, "UpdateUser")), "UpdateUserPanel");
         var crossPromotion = Add<SyranexCrossPromotion>(Child(menu, "CrossPromotion"));
         Chain(crossPromotion.transform, "CrossPromoPanel/Scroll View/Viewport/Content");
@@ -211,6 +211,39 @@ public static class Scenes
         crossPromotion.CrossPromotionPrefab = Template<SyranexCrossPromotionElement>("CrossPromotionGame", prefabs).gameObject;
         Child(crossPromotion.CrossPromotionPrefab.transform, "Text").AddComponent<Text>();
         return menu.gameObject;
+    }
+
+    /// <summary>The labels that the localisation finds by the text they hold, holding the key texts of the language files.</summary>
+    static void Labels(Transform r, Transform m, Transform ui)
+    {
+        foreach (var (root, path, text) in new[] {
+            (r, "_signinScreen/TitleText", "Sign in"), (r, "_signinScreen/ForgotPasswordButton/Text", "Forgot password?"), (r, "_signinScreen/SigninButton/Text", "SIGN IN"),
+            (r, "_signinScreen/ForgotPasswordPanel/TitleText", "Reset password"), (r, "_signinScreen/ForgotPasswordPanel/ForgotText", "Forgot your password?"),
+            (r, "_signinScreen/ForgotPasswordPanel/InfoText", "Type your email and we will send you a new password."),
+            (r, "_signinScreen/ForgotPasswordPanel/ForgottenPasswordField/Placeholder", "Email"), (r, "_signinScreen/ForgotPasswordPanel/ResetButton/Text", "RESET"),
+            (r, "_createAccountScreen/TitleText", "Create an account"), (r, "_createAccountScreen/PasswordField/Placeholder", "Password (6 characters or more)"),
+            (r, "_createAccountScreen/EmailField/Placeholder", "Email"), (r, "_createAccountScreen/AlreadyHaveAccountButton/Text", "I already have an account"),
+            (r, "_createAccountScreen/TermsToggle/Label", "I accept the terms"), (r, "_createAccountScreen/CreateAccountButton/Text", "CREATE ACCOUNT"),
+            (ui, "ParentalControl/ParentCheckPanel/TitleText", "Ask a grown-up"), (ui, "ParentalControl/ParentCheckPanel/InfoText", "Slide the right bar all the way to continue."),
+            (m, "Terms/TermsPanel/Panel/Text", "Terms and privacy"), (m, "Terms/TermsPanel/Panel/TermsYesButton/Text", "ACCEPT"),
+            (m, "Terms/TermsPanel/Panel/TermsNoButton/Text", "DECLINE"), (m, "Terms/TermsPanel/Panel/TermsYesOnlyButton/Text", "OK"),
+            (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot1/Banner/Text", "Why sign up?"), (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot1/Text (1)", "Keep your players on every device"),
+            (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot1/Text (2)", "Follow your child's progress"), (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot1/Text (3)", "Get news about new games"),
+            (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot1/Icons/IconsMore/Text", "and more"), (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot2/Banner/Text", "Learn while you play"),
+            (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot2/EggPanel/Text", "Answer questions to hatch the egg!"),
+            (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot3/Banner/Text", "See how your child is doing"), (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot3/Image1/Text", "Maths"),
+            (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot3/Image2/Text", "Programming"), (m, "BenefitsSignup/BenefitsOfSignup/ScreenShot3/Image3/Text", "Weekly progress"),
+            (m, "UpdateUser/UpdateUserPanel/InfoText", "Sign up to see the statistics."), (m, "UpdateUser/UpdateUserPanel/EmailField/Placeholder", "Email"),
+            (m, "UpdateUser/UpdateUserPanel/PasswordField/Placeholder", "Password (6 characters or more)"), (m, "UpdateUser/UpdateUserPanel/BackButton/Text", "Back"),
+            (m, "Mathlab/settingsPanel/settingsText", "Settings"), (m, "Mathlab/settingsPanel/subsText", "Subscription"), (m, "Mathlab/settingsPanel/privacyText", "Privacy"),
+            (m, "Mathlab/settingsPanel/faqText", "Help"), (m, "Mathlab/_subscriptionPanel/subsPanelTopText", "Manage your subscription"),
+            (m, "Mathlab/_subscriptionPanel/subsOtherText", "More from us"),
+            (m, "PlayerCreator/CreatePlayerScreen/Container/Grade/Text", "Grade"), (m, "PlayerCreator/CreatePlayerScreen/Container/Subject/Text", "Subject"),
+            (m, "PlayerCreator/CreatePlayerScreen/Container/Avatar/NicknameField/Placeholder", "Nickname"), (m, "PlayerCreator/CreatePlayerScreen/CreatePlayerButton/Text", "CREATE PLAYER"),
+            (m, "PickPlayer/PickPlayerPanel/PickPlayer", "Pick a player"), (m, "PickPlayer/PickPlayerPanel/AddPlayerText", "Add a player"),
+            (m, "PickPlayer/PickPlayerPanel/PickPlaterButton/Text", "PLAY"), (m, "Shop/ShopPanel/Avatar/Textbubble/Text", "Answer questions to win coins!"),
+            (m, "FreeMode/_freeModePanel/ContinueToGamePanel/TitleText", "Welcome!"), (m, "FreeMode/_freeModePanel/ContinueToGamePanel/ContinueButton/Text", "CONTINUE") })
+            root.Find(path).GetComponent<TMPro.TextMeshProUGUI>().text = text;
     }
 
     /// <summary>A topic, level or subtopic button of the Mathlab menu, with the children the menu fills.</summary>

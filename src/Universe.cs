@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The level controller on the game camera: the tap gate, the level timer, the coffee bonus and the
-/// level's outcome.
+/// The level controller on the game camera: the consent menu at the start, the tap gate, the level
+/// timer, the coffee bonus and the level's outcome.
 /// </summary>
 public class Universe : MonoBehaviour
 {
@@ -14,6 +14,7 @@ public class Universe : MonoBehaviour
     public bool isLose;
     public bool isWin;
     public float levelTime;
+    public GDPRMenu gdprMenu;
 
     void Awake()
     {
@@ -26,6 +27,12 @@ public class Universe : MonoBehaviour
             Debug.LogWarning(GetType() + " already exists!");
             Destroy(this);
         }
+    }
+
+    void Start()
+    {
+        // The consent menu is asked at each start; it shows until consent is stored.
+        gdprMenu.Show();
     }
 
     void OnDestroy()

@@ -83,10 +83,10 @@ public class AlarmClockTests
     }
 
     [Fact]
-    public void ConsentPausesTheGameUntilAcceptedAndOpensTheLinks()
+    public void ConsentMenuAtANewDevicesStartPausesTheGameUntilAcceptedAndOpensTheLinks()
     {
-        Host.Boot();
-        Program.Send("GDPRMenu", "Show");
+        var device = Host.Boot(consent: false);
+        Assert.True(Host.Showing("Dialog"));
         float time = Universe.instance.levelTime;
         Application.targetFrameRate = 30;
         Host.Tap("GDPRMenu.BT_Terms");
@@ -99,7 +99,7 @@ public class AlarmClockTests
         Send("GDPRMenu", "a_Hide");
         Assert.False(Host.Showing("GDPRMenu"));
         Assert.True(Universe.instance.levelTime > time);
-        Program.Send("GDPRMenu", "Show");
+        Host.Boot(device, consent: false);
         Assert.False(Host.Showing("GDPRMenu"));
         Assert.Equal(1, Time.timeScale);
         Application.targetFrameRate = -1;

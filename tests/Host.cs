@@ -15,14 +15,21 @@ static class Host
     /// <summary>The data folder of a device never used before.</summary>
     public static string NewDevice() => Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
 
-    public static string Boot(string device = null, bool toSceneOne = true)
+    /// <summary>Starts the game; where the start shows the consent menu, its user accepts it unless told not to.</summary>
+    public static string Boot(string device = null, bool toSceneOne = true, bool consent = true)
     {
+        if (device != null) Engine.End(); // the session before ends as a quit ends it
         Engine.Reset();
         Engine.DataPath = device ?? NewDevice();
         SdkState.Server = new GameServer(Engine.DataPath);
         Scenes.Register();
         Engine.LoadScene(0);
         if (toSceneOne) Engine.RunSeconds(5);
+        if (consent && Showing("GDPRMenu"))
+        {
+            Tap("GDPRMenu.BT_Ok");
+            Program.Send("GDPRMenu", "a_Hide");
+        }
         return Engine.DataPath;
     }
 

@@ -187,7 +187,7 @@ public class MathlabTests
         Assert.Empty(Engine.OpenedUrls);
         Host.Click("Word Castle");
         Gate();
-        Assert.Equal(new[] { "https://games.example/get?from=alarmy" }, Engine.OpenedUrls);
+        Assert.Equal(new[] { "https://games.example/get?game=wordcastle&from=alarmy" }, Engine.OpenedUrls);
         Host.Tap("SyranexCrossPromotion.CloseCrossPromoPanel");
         Assert.False(Host.Showing("CrossPromoPanel"));
     }
@@ -199,7 +199,6 @@ public class MathlabTests
         int shown = 0;
         for (int session = 2; session <= 12; session++)
         {
-            PlayerPrefs.Save(); // as the app saves them when it closes
             Host.Boot(device);
             if (!Host.Showing("CrossPromotionAdvert(Clone)")) continue;
             shown++;
@@ -215,7 +214,6 @@ public class MathlabTests
         var day = new DateTime(long.Parse(PlayerPrefs.GetString("crossPromotionCurrentDate")));
         PlayerPrefs.SetString("crossPromotionCurrentDate", day.AddDays(-1).Ticks.ToString());
         PlayerPrefs.SetInt("sessionsWithoutCrossPromotion", 3); // the third session since the last advert
-        PlayerPrefs.Save();
         Host.Boot(device);
         Assert.True(Host.Showing("CrossPromotionAdvert(Clone)"));
     }

@@ -63,6 +63,8 @@ public class ServicesTests
     {
         Host.Boot();
         Assert.Equal("How do I restore my purchase?", Text("Content/Restore/Text"));
+        Assert.Equal("SIGN IN", Text("_signinScreen/SigninButton/Text"));
+        Assert.DoesNotContain(Engine.Logs, l => l.Contains("Failed to localise element"));
         Assert.DoesNotContain(Engine.Logs, l => l.Contains("Syranex Language: Failed to load"));
 
         Application.systemLanguage = SystemLanguage.German;

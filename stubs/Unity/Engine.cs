@@ -453,5 +453,12 @@ namespace UnityHost
         }
 
         internal static void Quit() => QuitRequested = true;
+
+        /// <summary>Ends the program as Unity's quit does: every active script gets OnApplicationQuit, then the preferences are written.</summary>
+        public static void End()
+        {
+            foreach (var mb in Behaviours()) if (mb.isActiveAndEnabled) Call(mb, "OnApplicationQuit", null, true);
+            PlayerPrefs.Save();
+        }
     }
 }
