@@ -88,16 +88,20 @@ public static class Program
 
     /// <summary>
     /// Clicks a button made in code, as a finger would: the active object of that name or path, or else the one showing that
-    /// text, up to its nearest button (onClick, if interactable) or toggle (flipped, as its group allows).
+    /// text (Object/text: showing that text under that object), up to its nearest enabled button (onClick, if interactable;
+    /// a disabled Button component takes no click, as in Unity) or toggle (flipped, as its group allows).
     /// </summary>
     public static void Click(string target)
     {
+        GameObject Showing(string text, string under) => Engine.Objects.Where(o => o.activeInHierarchy && Path(o).Contains(under))
+            .FirstOrDefault(o => o.GetComponents<Component>().Any(c => c.GetType().GetProperty("text")?.GetValue(c) as string == text));
+        int slash = target.LastIndexOf('/');
         var g = Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.name == target || Path(o).EndsWith("/" + target))
-            ?? Engine.Objects.Where(o => o.activeInHierarchy).FirstOrDefault(o => o.GetComponents<Component>().Any(c => c.GetType().GetProperty("text")?.GetValue(c) as string == target))
+            ?? Showing(target, "/") ?? (slash > 0 ? Showing(target.Substring(slash + 1), "/" + target.Substring(0, slash + 1)) : null)
             ?? throw new Exception("no active " + target);
         for (var t = g.transform; t != null; t = t.parent)
         {
-            if (t.GetComponents<UnityEngine.UI.Button>().FirstOrDefault() is UnityEngine.UI.Button button) { if (button.interactable) button.onClick.Invoke(); return; }
+            if (t.GetComponents<UnityEngine.UI.Button>().FirstOrDefault(b => b.enabled) is UnityEngine.UI.Button button) { if (button.interactable) button.onClick.Invoke(); return; }
             var toggle = t.GetComponentsInChildren<UnityEngine.UI.Toggle>().FirstOrDefault(x => x.transform == t || x.transform.parent == t);
             if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
         }
@@ -150,24 +154,31 @@ public static class Program
         }
     }
 
-    /// <summary>Draws the maze as it is on screen: # the path, G a checkpoint, C the character (with its turn), . the rest.</summary>
+    /// <summary>
+    /// Draws the maze as it is on screen: # the path, X an obstacle, G a checkpoint, C the character (with its turn), . the
+    /// rest; then the lives left (the hearts not greyed out) and a wall hit (its marker on the maze).
+    /// </summary>
     static void ShowMaze(SyranexVisualHintGrid maze)
     {
         var panel = maze.transform.parent;
         var character = panel.Find("movechar").GetComponent<RectTransform>();
         var goals = panel.Find("cpgrid");
+        var obstacles = panel.Cast<Transform>().Where(t => t.name.StartsWith("obstacle")).Select(t => t.GetComponent<RectTransform>().anchoredPosition).ToList();
+        int lives = SyranexQuestionsBase.Instance.QuestionPanel.transform.Find("LiveHolder").Cast<Transform>().Count(h => h.GetComponent<UnityEngine.UI.Image>().color.a == 1);
         for (int row = 0; row < maze.rows; row++)
         {
             var line = "";
             for (int column = 0; column < maze.columns; column++)
             {
                 int i = column + row * maze.columns;
-                var cell = (maze.GetComponent<RectTransform>().anchoredPosition + maze.GetCellPosition(column, row)) - character.anchoredPosition;
-                line += cell.magnitude < maze.cellSize / 2 ? 'C'
+                var at = maze.GetComponent<RectTransform>().anchoredPosition + maze.GetCellPosition(column, row);
+                line += (at - character.anchoredPosition).magnitude < maze.cellSize / 2 ? 'C'
                     : goals.childCount > i && goals.GetChild(i).GetComponent<UnityEngine.UI.Image>() is var goal && goal.sprite != null && goal.color.a > 0 ? 'G'
+                    : obstacles.Any(o => (o - at).magnitude < maze.cellSize / 2) ? 'X'
                     : maze.transform.GetChild(i).GetComponent<UnityEngine.UI.Image>().sprite?.name == "grid_path" ? '#' : '.';
             }
-            Console.WriteLine("  maze " + line + (row == 0 ? "   character turned " + character.localEulerAngles.z + " degrees" : ""));
+            Console.WriteLine("  maze " + line + (row == 0 ? "   character turned " + character.localEulerAngles.z + " degrees, lives " + lives
+                + (panel.Cast<Transform>().Any(t => t.name == "HittingAWall") ? ", a wall hit" : "") : ""));
         }
     }
 }

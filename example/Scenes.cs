@@ -282,6 +282,9 @@ public static class Scenes
             "QuestionPanel/CommandPanel/ConsoleView/Viewport/Content/Lines", "QuestionPanel/InfoPanel/ProgressContainer/Progress/Fill",
             "CancelPanel/AvatarPanel/ProgressContainer/Progress/Fill", "RewardPanel/ProgEndPanel/AvatarPanel/ProgressContainer/Progress/Fill");
         for (int i = 0; i < 4; i++) Chain(panel, "QuestionPanel/InformationButton/" + i);
+        // The prefab's labels: the error panel's button (localised by this text) and the panel that ends the course.
+        Child(panel, "QuestionPanel/ErrorPanel/TryAgainButton/Text").AddComponent<TMPro.TextMeshProUGUI>().text = "Try again";
+        Child(panel, "RewardPanel/ProgEndPanel/CompletionPanel/Text").AddComponent<TMPro.TextMeshProUGUI>().text = "Course completed!";
         Hide(panel, "QuestionPanel/ErrorPanel", "QuestionPanel/TutorialPanel", "QuestionPanel", "CancelPanel", "RewardPanel/StartPanel", "RewardPanel/ProgEndPanel");
         commands.PictureCom = Command(prefabs, "PictureCom", "Background", "Frame", "Picture");
         commands.HybridCom = Command(prefabs, "HybridCom", "Background", "Frame", "Picture", "Label");

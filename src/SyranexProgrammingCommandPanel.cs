@@ -220,34 +220,15 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                         switch (instruction)
                         {
                             case "right":
-                                // Undoing the previous step (left, then right) goes back one path
-                                // cell. The two taken here and the increment after the switch
-                                // leave moveCounter one lower.
-                                if(i>0 && _consoleList[i - 1].name == "left")
-                                {
-                                    moveCounter -= 2;
-                                }
                                 _endPos = new Vector2(_startPos.x + _gridCellsizeAndSpacing, _startPos.y);
                                 break;
                             case "up":
-                                if (i > 0 && _consoleList[i - 1].name == "down")
-                                {
-                                    moveCounter -= 2;
-                                }
                                 _endPos = new Vector2(_startPos.x, _startPos.y + _gridCellsizeAndSpacing);
                                 break;
                             case "down":
-                                if (i > 0 && _consoleList[i - 1].name == "up")
-                                {
-                                    moveCounter -= 2;
-                                }
                                 _endPos = new Vector2(_startPos.x, _startPos.y - _gridCellsizeAndSpacing);
                                 break;
                             case "left":
-                                if (i > 0 && _consoleList[i - 1].name == "right")
-                                {
-                                    moveCounter -= 2;
-                                }
                                 _endPos = new Vector2(_startPos.x - _gridCellsizeAndSpacing, _startPos.y);
                                 break;
                             case "forward":
@@ -269,22 +250,22 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                                     _direction.transform.eulerAngles = Vector3.zero;
                                 else
                                     _direction.transform.eulerAngles = new Vector3(0, 0, currentRot.z + 90);
-                                // A turn does not move along the path. This cancels the increment
-                                // below so moveCounter stays the index of the current path cell.
-                                moveCounter--;
                                 break;
                             case "turnright":
                                 _direction.transform.eulerAngles = new Vector3(0, 0, currentRot.z - 90);
-                                moveCounter--;
                                 break;
                         }
 
-                        // moveCounter is the index into pathGrid.path of the cell the character
-                        // should now stand on.
-                        moveCounter++;
                         if (!_consoleList[i].name.Contains("turn"))
                         {
-                            // Turns stay on the same cell, so only moves can collect a checkpoint.
+                            // moveCounter is the index into the path of the cell the character now
+                            // stands on, whichever way along the path the step went (up on screen
+                            // is a smaller row). Turns stay on the same cell, so only moves can
+                            // collect a checkpoint.
+                            var path = _visualHintCreator.GetVisualHintPanel().transform.Find("pathgrid").GetComponent<SyranexVisualHintGrid>().path;
+                            var step = (_endPos - _startPos) / _gridCellsizeAndSpacing;
+                            var cell = path[moveCounter] + new Vector2(Mathf.Round(step.x), -Mathf.Round(step.y));
+                            moveCounter = Array.FindIndex(path, c => c == cell);
                             StartCoroutine(CheckpointReachedByChar(moveCounter, time));
                         }
 
@@ -446,9 +427,9 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        // A nonzero BufferAttempts keeps the lives used before a tutorial detour, once. Otherwise the
-        // count starts at zero.
-        if(BufferAttempts != 0)
+        // A nonzero BufferAttempts keeps the lives used before a tutorial detour for the question
+        // after the tutorial, once. The tutorial and any other question start at zero.
+        if(BufferAttempts != 0 && !SyranexQuestionsBase.Instance.IsTutorial)
         {
             Attempts = BufferAttempts;
             BufferAttempts = 0;
@@ -456,7 +437,6 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
         else
         {
             Attempts = 0;
-            BufferAttempts = 0;
         }
         CheckpointsTaken = 0;
         CorrectAnswer = false;
@@ -1604,7 +1584,8 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
 
     public IEnumerator ResetLives()
     {
-        for (int i = 0; i < _liveHolder.transform.childCount; i++)
+        // The hearts lost before a tutorial detour stay grey for the question after it.
+        for (int i = BufferAttempts; i < _liveHolder.transform.childCount; i++)
         {
             // Restores the hearts from the last one to the first, one per frame.
             _liveHolder.GetChild(_liveHolder.transform.childCount - 1 - i).GetComponent<Image>().color = Color.white;

@@ -48,6 +48,7 @@ public class ProgrammingTests
     static void Play() { Host.Tap("SyranexProgrammingCommandPanel.ExecuteButton", "PlayButton"); Engine.RunSeconds(4); }
 
     static readonly string[] Directions = { "right", "up", "left", "down" };
+    static string Back(string move) => Directions[(System.Array.IndexOf(Directions, move) + 2) % 4];
 
     /// <summary>Builds the program that walks the path in the question's command style.</summary>
     static void EnterSolution()
@@ -137,6 +138,9 @@ public class ProgrammingTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    static readonly string[] Tutorials = { "PART_01", "PART_02", "PART_03", "PART_04", "PART_05", "PART_06", "PART_07", "PART_08", "PART_09" };
+
+    /// <summary>Each tutorial as the session's first question, and each but the first level's after the level before it is passed.</summary>
     [Theory]
     [InlineData(1, "PART_01", "down")]
     [InlineData(2, "PART_02", "down right")]
@@ -146,17 +150,35 @@ public class ProgrammingTests
     [InlineData(11, "PART_08", "forward turnright forward turnleft forward")]
     [InlineData(14, "PART_06", "wait left down down right right down down down right")]
     [InlineData(16, "PART_05", "down IndexPanel(Clone)/3")]
-    [InlineData(18, "PART_09", "left up left line1 delete")]
-    public void TutorialWalksItsStepsToTheLevelsQuestion(int level, string part, string steps)
+    [InlineData(18, "PART_09", "left up left line2 delete")]
+    [InlineData(2, "PART_02", "down right", true)]
+    [InlineData(4, "PART_07", "down left delete right", true)]
+    [InlineData(6, "PART_04", "forward turnright forward turnleft forward", true)]
+    [InlineData(9, "PART_03", "wait right up right right down right", true)]
+    [InlineData(11, "PART_08", "forward turnright forward turnleft forward", true)]
+    [InlineData(14, "PART_06", "wait left down down right right down down down right", true)]
+    [InlineData(16, "PART_05", "down IndexPanel(Clone)/3", true)]
+    [InlineData(18, "PART_09", "left up left line2 delete", true)]
+    public void TutorialWalksItsStepsToTheLevelsQuestion(int level, string part, string steps, bool afterLevelUp = false)
     {
-        StartProgramming(level);
+        if (afterLevelUp)
+        {
+            StartProgramming(level - 1, Tutorials.Where(t => t != part).ToArray());
+            for (int i = 0; i < Syranex.Sdk.Interface.QuestionInterface.QuestionsPerLevel; i++)
+            {
+                EnterSolution();
+                Play();
+                Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+            }
+        }
+        else StartProgramming(level);
         Assert.True(Prog.IsTutorial);
         Assert.Equal(part, Prog.CurrentTutorialId.ToString());
         foreach (var step in steps.Split(' '))
         {
             if (step == "wait") Engine.RunSeconds(3);
             else if (step == "delete") Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine");
-            else if (step == "line1") { GameObject.Find("Lines").transform.GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); Engine.RunSeconds(0.5f); }
+            else if (step == "line2") { Program.Click("Lines/2"); Engine.RunSeconds(0.5f); }
             else Click(step);
         }
         Play();
@@ -170,7 +192,7 @@ public class ProgrammingTests
     [Fact]
     public void CourseIsCompletedAfterTheLastLevelsQuestions()
     {
-        StartProgramming(20, "PART_01", "PART_02", "PART_03", "PART_04", "PART_05", "PART_06", "PART_07", "PART_08", "PART_09");
+        StartProgramming(20, Tutorials);
         for (int i = 0; i < Syranex.Sdk.Interface.QuestionInterface.QuestionsPerLevel; i++)
         {
             Assert.False(Host.Showing("CompletionPanel"));
@@ -188,7 +210,7 @@ public class ProgrammingTests
         StartProgramming(3);
         var moves = Moves();
         foreach (var m in moves) Click(m);
-        Click(Directions[(System.Array.IndexOf(Directions, moves[^1]) + 2) % 4]);
+        Click(Back(moves[^1]));
         Play();
         Assert.True(ErrorShown);
         Assert.False(Host.Showing("ProgEndPanel"));
@@ -203,7 +225,40 @@ public class ProgrammingTests
     }
 
     [Fact]
-    public void SelectedLineIsDeletedAndLivesUsedBeforeATutorialDetourDoNotCarryOn()
+    public void AStepForwardAfterAStepBackFollowsThePath()
+    {
+        StartProgramming(1, "PART_01");
+        var moves = Moves();
+        foreach (var m in new[] { moves[0], Back(moves[0]) }.Concat(moves)) Click(m);
+        Play();
+        Assert.True(Host.Showing("ProgEndPanel"));
+
+        StartProgramming(3);
+        moves = Moves();
+        foreach (var m in moves.Append(Back(moves[^1])).Append(moves[^1])) Click(m);
+        Play();
+        Assert.True(Host.Showing("ProgEndPanel"));
+        Assert.Equal(new[] { new AnswerRecordView("prog-03", true) }, Answers);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>A path cell beside an earlier one but its predecessor would let a step skip the path between them.</summary>
+    [Fact]
+    public void MazePathsNeverRunBesideThemselves()
+    {
+        StartProgramming(8);
+        for (int i = 0; i < 300; i++)
+        {
+            var path = Syranex.Sdk.Interface.QuestionInterface.GetInstance().AskQuestion(0, false, false, "en", false).varVals["path"]
+                .Split(';').Select(c => c.Split(',')).Select(c => (x: int.Parse(c[0]), y: int.Parse(c[1]))).ToArray();
+            for (int a = 0; a < path.Length; a++)
+                for (int b = a + 2; b < path.Length; b++)
+                    Assert.True(System.Math.Abs(path[a].x - path[b].x) + System.Math.Abs(path[a].y - path[b].y) > 1, string.Join(";", path));
+        }
+    }
+
+    [Fact]
+    public void SelectedLineIsDeletedAndLivesUsedBeforeATutorialDetourBelongToTheQuestionAfterIt()
     {
         StartProgramming(3);
         var moves = Moves();
@@ -221,8 +276,11 @@ public class ProgrammingTests
         Host.Tap("SyranexProgrammingCommandPanel.CloseErrorPanel");
         Host.Tap("SyranexProgrammingCommandPanel.ShowToturialForSubtopic");
         Assert.True(Prog.IsTutorial);
+        Assert.Equal(0, Commands.Attempts);
         Host.Tap("SyranexProgrammingCommandPanel.StopTutorial");
         Assert.Equal("prog-03", Prog.CurrentQuestion.subtopicId);
+        Assert.Equal(1, Commands.Attempts);
+        Assert.Equal(2, Prog.QuestionPanel.transform.Find("LiveHolder").Cast<Transform>().Count(h => h.GetComponent<UnityEngine.UI.Image>().color.a == 1));
         EnterSolution();
         Play();
         Host.Tap("SyranexRewardSystemProg.ContinueQuestions");

@@ -235,7 +235,9 @@ namespace Syranex.Sdk.Interface
                     if (cuts.Contains(s)) dir = (dir + (Next(2) == 0 ? 1 : 3)) % 4;
                     var last = candidate[candidate.Count - 1];
                     var cell = (x: last.x + Directions[dir].dx, y: last.y + Directions[dir].dy);
-                    if (cell.x < 0 || cell.y < 0 || cell.x >= side || cell.y >= side || candidate.Contains(cell)) { candidate = null; break; }
+                    // A new cell touches no earlier path cell but the one before it, so the path never runs beside itself.
+                    if (cell.x < 0 || cell.y < 0 || cell.x >= side || cell.y >= side
+                        || candidate.Take(candidate.Count - 1).Any(c => Math.Abs(c.x - cell.x) + Math.Abs(c.y - cell.y) <= 1)) { candidate = null; break; }
                     candidate.Add(cell);
                 }
                 if (candidate != null && cuts.Count == turns) path = candidate;

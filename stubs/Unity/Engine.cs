@@ -64,7 +64,10 @@ namespace UnityHost
             if (scenes.TryGetValue(index, out var build)) build();
         }
 
-        /// <summary>Runs one frame: Start, Update, Invoke, coroutines, LateUpdate, end of frame, then destruction and scene loading.</summary>
+        /// <summary>
+        /// Runs one frame: Start, Update, Invoke, coroutines, LateUpdate, destruction (after the updates and before rendering, as
+        /// Unity does), end of frame, then scene loading.
+        /// </summary>
         public static void Frame()
         {
             inFrame = true;
@@ -83,9 +86,9 @@ namespace UnityHost
             RunStarts();
             foreach (var mb in Behaviours()) if (started.Contains(mb) && mb.isActiveAndEnabled) Call(mb, "LateUpdate", null, true);
             RunStarts();
+            foreach (var d in doomed.ToList()) if (d.at <= Time.time) { doomed.Remove(d); DestroyNow(d.obj); }
             foreach (var co in coroutines.ToList()) if (co.waiting is WaitForEndOfFrame && !co.done) Resume(co);
             coroutines.RemoveAll(c => c.done);
-            foreach (var d in doomed.ToList()) if (d.at <= Time.time) { doomed.Remove(d); DestroyNow(d.obj); }
             inFrame = false;
             if (sceneToLoad is int s) { sceneToLoad = null; DoLoadScene(s); }
         }
