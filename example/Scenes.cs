@@ -284,10 +284,14 @@ public static class Scenes
         var numbers = Add<SyranexQuestionSlider>(Child(panel, "QuestionPanel/Bar/Slider"));
         var slider = numbers.gameObject.AddComponent<Slider>();
         for (int i = 0; i <= 10; i++) Chain(panel, "QuestionPanel/Bar/NumbersSmall/" + i + "/Text", "QuestionPanel/Bar/NumbersBig/" + i + "/Text");
+        // The number marks and the keypad field paint their own Image: they hold no "Image" child.
+        for (int i = 0; i <= 10; i++) Engine.HoldsAllChildren(panel.Find("QuestionPanel/Bar/NumbersSmall/" + i).gameObject);
         var math = panel.GetComponent<SyranexQuestionsMath>();
         Engine.Wire(slider.onValueChanged, numbers, "ValueChange");
         Engine.Wire(slider.onValueChanged, math, "AlternativeValueChange");
-        Engine.Wire(panel.Find("QuestionPanel/Textbox/InputField").gameObject.AddComponent<InputField>().onValueChanged, math, "AlternativeValueChange");
+        var field = panel.Find("QuestionPanel/Textbox/InputField").gameObject;
+        Engine.HoldsAllChildren(field);
+        Engine.Wire(field.AddComponent<InputField>().onValueChanged, math, "AlternativeValueChange");
         // The answer buttons and the keypad keys, with their art (the code reads the sprites' names) and the keys' digits.
         var art = Resources.Load<Sprite>("Syranex/Images/ButtonStd");
         foreach (var button in new[] { "2/AnswerButton2_1", "2/AnswerButton2_2", "3/AnswerButton3_1", "3/AnswerButton3_2", "3/AnswerButton3_3" })

@@ -92,6 +92,24 @@ public class MathsTests
         Assert.Equal("add-4", MonoInterface<PlayerInterface>.GetInstance().GetPlayer().subtopicId);
     }
 
+    /// <summary>The game reads a question's answer style from the player's subtopic, which follows each mystery question served.</summary>
+    [Fact]
+    public void MysteryQuestionsAreEachShownInTheirOwnSubtopicsStyle()
+    {
+        Host.NewPlayer(1);
+        Host.Tap("SyranexHomeGameScreen.ShowMathlabScreen");
+        Host.Click("Start Here");
+        Host.Tap("SyranexShop.OpenShop");
+        for (int i = 0; i < 4; i++)
+        {
+            Host.Tap("SyranexShop.GoldLarge");
+            Engine.RunSeconds(2);
+            Assert.Equal(Questions.CurrentQuestion.subtopicId, MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().id);
+            Host.Tap("SyranexQuestionsMath.CancelButtonPressed");
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void WrongBarAnswerWalksTheBarToTheRightNumber()
     {
@@ -104,6 +122,7 @@ public class MathsTests
         Host.Tap("SyranexQuestionsMath.AlternativeNext");
         Engine.RunSeconds(2);
         Assert.False(Recorded().Single().correct);
+        Assert.All(new[] { right, right == 0 ? 5 : 0 }, n => Assert.Null(Program.Find("NumbersSmall/" + n).GetComponent<Image>().sprite)); // the next question's marks are plain
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -114,10 +133,11 @@ public class MathsTests
         var answer = Questions.CurrentQuestion.options[0];
         foreach (var digit in answer) Host.Tap("SyranexQuestionsMath.GetIndexValue", "IndexPanel/Number" + digit);
         Assert.Equal(answer, Host.Text("Textbox/InputField"));
-        Host.Tap("SyranexQuestionsMath.AnswerQuestionAlternative");
+        Program.Tap("SyranexQuestionsMath.AnswerQuestionAlternative", null);
         Assert.Contains("TextFieldCorrect", Program.Find("Textbox/InputField").GetComponent<Image>().sprite.name);
         Engine.RunSeconds(2);
         Assert.True(Recorded().Single().correct);
+        Assert.DoesNotContain("TextField", Program.Find("Textbox/InputField").GetComponent<Image>().sprite?.name ?? ""); // the next question's field is plain
         Assert.Empty(Engine.Exceptions);
     }
 

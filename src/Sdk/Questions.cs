@@ -48,7 +48,8 @@ namespace Syranex.Sdk.Interface
 
         /// <summary>
         /// Builds the next question (worker-thread safe). Maths: the player's subtopic, a random subtopic of the grade when
-        /// randomTopics, the last subtopic again when repeatQuestion and the player is still on it. Programming: the player's
+        /// randomTopics, the last subtopic again when repeatQuestion and the player is still on it; the player then follows the
+        /// subtopic served. Programming: the player's
         /// level, or its tutorial the first time the level is reached. The template texts are the same in every language.
         /// </summary>
         public Question AskQuestion(int grade, bool randomTopics, bool isTutorial, string language, bool repeatQuestion)
@@ -86,6 +87,8 @@ namespace Syranex.Sdk.Interface
             }
             else e = current;
             _last = e;
+            // The player follows the maths subtopic served, as the game reads its answer style from the player's subtopic.
+            if (subject != SubjectType.PROGRAMMING) lock (SdkState.Sync) SdkState.Player.subtopicId = e.Sub.id;
             return Build(e);
         }
 

@@ -407,6 +407,9 @@ namespace UnityHost
             }
         }
 
+        /// <summary>The scene builder gave all of this object's children: Transform.Find answers null for any other.</summary>
+        public static void HoldsAllChildren(GameObject g) => g.transform.holdsAllChildren = true;
+
         /// <summary>Wires a scene event to a script's method, as the inspector does; passValue hands the event's value on.</summary>
         public static void Wire(UnityEngine.Events.UnityEventBase ev, Object target, string method, bool passValue = false) =>
             ev.persistent.Add(new UnityEngine.Events.PersistentCall { target = target, method = method, passValue = passValue });

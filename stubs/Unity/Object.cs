@@ -153,13 +153,19 @@ namespace UnityEngine
         public int GetSiblingIndex() => parentField == null ? 0 : parentField.children.IndexOf(this);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        /// <summary>Finds a child by name or path; the scenes are not written, so a missing child is made blank.</summary>
+        internal bool holdsAllChildren;
+
+        /// <summary>
+        /// Finds a child by name or path; the scenes are not written, so a missing child is made blank, except under an
+        /// object whose scene builder gave all its children, where it is null as in Unity.
+        /// </summary>
         public Transform Find(string path)
         {
             var t = this;
             foreach (var part in path.Split('/'))
             {
                 var next = t.children.FirstOrDefault(c => c.name == part && !c.destroyed);
+                if (next == null && t.holdsAllChildren) return null;
                 if (next == null) { var g = new GameObject(part); g.transform.SetParent(t, false); next = g.transform; }
                 t = next;
             }
