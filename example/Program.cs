@@ -162,10 +162,11 @@ public static class Program
     static void ShowMaze(SyranexVisualHintGrid maze)
     {
         var panel = maze.transform.parent;
-        var character = panel.Find("movechar").GetComponent<RectTransform>();
-        var goals = panel.Find("cpgrid");
+        // Looked up without Transform.Find, which would make a blank child: the character sits in a heart while a life goes.
+        var character = Child(panel, "movechar")?.GetComponent<RectTransform>();
+        var goals = Child(panel, "cpgrid");
         var obstacles = panel.Cast<Transform>().Where(t => t.name.StartsWith("obstacle")).Select(t => t.GetComponent<RectTransform>().anchoredPosition).ToList();
-        int lives = SyranexQuestionsBase.Instance.QuestionPanel.transform.Find("LiveHolder").Cast<Transform>().Count(h => h.GetComponent<UnityEngine.UI.Image>().color.a == 1);
+        int lives = Child(SyranexQuestionsBase.Instance.QuestionPanel.transform, "LiveHolder").Cast<Transform>().Count(h => h.GetComponent<UnityEngine.UI.Image>().color.a == 1);
         for (int row = 0; row < maze.rows; row++)
         {
             var line = "";
@@ -173,13 +174,15 @@ public static class Program
             {
                 int i = column + row * maze.columns;
                 var at = maze.GetComponent<RectTransform>().anchoredPosition + maze.GetCellPosition(column, row);
-                line += (at - character.anchoredPosition).magnitude < maze.cellSize / 2 ? 'C'
+                line += character != null && (at - character.anchoredPosition).magnitude < maze.cellSize / 2 ? 'C'
                     : goals.childCount > i && goals.GetChild(i).GetComponent<UnityEngine.UI.Image>() is var goal && goal.sprite != null && goal.color.a > 0 ? 'G'
                     : obstacles.Any(o => (o - at).magnitude < maze.cellSize / 2) ? 'X'
                     : maze.transform.GetChild(i).GetComponent<UnityEngine.UI.Image>().sprite?.name == "grid_path" ? '#' : '.';
             }
-            Console.WriteLine("  maze " + line + (row == 0 ? "   character turned " + character.localEulerAngles.z + " degrees, lives " + lives
+            Console.WriteLine("  maze " + line + (row == 0 ? "   " + (character == null ? "" : "character turned " + character.localEulerAngles.z + " degrees, ") + "lives " + lives
                 + (panel.Cast<Transform>().Any(t => t.name == "HittingAWall") ? ", a wall hit" : "") : ""));
         }
     }
+
+    static Transform Child(Transform parent, string name) => parent.Cast<Transform>().FirstOrDefault(t => t.name == name);
 }

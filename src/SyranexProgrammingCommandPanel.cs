@@ -1351,8 +1351,8 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                     }
                     else
                     {
-                        // step is used as the list index of the command that hit the wall.
-                        switch(_consoleList[step].name)
+                        // _commandNumberHittingObs is the list index of the command that hit the wall.
+                        switch(_consoleList[_commandNumberHittingObs].name)
                         {
                             case "right": angle = "0"; break;
                             case "up": angle = "90"; break;
@@ -1364,7 +1364,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                 }
                 else
                 {
-                    angle = _consoleList[step].transform.Find("Picture").GetComponent<RectTransform>().eulerAngles.z.ToString();
+                    angle = _consoleList[_commandNumberHittingObs].transform.Find("Picture").GetComponent<RectTransform>().eulerAngles.z.ToString();
 
                 }
 
@@ -1396,9 +1396,8 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             }
             else
             {
-                // Bounces the path tiles after the last cell reached. index counts list entries,
-                // and the turns are subtracted to line it up with path cells.
-                for (int j = (index - _countOfTurns + 1) + 1; j < pathGrid.path.Length; j++)
+                // Bounces the path tiles after step, the path cell the character reached.
+                for (int j = step + 1; j < pathGrid.path.Length; j++)
                 {
                     int i = (int)pathGrid.path[j].x + (int)pathGrid.path[j].y *
                        (int)Mathf.Sqrt(pathGrid.transform.childCount);

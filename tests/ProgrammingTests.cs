@@ -138,6 +138,17 @@ public class ProgrammingTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void AWallHitAfterAStepBackIsMarkedOnTheSideOfTheMoveThatHit()
+    {
+        StartProgramming(14, "PART_06");
+        var moves = Moves();
+        foreach (var m in new[] { moves[0], Back(moves[0]), WallMove() }) Click(m);
+        Play();
+        Assert.Equal(90 * System.Array.IndexOf(Directions, WallMove()), GameObject.Find("HittingAWall").transform.localEulerAngles.z, 1);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     static readonly string[] Tutorials = { "PART_01", "PART_02", "PART_03", "PART_04", "PART_05", "PART_06", "PART_07", "PART_08", "PART_09" };
 
     /// <summary>Each tutorial as the session's first question, and each but the first level's after the level before it is passed.</summary>
