@@ -64,7 +64,7 @@ public static class Scenes
         setup.mathQuestionsPrefab = MathQuestions(prefabs);
         setup.progQuestionsPrefab = ProgQuestions(prefabs);
         setup.crossPromotionPrefab = Template("CrossPromotionAdvert", prefabs);
-        Labels(setup.registrationPrefab.transform, setup.mainMenuPrefab.transform, ui);
+        Labels(setup.registrationPrefab.transform, setup.mainMenuPrefab.transform, ui, prefabs.transform);
 
         canvas.SetActive(true);
         AlarmClockGame();
@@ -214,8 +214,9 @@ public static class Scenes
     }
 
     /// <summary>The labels that the localisation finds by the text they hold, holding the key texts of the language files.</summary>
-    static void Labels(Transform r, Transform m, Transform ui)
+    static void Labels(Transform r, Transform m, Transform ui, Transform p)
     {
+        var s = m.Find("Statistics/StatsPanel/StatsContainer");
         foreach (var (root, path, text) in new[] {
             (r, "_signinScreen/TitleText", "Sign in"), (r, "_signinScreen/ForgotPasswordButton/Text", "Forgot password?"), (r, "_signinScreen/SigninButton/Text", "SIGN IN"),
             (r, "_signinScreen/ForgotPasswordPanel/TitleText", "Reset password"), (r, "_signinScreen/ForgotPasswordPanel/ForgotText", "Forgot your password?"),
@@ -242,8 +243,18 @@ public static class Scenes
             (m, "PlayerCreator/CreatePlayerScreen/Container/Avatar/NicknameField/Placeholder", "Nickname"), (m, "PlayerCreator/CreatePlayerScreen/CreatePlayerButton/Text", "CREATE PLAYER"),
             (m, "PickPlayer/PickPlayerPanel/PickPlayer", "Pick a player"), (m, "PickPlayer/PickPlayerPanel/AddPlayerText", "Add a player"),
             (m, "PickPlayer/PickPlayerPanel/PickPlaterButton/Text", "PLAY"), (m, "Shop/ShopPanel/Avatar/Textbubble/Text", "Answer questions to win coins!"),
-            (m, "FreeMode/_freeModePanel/ContinueToGamePanel/TitleText", "Welcome!"), (m, "FreeMode/_freeModePanel/ContinueToGamePanel/ContinueButton/Text", "CONTINUE") })
+            (m, "FreeMode/_freeModePanel/ContinueToGamePanel/TitleText", "Welcome!"), (m, "FreeMode/_freeModePanel/ContinueToGamePanel/ContinueButton/Text", "CONTINUE"),
+            (s, "Header/Text", "Statistics"), (s, "SummaryContainer/CorrectText", "Correct answers"), (s, "SummaryContainer/TotalQuestionsText", "Questions answered"),
+            (s, "Scroll View/Viewport/Content/QuestionsDistribution/Title", "Questions per subject"), (s, "Scroll View/Viewport/Content/QuestionsDistribution/MathStats/Maths", "Maths"),
+            (s, "Scroll View/Viewport/Content/QuestionsDistribution/ProgStats/Programming", "Programming"), (s, "Scroll View/Viewport/Content/Percentages/Title", "Correct per subject"),
+            (s, "Scroll View/Viewport/Content/Percentages/MathStats/Maths", "Maths"), (s, "Scroll View/Viewport/Content/Percentages/ProgStats/Programming", "Programming"),
+            (s, "Scroll View/Viewport/Content/4WeeksStats/Title", "Last 4 weeks"), (s, "Scroll View/Viewport/Content/4WeeksStats/ThisWeekText", "This week"),
+            (p, "MathQuestionsPanel/RewardPanel/EndPanel/AvatarPanel/AvatarBackground/TextBubble/Text", "You did it!"),
+            (p, "MathQuestionsPanel/CancelPanel/AvatarPanel/AvatarBackground/TextBubble/Text", "Do you want to stop?"),
+            (p, "ProgQuestionsPanel/QuestionPanel/TutorialPanel/Background/CompleteButton/Text", "Continue") })
             root.Find(path).GetComponent<TMPro.TextMeshProUGUI>().text = text;
+        // The offer's time-limit label is a Unity UI text.
+        p.Find("SubscribeBundle/TimeLimit/Text").GetComponent<Text>().text = "Time left today";
     }
 
     /// <summary>A topic, level or subtopic button of the Mathlab menu, with the children the menu fills.</summary>

@@ -24,8 +24,8 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
 
     /// <summary>
     /// Averages the correct rates of the subjects present without weighting them by question count.
-    /// For example, math 90 and prog 70 show 80%. With no subject present, the texts are left as
-    /// they were.
+    /// For example, math 90 and prog 70 show 80%. With no subject present, the texts show 0 questions
+    /// and 0%.
     /// </summary>
     public void DisplayStatsSummary(Summary summary)
     {
@@ -53,11 +53,8 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
             }
         }
 
-        if (amountOfSubjects > 0)
-        {
-            _summaryQuestions.text = amountOfQuestions.ToString();
-            _summaryPercent.text = Mathf.Round(percentage / amountOfSubjects).ToString() + "%";
-        }
+        _summaryQuestions.text = amountOfQuestions.ToString();
+        _summaryPercent.text = Mathf.Round(percentage / Mathf.Max(amountOfSubjects, 1)).ToString() + "%";
     }
 
     public void DisplayWeeklySummary(Summary summary)
@@ -115,6 +112,11 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
                     _subjectStats[1]
                         .SetSubjectStatsDisplay((int)summary.Subjects["progamount"], (float)summary.Subjects["progcorrect"]);
                 }
+                else
+                {
+                    _subjectDistribution[1].SetSubjectDistributionDisplay(0, 0);
+                    _subjectStats[1].SetSubjectStatsDisplay(0, 0);
+                }
 
                 if (summary.Subjects.ContainsKey("mathamount"))
                 {
@@ -124,6 +126,11 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
                         .SetSubjectDistributionDisplay((int)summary.Subjects["mathamount"], distribution);
                     _subjectStats[0]
                         .SetSubjectStatsDisplay((int)summary.Subjects["mathamount"], (float)summary.Subjects["mathcorrect"]);
+                }
+                else
+                {
+                    _subjectDistribution[0].SetSubjectDistributionDisplay(0, 0);
+                    _subjectStats[0].SetSubjectStatsDisplay(0, 0);
                 }
             }
         }

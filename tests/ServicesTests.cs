@@ -61,11 +61,14 @@ public class ServicesTests
     [Fact]
     public void DeviceLanguageFileTranslatesThePanelsAndAnUnknownLanguageKeepsTheDefaults()
     {
-        Host.Boot();
+        // A programming player's panels (the tutorial's end, the offer), then a maths player's (the reward panel) and the statistics.
+        Host.NewPlayer(programming: true);
         Assert.Equal("How do I restore my purchase?", Text("Content/Restore/Text"));
         Assert.Equal("SIGN IN", Text("_signinScreen/SigninButton/Text"));
         Assert.DoesNotContain(Engine.Logs, l => l.Contains("Failed to localise element"));
         Assert.DoesNotContain(Engine.Logs, l => l.Contains("Syranex Language: Failed to load"));
+        StatisticsTests.SignedUpParent();
+        Assert.DoesNotContain(Engine.Logs, l => l.Contains("Failed to localise element"));
 
         Application.systemLanguage = SystemLanguage.German;
         try

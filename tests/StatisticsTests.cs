@@ -10,7 +10,7 @@ public class StatisticsTests
 {
 
     /// <summary>A parent who signed up from the statistics (a guest is asked to) and whose child answered these questions of add-1.</summary>
-    static void SignedUpParent(params bool[] answers)
+    public static void SignedUpParent(params bool[] answers)
     {
         Host.NewPlayer();
         Host.Tap("GarteRix.OpenStatistics");
@@ -36,12 +36,13 @@ public class StatisticsTests
 
     static string Ago(int days) => DateTime.UtcNow.AddDays(-days).ToString("o");
 
-    /// <summary>The teacher's Google Classroom account: two classes, one with two students, the other empty.</summary>
+    /// <summary>The teacher's Google Classroom account: two classes, one with three students, the other empty.</summary>
     static void Classroom() => File.WriteAllText(Path.Combine(Engine.DataPath, "classroom.json"), @"{""courses"": [
         {""id"": ""c1"", ""name"": ""Class 4B"", ""students"": [
             {""id"": ""s1"", ""name"": ""Ann"", ""grade"": 2, ""answers"": [{""subtopicId"": ""mul-1"", ""correct"": true, ""time"": """ + Ago(0) + @"""},
                 {""subtopicId"": ""mul-1"", ""correct"": false, ""time"": """ + Ago(1) + @"""}, {""subtopicId"": ""add-5"", ""correct"": true, ""time"": """ + Ago(10) + @"""}]},
-            {""id"": ""s2"", ""name"": ""Ben"", ""grade"": 3}]},
+            {""id"": ""s2"", ""name"": ""Ben"", ""grade"": 3},
+            {""id"": ""s3"", ""name"": ""Cid"", ""answers"": [{""subtopicId"": ""prog-01"", ""correct"": true}]}]},
         {""id"": ""c2"", ""name"": ""Class 5A""}]}");
 
     [Fact]
@@ -101,6 +102,28 @@ public class StatisticsTests
         Assert.Equal("Monthly", Host.Text("XAxisType"));
         Assert.Equal(66.7, Points("ProgressGraph/Series")[0], 1);
         Assert.Equal(0, Points("ProgressGraph/Series")[1]);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ASubjectWithoutAnswersAndAStudentWithoutAnyShowNoQuestions()
+    {
+        SignedUpParent(true);
+        Classroom();
+        Host.Tap("SyranexGoogleClassroom.OpenGoogleClassroomPanel", "true");
+        Host.Click("Class 4B");
+        Host.Click("Cid");
+        Host.Tap("SyranexGoogleClassroom.OpenGoogleClassroomPanel", "true");
+        Host.Click("Class 4B");
+        Host.Click("Ann");
+        Assert.Equal("0 Questions", Host.Text("SubjectDistribution1/_numberOfQuestions"));
+        Assert.Equal("0%", Host.Text("SubjectStats1/_percent"));
+        Host.Tap("SyranexGoogleClassroom.OpenGoogleClassroomPanel", "true");
+        Host.Click("Class 4B");
+        Host.Click("Ben");
+        Assert.Equal("0", Host.Text("_summaryQuestions"));
+        Assert.Equal("0%", Host.Text("_summaryPercent"));
+        Assert.Equal("0 Questions", Host.Text("SubjectDistribution0/_numberOfQuestions"));
         Assert.Empty(Engine.Exceptions);
     }
 
