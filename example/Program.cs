@@ -180,7 +180,7 @@ public static class Program
                     : maze.transform.GetChild(i).GetComponent<UnityEngine.UI.Image>().sprite?.name == "grid_path" ? '#' : '.';
             }
             Console.WriteLine("  maze " + line + (row == 0 ? "   " + (character == null ? "" : "character turned " + character.localEulerAngles.z + " degrees, ") + "lives " + lives
-                + (panel.Cast<Transform>().Any(t => t.name == "HittingAWall") ? ", a wall hit" : "") : ""));
+                + (Child(panel, "HittingAWall") != null ? ", a wall hit" : "") : ""));
         }
     }
 

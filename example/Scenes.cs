@@ -294,13 +294,16 @@ public static class Scenes
         Add<SyranexRewardSystemMath>(Child(panel, "RewardPanel"));
         var numbers = Add<SyranexQuestionSlider>(Child(panel, "QuestionPanel/Bar/Slider"));
         var slider = numbers.gameObject.AddComponent<Slider>();
-        for (int i = 0; i <= 10; i++) Chain(panel, "QuestionPanel/Bar/NumbersSmall/" + i + "/Text", "QuestionPanel/Bar/NumbersBig/" + i + "/Text");
         // The number marks and the keypad field paint their own Image: they hold no "Image" child.
-        for (int i = 0; i <= 10; i++) Engine.HoldsAllChildren(panel.Find("QuestionPanel/Bar/NumbersSmall/" + i).gameObject);
+        for (int i = 0; i <= 10; i++)
+        {
+            Chain(panel, "QuestionPanel/Bar/NumbersSmall/" + i + "/Text", "QuestionPanel/Bar/NumbersBig/" + i + "/Text");
+            Engine.HoldsAllChildren(Child(panel, "QuestionPanel/Bar/NumbersSmall/" + i));
+        }
         var math = panel.GetComponent<SyranexQuestionsMath>();
         Engine.Wire(slider.onValueChanged, numbers, "ValueChange");
         Engine.Wire(slider.onValueChanged, math, "AlternativeValueChange");
-        var field = panel.Find("QuestionPanel/Textbox/InputField").gameObject;
+        var field = Child(panel, "QuestionPanel/Textbox/InputField");
         Engine.HoldsAllChildren(field);
         Engine.Wire(field.AddComponent<InputField>().onValueChanged, math, "AlternativeValueChange");
         // The answer buttons and the keypad keys, with their art (the code reads the sprites' names) and the keys' digits.
