@@ -152,6 +152,7 @@ public static class Program
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
             if (g.GetComponent<WMG_Series>() is WMG_Series series) Console.WriteLine("  " + Path(g).TrimStart('/') + ": points " + string.Join(" ", series.pointValues.Select(p => p.y)));
             if (g.name == "pathgrid" && g.GetComponent<SyranexVisualHintGrid>() is SyranexVisualHintGrid maze) ShowMaze(maze);
+            if (g.name == "colorgrid" && g.GetComponent<SyranexVisualHintGrid>() is SyranexVisualHintGrid colours) ShowColorgrid(colours);
         }
     }
 
@@ -181,6 +182,26 @@ public static class Program
             }
             Console.WriteLine("  maze " + line + (row == 0 ? "   " + (character == null ? "" : "character turned " + character.localEulerAngles.z + " degrees, ") + "lives " + lives
                 + (Child(panel, "HittingAWall") != null ? ", a wall hit" : "") : ""));
+        }
+    }
+
+    /// <summary>
+    /// Draws a colour grid as it is on screen, each cell by the nearest of the colours that the game gives it: # coloured (the
+    /// given half's pattern and the player's picks), . plain, + a right pick, x a wrong one.
+    /// </summary>
+    static void ShowColorgrid(SyranexVisualHintGrid grid)
+    {
+        var marks = new[] { ('#', "_highlightColorgridField"), ('.', "_stdColorgridField"), ('+', "_correctColorgridField"), ('x', "_wrongColorgridField") }
+            .Select(m => (mark: m.Item1, colour: (Color)typeof(SyranexQuestionsMath).GetField(m.Item2, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(SyranexQuestionsBase.Instance))).ToList();
+        for (int row = 0; row < grid.rows; row++)
+        {
+            var line = "";
+            for (int column = 0; column < grid.columns; column++)
+            {
+                var c = grid.transform.GetChild(column + row * grid.columns).GetComponent<UnityEngine.UI.Image>().color;
+                line += marks.OrderBy(m => Math.Pow(m.colour.r - c.r, 2) + Math.Pow(m.colour.g - c.g, 2) + Math.Pow(m.colour.b - c.b, 2)).First().mark;
+            }
+            Console.WriteLine("  colorgrid " + line);
         }
     }
 
