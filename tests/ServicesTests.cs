@@ -111,6 +111,7 @@ public class ServicesTests
         var firebase = Program.Find("FirebaseAnalytics").GetComponent<FirebaseAnalytics>();
         var ready = typeof(FirebaseAnalytics).GetField("isInitialised", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         Assert.True(System.Threading.SpinWait.SpinUntil(() => (bool)ready.GetValue(firebase), 5000));
+        Engine.RunSeconds(2); // the push object comes a second after the frame that sees the check's answer
         Host.Tap("SyranexRegistration.SkipSignup");
 
         Assert.Contains(FB.Events, e => e.Name == "fb_mobile_activate_app");
