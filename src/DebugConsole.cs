@@ -20,8 +20,14 @@ public class DebugConsole : MonoBehaviour
 
     private void OnEnable()
     {
-        Destroy(gameObject);
-        instance = null;
+        // The first console is kept (DontDestroyOnLoad); a copy that a reloaded scene brings
+        // destroys itself.
+        if (instance != null && instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        instance = this;
         Application.logMessageReceived += Application_logMessageReceived;
     }
 
@@ -137,6 +143,6 @@ public class DebugConsole : MonoBehaviour
 
 	string EscapeURL (string text)
 	{
-		return WWW.EscapeURL (text.Replace("</color>", " ").Replace("<color=white>", " ").Replace("<color=red>", " ").Replace("<color=yellow>", " ").Replace("+","%20"));
+		return WWW.EscapeURL (text.Replace("</color>", " ").Replace("<color=white>", " ").Replace("<color=red>", " ").Replace("<color=yellow>", " ")).Replace("+","%20");
 	}
 }
