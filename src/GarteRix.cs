@@ -72,6 +72,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
     private GameObject _videoImagePlaceholder;
     private VideoPlayer _videoPlayer;
+    private VideoAudioOutputMode _videoAudioOutputMode;
     private AudioSource _videoAudio;
     private const string _googlePlayURL = "https://play.google.com/store/account/subscriptions";
     private const string _appStoreURL = "https://buy.itunes.apple.com/WebObjects/MZFinance.woa/wa/DirectAction/manageSubscriptions";
@@ -137,6 +138,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         _statsDownloadedFirstTime = PlayerPrefs.GetInt("SyranexStatsDownloadedFirstTime", 0) == 1 ? true : false;
 
         _videoPlayer = _subscriptionPanel.transform.Find("Movie").GetComponent<VideoPlayer>();
+        _videoAudioOutputMode = _videoPlayer.audioOutputMode;
 
         _videoImagePlaceholder = _subscriptionPanel.transform.Find("Movie").Find("Image").gameObject;
         _videoImagePlaceholder.SetActive(false);
@@ -426,6 +428,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         // finished.
         yield return new WaitForSeconds(2.5f);
         _videoPlayer.skipOnDrop = true;
+        _videoPlayer.audioOutputMode = _videoAudioOutputMode;
         _videoPlayer.Play();
         SyranexWorkingScreen.Instance.ToggleWorkingScreen(false);
         _subscriptionPanel.transform.Find("Text")
@@ -437,8 +440,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         SyranexAudioManager.Instance.Play("buttonclick");
         _videoPlayer.Stop();
-        // Audio output is turned off on close, and nothing here turns it back on for later
-        // openings.
+        // Audio output is turned off on close; the next opening turns the scene's mode back on.
         _videoPlayer.audioOutputMode = VideoAudioOutputMode.None;
         _subscriptionPanel.SetActive(false);
     }
@@ -676,6 +678,11 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         // Read here on the main thread because PlayerPrefs must not be used from the worker
         // thread.
         int playerLevel = PlayerPrefs.GetInt("syranex_CurrentProgrammingLevel" + MonoInterface<PlayerInterface>.GetInstance().GetPlayerId(), 1);
+        // The selection is read, and the results kept, here so the worker touches no field that
+        // the main thread changes; only the latest fetch stores its results below.
+        string topicName = _topicName, levelName = _levelName;
+        List<Operation> topics = null;
+        List<Level> levels = null;
         Thread t = new Thread(
             delegate ()
             {
@@ -683,16 +690,16 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
                 try
                 {
-                    // The branch depends on the selection state at the moment the thread runs: no
+                    // The branch depends on the selection state when the fetch starts: no
                     // topic selected fetches topics, a topic without an open level fetches its
                     // levels, and with a level open nothing is fetched.
-                    if (String.IsNullOrEmpty(_topicName))
+                    if (String.IsNullOrEmpty(topicName))
                     {
-                        _mainTopics = GetTopics(true);
+                        topics = GetTopics(true);
                     }
-                    else if (String.IsNullOrEmpty(_levelName))
+                    else if (String.IsNullOrEmpty(levelName))
                     {
-                        _levels = GetLevels(_topicName, true, _unlockLevel, playerLevel);
+                        levels = GetLevels(topicName, true, _unlockLevel, playerLevel);
                     }
                 }
                 catch (Exception e)
@@ -715,6 +722,8 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             // A failed fetch or a superseded ticket leaves the previously shown stats untouched.
             if (tmpId == _currentThread && fetchOk == true)
             {
+                if (topics != null) _mainTopics = topics;
+                if (levels != null) _levels = levels;
 
                 if (String.IsNullOrEmpty(_topicName))
                 {
