@@ -54,10 +54,9 @@ public class SyranexAppsflyer : MonoBehaviour
 		Dictionary<string, string> dict = new Dictionary<string, string> ();
 
 		for(int i=0;i<values.Length;i++){
-			// Each pair must contain '='; one without it throws, and a repeated key makes Add
-			// throw.
+			// A pair without '=' gets an empty value, and a repeated key keeps its last value.
 			keyValueArray =	values[i].Split('=');
-			dict.Add (keyValueArray [0], keyValueArray [1]);
+			dict [keyValueArray [0]] = keyValueArray.Length > 1 ? keyValueArray [1] : "";
 		}
 
 	}

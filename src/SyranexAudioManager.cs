@@ -210,13 +210,9 @@ public class SyranexAudioManager : MonoBehaviour {
 
     public void StopVoiceOverSound(string sound)
     {
-        if (!PlaySound)
-        {
-            return;
-        }
-
-        // Stopping also raises PlaySoundEvent with the same name.
-        if (PlaySoundEvent != null)
+        // Stopping also raises PlaySoundEvent with the same name while sound is on; the voice-over
+        // is stopped even after sound was switched off.
+        if (PlaySound && PlaySoundEvent != null)
         {
             PlaySoundEvent(sound);
         }

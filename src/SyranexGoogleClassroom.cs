@@ -33,6 +33,7 @@ public class SyranexGoogleClassroom : MonoBehaviour
     private Toggle _lastClickedClassroomToggle = null;
 
     private Dictionary<string, string> _courses = null;
+    private Coroutine _hideAnnouncementText = null;
 
     public void Start()
     {
@@ -317,9 +318,10 @@ public class SyranexGoogleClassroom : MonoBehaviour
         }
 
         AnnouncementStatus.gameObject.SetActive(true);
-        // The status message hides after 3 seconds. Each response starts its own coroutine, so an
-        // earlier timer can hide a newer message early.
-        StartCoroutine(HideAnnouncementText(3));
+        // The status message hides after 3 seconds; a newer response restarts the timer, so an
+        // earlier one cannot hide the newer message early.
+        if (_hideAnnouncementText != null) StopCoroutine(_hideAnnouncementText);
+        _hideAnnouncementText = StartCoroutine(HideAnnouncementText(3));
     }
 
     IEnumerator HideAnnouncementText(float delay)

@@ -104,7 +104,7 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
                     // Share of all questions. For example, prog 30 of 120 gives 25. questionCount
                     // must be summed over both subjects first, which is why these blocks come
                     // after the totals.
-                    float distribution = (float)summary.Subjects["progamount"] / questionCount;
+                    float distribution = (float)summary.Subjects["progamount"] / Mathf.Max(questionCount, 1);
                     distribution *= 100;
 
                     _subjectDistribution[1]
@@ -120,7 +120,7 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
 
                 if (summary.Subjects.ContainsKey("mathamount"))
                 {
-                    float distribution = (float)summary.Subjects["mathamount"] / questionCount;
+                    float distribution = (float)summary.Subjects["mathamount"] / Mathf.Max(questionCount, 1);
                     distribution *= 100;
                     _subjectDistribution[0]
                         .SetSubjectDistributionDisplay((int)summary.Subjects["mathamount"], distribution);
