@@ -81,18 +81,19 @@ public class SyranexHomeGameScreen : MonoBehaviour
         iconLinkList = new Queue<string>();
         if (gamesData != null)
         {
-            // Only the first two platform entries are searched; with no match, no buttons get
-            // icons and the icon chain never starts.
-            if (string.Compare(gamesData.platforms[0].id, runtimePlatform) == 0)
+            // Only the first two platform entries are searched; with no match, no buttons are
+            // made and the empty icon chain ends at once, so the working screen is hidden.
+            if (gamesData.platforms.Count > 0 && string.Compare(gamesData.platforms[0].id, runtimePlatform) == 0)
             {
                 platformIndex = 0;
             }
-            else if (string.Compare(gamesData.platforms[1].id, runtimePlatform) == 0)
+            else if (gamesData.platforms.Count > 1 && string.Compare(gamesData.platforms[1].id, runtimePlatform) == 0)
             {
                 platformIndex = 1;
             }
             else
             {
+                SetupIconImages();
                 return;
             }
             for (int i = 0; i < gamesData.platforms[platformIndex].games.Count; i++)

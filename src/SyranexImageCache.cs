@@ -36,38 +36,41 @@ public class SyranexImageCache : MonoBehaviour
 
             while (!www.isDone)
             {
-                // On timeout this object is destroyed; the coroutine stops with it, so the
-                // callback is never called.
+                // On timeout this object is destroyed at the end of the frame; the callback below
+                // still runs, without a texture.
                 if (timer > timeout)
                 {
                     Dispose();
                     break;
                 }
 
-                timer += Time.time;
-                yield return www;
+                // Checked once a frame in real time, so a stalled download times out even while
+                // the game is paused.
+                timer += Time.unscaledDeltaTime;
+                yield return null;
             }
 
-            if (www.texture != null)
+            if (www.isDone && www.texture != null)
             {
                 texture = www.texture;
             }
+            www.Dispose();
         }
         else if (File.Exists(imageurl))
         {
             byte[] imageBytes = File.ReadAllBytes(imageurl);
             this.texture = new Texture2D(2, 2);
-            // LoadImage resizes the 2x2 placeholder to the decoded image. If the bytes never
-            // decode, this loop keeps going one frame at a time and never ends.
-            while (!this.texture.LoadImage(imageBytes)) 
+            // LoadImage resizes the 2x2 placeholder to the decoded image. Bytes that do not
+            // decode give the callback no texture.
+            if (!this.texture.LoadImage(imageBytes))
             {
-                yield return null;
+                this.texture = null;
             }
         }
         else
         {
-            // A path that is neither a URL nor an existing file destroys this object, so the
-            // coroutine stops and the callback never runs.
+            // A path that is neither a URL nor an existing file destroys this object at the end
+            // of the frame; the callback below still runs, without a texture.
             Dispose();
         }
 

@@ -175,6 +175,32 @@ public class MathlabTests
     }
 
     [Fact]
+    public void HomeScreenIsFreedWhenAnIconStallsOrDoesNotDecodeOrTheListLacksThisPlatform()
+    {
+        Network.Stalled.Add("https://games.example/icons/mathlab.png");
+        try
+        {
+            Host.NewPlayer();
+            Assert.True(Host.Showing("workingPanel"));
+            Engine.RunSeconds(20); // the download gives up
+        }
+        finally { Network.Stalled.Clear(); }
+        Assert.False(Host.Showing("workingPanel"));
+        Assert.Equal(new[] { false, true, true }, Engine.Objects.Where(g => g.name == "GameButton(Clone)").Select(g => g.GetComponent<Button>().image.sprite != null));
+
+        // The server's list names a kept icon file that is no image, then a list for Android alone.
+        var icon = System.IO.Path.Combine(Engine.DataPath, "icon.png");
+        System.IO.File.WriteAllText(icon, "no image");
+        foreach (var platform in new[] { "ios", "android" })
+        {
+            var game = new HomeScreenObj.Game { id = "wordcastle", iconlink = icon, gameurl = "https://games.example/wordcastle" };
+            SyranexHomeGameScreen.Instance.LoadHomeScreenGamesData(new HomeScreenObj { platforms = { new HomeScreenObj.Platform { id = platform, games = { game } } } });
+            Engine.RunSeconds(1);
+            Assert.False(Host.Showing("workingPanel"));
+        }
+    }
+
+    [Fact]
     public void MoreGamesListComesFromTheServerAndOpensItsLinksOnlyPastTheRealSlider()
     {
         Host.NewPlayer(1);

@@ -91,18 +91,31 @@ namespace UnityEngine
         public Object[] allAssets { get; internal set; } = new Object[0];
     }
 
-    /// <summary>The legacy download: it reaches no network and is done on the next frame with a blank texture, as missing art.</summary>
+    /// <summary>
+    /// The legacy download: it reaches no network and is done on the next frame with a blank texture, as missing art, and no
+    /// error; an address the host marks stalled (UnityHost.Network) is never done.
+    /// </summary>
     public sealed class WWW : CustomYieldInstruction, IDisposable
     {
         readonly string url;
         readonly int startFrame = Time.frameCount;
         Texture2D tex;
         public WWW(string url) { this.url = url; }
-        public bool isDone => Time.frameCount > startFrame;
+        public bool isDone => Time.frameCount > startFrame && !UnityHost.Network.Stalled.Exists(url.StartsWith);
         public override bool keepWaiting => !isDone;
+        public string error => null;
         public Texture2D texture => !isDone ? null : tex ?? (tex = new Texture2D(8, 8) { name = url });
         public void Dispose() { }
         public void LoadImageIntoTexture(Texture2D target) => target.Resize(texture.width, texture.height);
         public static string EscapeURL(string s) => System.Net.WebUtility.UrlEncode(s);
+    }
+}
+
+namespace UnityHost
+{
+    /// <summary>The host's side of downloads: the addresses (by their start) whose server never answers, for a test's own use.</summary>
+    public static class Network
+    {
+        public static readonly List<string> Stalled = new List<string>();
     }
 }
