@@ -212,7 +212,7 @@ public class SyranexAssetBundle : MonoBehaviour
                 }
 
                 // The single-game unlock is found by object name, not by DealOrder.
-                if (deal.name.Equals("BuyOnlyThisBundle"))
+                if (deal != null && deal.name.Equals("BuyOnlyThisBundle"))
                 {
                     UnlockGameContentInAppNameIOS = bundleIdIOS + "." + deal.ProductIdSmallIOS;
                     UnlockGameContentInAppNameAndroid = bundleIdAndroid + "." + deal.ProductIdSmallAndroid;
@@ -231,8 +231,9 @@ public class SyranexAssetBundle : MonoBehaviour
             SyranexFreeMode.Instance.InitializePurchasing(knownProductsIOS, knownProductsAndroid);
 
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            SyranexError.ThrowSyranexError("Error setting up subscription AssetBundle.", e.Message, new StackTrace(), true);
         }
     }
 

@@ -46,7 +46,12 @@ public class SubscriptionTests
     [Fact]
     public void TheOfferShowsTheStoresPricesAndSavingsFromTheHomeScreenAndTheCrossPromotion()
     {
-        Host.NewPlayer();
+        Host.Boot();
+        // A label after the deals is no deal, which the offer allows.
+        new GameObject("Note").transform.SetParent(GarteRix.Instance.subsPrefab.transform.Find("Deals"), false);
+        Host.Tap("SyranexRegistration.SkipSignup");
+        Host.Type("NicknameField", "Bob");
+        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
         Host.Tap("GarteRix.SubscriptionOpen");
         Assert.True(Host.Showing("Deals"));
         Assert.Equal("4.99 USD", Host.Text("monthly/Price/PriceText"));
