@@ -52,7 +52,7 @@ public class SyranexReview : MonoBehaviour
     // Open up the link
     public void GoToReview()
     {
-        Application.OpenURL("www.review.example");
+        Application.OpenURL("https://www.review.example");
     }
 
     // Close the message

@@ -147,7 +147,7 @@ public class ServicesTests
         Engine.Pause(false);
         Assert.True(Shown("Review/ReviewPanel"));
         Host.Tap("SyranexReview.GoToReview");
-        Assert.Equal(new[] { "www.review.example" }, Engine.OpenedUrls);
+        Assert.Equal(new[] { "https://www.review.example" }, Engine.OpenedUrls);
         Host.Tap("SyranexReview.CloseReviewPanel");
         Assert.False(Shown("Review/ReviewPanel"));
     }
