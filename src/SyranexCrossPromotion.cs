@@ -157,9 +157,11 @@ public class SyranexCrossPromotion : MonoBehaviour
 
         _crossPromotionAdvertisement.SetActive(true);
         SyranexUI.Instance.Toggle(true);
+        downloadButton.onClick.RemoveAllListeners();
         downloadButton.onClick.AddListener(OpenCrossPromotionURL);
         downloadButtonText.text = LocaliseDownloadText();
         downloadText.text = _displayText;
+        closeButton.onClick.RemoveAllListeners();
         closeButton.onClick.AddListener(CloseCrossPromoAdvertisement);
 
         if (crossPromoImage == null || closeButton == null)
@@ -252,7 +254,11 @@ public class SyranexCrossPromotion : MonoBehaviour
             WWW www = new WWW(_imageURL);
             yield return www;
 
-            _crossPromotionImage = www.texture;
+            if (string.IsNullOrEmpty(www.error))
+            {
+                _crossPromotionImage = www.texture;
+            }
+            www.Dispose();
 
         }
 
