@@ -144,6 +144,11 @@ public class SyranexPlayerCreator : MonoBehaviour
 
 			//Avatar
 			var avatarIndex = PlayerPrefs.GetInt("skidosavatar_" + MonoInterface<PlayerInterface>.GetInstance().GetPlayerId(), 0);
+			// A saved index at or above Avatars.Count is shown as avatar 0, as ShowAvatarWithIndex
+			// shows it; the wrap in IncreaseAvatar would never reach it.
+			if(avatarIndex >= SyranexSetupController.Instance.GetSyranexSettings().Avatars.Count) {
+				avatarIndex = 0;
+			}
 
 			// Stepping instead of assigning keeps the shown sprite in sync with _avatarIndex,
 			// because each step calls ShowAvatarWithIndex.
@@ -151,8 +156,6 @@ public class SyranexPlayerCreator : MonoBehaviour
 				DecreaseAvatar();
 			}
 
-			// Avatars.Count is not checked against the saved index here. If the saved index is at
-			// or above Count, the wrap in IncreaseAvatar stops _avatarIndex from ever reaching it.
 			while(avatarIndex > _avatarIndex) {
 				IncreaseAvatar();
 			}
@@ -209,9 +212,10 @@ public class SyranexPlayerCreator : MonoBehaviour
 				DecreaseGender();
 			}
 
-			// This toggles rather than sets, so the starting subject depends on which subject
-			// image was enabled before the call.
-			IncreaseSubject();
+			// The subject selector resets to maths for a new profile.
+			if(_progSubjectImage.enabled) {
+				IncreaseSubject();
+			}
 		}
 
 		_createPlayerScreen.SetActive(true);
