@@ -130,8 +130,8 @@ public class SyranexParentalControl : MonoBehaviour
             SyranexUI.Instance.Toggle(false);
         }
 
-        _savedFailAction();
         _parentCheckPanel.SetActive(false);
+        _savedFailAction();
     }
 
     public IEnumerator WrongAnswer()
@@ -147,9 +147,8 @@ public class SyranexParentalControl : MonoBehaviour
             SyranexUI.Instance.Toggle(false);
         }
 
-        // The fail callback runs before the panel is hidden and the state is reset, so a callback
-        // that reopens the gate sees the old slider values until then.
-        _savedFailAction();
+        // The panel is hidden and the state reset before the fail callback runs, so a callback
+        // that reopens the gate finds it shown and fresh.
         _parentCheckPanel.SetActive(false);
         _confirmed = false;
         _parentalSlider.value = 0;
@@ -157,6 +156,7 @@ public class SyranexParentalControl : MonoBehaviour
         _parentalSliderFake.value = 0;
         _parentalSliderFake.interactable = true;
         _stopDrag = false;
+        _savedFailAction();
     }
 
     public IEnumerator Confirmed()

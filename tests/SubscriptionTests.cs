@@ -157,6 +157,18 @@ public class SubscriptionTests
         Assert.True(Host.Showing("ParentCheckPanel"));
         MathlabTests.Gate();
         Assert.True(Host.Showing("settingsPanel"));
+
+        // A fail callback that offers the gate again, after the decoy or Back, finds it shown and working.
+        bool passed = false;
+        System.Action retry = null;
+        retry = () => SyranexParentalControl.INSTANCE.ShowParentalControl(() => passed = true, retry, true);
+        retry();
+        MathlabTests.Gate("SliderFake");
+        Assert.True(Host.Showing("ParentCheckPanel"));
+        Host.Tap("SyranexParentalControl.BackClicked");
+        Assert.True(Host.Showing("ParentCheckPanel"));
+        MathlabTests.Gate();
+        Assert.True(passed && !Host.Showing("ParentCheckPanel"));
         Assert.Empty(Engine.Exceptions);
     }
 }
