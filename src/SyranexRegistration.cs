@@ -44,8 +44,9 @@ public class SyranexRegistration : MonoBehaviour
 
     bool showPwd = true;
 
-    public static Action OnLoginUser;
-    public static Action OnRegisterNewUser;
+    // Until a caller sets them, login and a skipped signup end on the Mathlab, as at the start.
+    public static Action OnLoginUser = () => SyranexSetupController.Instance.LoadMainMenuShowMathlab();
+    public static Action OnRegisterNewUser = () => SyranexSetupController.Instance.LoadMainMenuShowMathlab();
     public static Action OnUpdateUser;
 
     #region initialisation / destruction
@@ -110,8 +111,8 @@ public class SyranexRegistration : MonoBehaviour
 
     void OnDestroy()
     {
-        // Make sure the static reference gets deleted
-        if (Instance != null)
+        // Only the registered instance clears the static reference, not a destroyed duplicate
+        if (Instance == this)
         {
             Instance = null;
         }
@@ -179,8 +180,6 @@ public class SyranexRegistration : MonoBehaviour
                 SyranexSetupController.Instance.LoadMainMenuShowCreatePlayer(OnRegisterNewUser, SyranexSetupController.Instance.FinishedDownloadingAndSavingSubtopics);
                 break;
             case 1:
-                // OnRegisterNewUser is only set by GoToCreateAccountScreen, so skipping before
-                // that screen was opened leaves it null and this call fails.
                 OnRegisterNewUser();
                 break;
             default:
@@ -477,8 +476,8 @@ public class SyranexRegistration : MonoBehaviour
         if (showParentalControl)
         {
             // Passing the gate opens the create-account screen; failing it brings back the initial
-            // screen, which may not exist in this hierarchy.
-            SyranexParentalControl.INSTANCE.ShowParentalControl(() => _createAccountScreen.SetActive(true), () => _initialScreen.SetActive(true), true);
+            // screen where this hierarchy has one.
+            SyranexParentalControl.INSTANCE.ShowParentalControl(() => _createAccountScreen.SetActive(true), () => { if (_initialScreen) _initialScreen.SetActive(true); }, true);
         }
         else
         {
@@ -659,8 +658,8 @@ public class SyranexRegistration : MonoBehaviour
         var go = EventSystem.current.currentSelectedGameObject;
         eyeOn = go.transform.Find("On").GetComponent<Image>();
         eyeOff = go.transform.Find("Off").GetComponent<Image>();
-        // showPwd starts true, so the first press reveals the text; the flag is one field shared
-        // by every password field, so toggling one field flips the state the next field will use.
+        // A masked field is revealed and a revealed one masked again, each field on its own.
+        showPwd = passwordField.contentType == InputField.ContentType.Password;
         if (showPwd)
         {
             passwordField.contentType = InputField.ContentType.Standard;
@@ -678,12 +677,12 @@ public class SyranexRegistration : MonoBehaviour
         passwordField.ForceLabelUpdate();
     }
 
-    /// <summary>
-    /// Unlike HidePanels, this assumes the initial screen exists.
-    /// </summary>
     public void DisableScreens()
     {
-        _initialScreen.SetActive(false);
+        if (_initialScreen != null)
+        {
+            _initialScreen.SetActive(false);
+        }
         _signinScreen.SetActive(false);
         _createAccountScreen.SetActive(false);
     }

@@ -107,6 +107,34 @@ public class AccountTests
     }
 
     [Fact]
+    public void TheRegistrationPanelsBesideACopyOrWithoutAnInitialScreenStillWork()
+    {
+        // A second copy of the panels, as where a scene holds them too, leaves the first in charge.
+        Host.Boot();
+        var first = SyranexRegistration.Instance;
+        var setup = SyranexSetupController.Instance;
+        Object.Instantiate(setup.registrationPrefab, first.transform.parent).SetActive(true);
+        Host.Tap("SyranexRegistration.SkipSignup");
+        Assert.Same(first, SyranexRegistration.Instance);
+        Assert.False(first.transform.Find("InitialScreen").gameObject.activeInHierarchy);
+
+        // Panels whose hierarchy has no initial screen: failing the gate or hiding the screens throws nothing.
+        Host.Boot();
+        setup = SyranexSetupController.Instance;
+        setup.UnloadRegistrationPanels();
+        Engine.RunSeconds(1);
+        Object.DestroyImmediate(setup.registrationPrefab.transform.Find("InitialScreen").gameObject);
+        Engine.HoldsAllChildren(setup.registrationPrefab);
+        setup.LoadRegistrationPanels(setup.LoadMainMenuShowMathlab, setup.LoadMainMenuShowMathlab, setup.LoadMainMenuShowMathlab);
+        Host.Tap("SyranexRegistration.NewUserGoToCreateAccountScreen", "true");
+        Assert.True(Host.Showing("ParentCheckPanel"));
+        MathlabTests.Gate("SliderFake");
+        Assert.False(Host.Showing("ParentCheckPanel") || Host.Showing("_createAccountScreen"));
+        Host.Tap("SyranexRegistration.DisableScreens");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void ForgotPasswordShowsTheServersAnswerAndRefusesAnEmptyEmail()
     {
         Host.Boot(DeviceWithAccount("ann@mail.test", "secret1"));
