@@ -417,6 +417,8 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
         CheckpointChild = new List<GameObject>();
         // -1 means no index value is pending, so AddCommand falls back to a count of 1.
         _setMoveIndexValue = -1;
+        // The old question's console lines go, and a selection among them with them.
+        _selected = false;
 
         foreach (Transform child in _console.transform)
         {
@@ -1178,7 +1180,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                 // Gives the list index just past the selected line, so stepping back num places
                 // reaches its first entry. Each removal shifts the rest down, so the same index is
                 // removed num times.
-                int numberOfCommandsUpToSelectedConLine = GetNumberOfCommandsBeforeSelectedConline();
+                int numberOfCommandsUpToSelectedConLine = _selected ? GetNumberOfCommandsBeforeSelectedConline() : 0;
                 for(int i = 0; i<num;i++)
                 {
                     if (_selected)

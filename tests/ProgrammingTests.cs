@@ -268,6 +268,29 @@ public class ProgrammingTests
         }
     }
 
+    static int Lines => GameObject.Find("Lines").transform.childCount;
+
+    /// <summary>A line selected when the question is won is not kept for the next one; in index mode the last line selected and deleted leaves no selection behind.</summary>
+    [Fact]
+    public void ASelectionGoesWithItsLineAndItsQuestion()
+    {
+        StartProgramming(3);
+        EnterSolution();
+        Program.Click("Lines/2");
+        Play();
+        Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+        Click(Moves()[0]);
+        Assert.Equal(1, Lines);
+
+        StartProgramming(17, "PART_05");
+        foreach (var m in Moves().Take(2)) { Click(m); Click("IndexPanel(Clone)/1"); }
+        Program.Click("Lines/2");
+        Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine");
+        Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine");
+        Assert.Equal(0, Lines);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void SelectedLineIsDeletedAndLivesUsedBeforeATutorialDetourBelongToTheQuestionAfterIt()
     {
