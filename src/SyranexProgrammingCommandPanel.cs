@@ -1345,7 +1345,8 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                 rect.width = 61;
                 rect.height = 182;
                 string angle = "";
-                if(SyranexQuestionsBase.Instance.CurrentQuestion.tag == "text")
+                // A forward button's picture does not turn with the character: forward/turns read the facing arrow.
+                if(SyranexQuestionsBase.Instance.CurrentQuestion.tag == "text" || SyranexQuestionsBase.Instance.CurrentQuestion.varVals["typeOfCommands"] == "3forwardTurns")
                 {
                     if (SyranexQuestionsBase.Instance.CurrentQuestion.varVals["typeOfCommands"] == "3forwardTurns")
                     {
@@ -2623,9 +2624,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             go.GetComponent<Button>().onClick.AddListener(() => { AddCommand(go); });
             yield return new WaitForSeconds(0.5f);
         }
-        // Called directly rather than through StartCoroutine, so this creates the iterator without
-        // running it.
-        SetSameFontSizeInCommands(_commandButtonsPanel.transform.childCount);
+        StartCoroutine(SetSameFontSizeInCommands(_commandButtonsPanel.transform.childCount));
         Canvas.ForceUpdateCanvases();
         ToggleCommandButtons(true);
         PlaceTutorialHandOnCommand((SyranexQuestionsBase.Instance as SyranexQuestionsProg).CurrentTutorialId, _tutorialStepCount);
