@@ -498,19 +498,20 @@ public class SyranexQuestionsProg : SyranexQuestionsBase
             _progCommandPanel.TutorialButtonPressed = false;
 
             CurrentTutorialId = MonoInterface<QuestionInterface>.GetInstance().GetTutorialIdForTutoButton(MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().level, SubjectType.PROGRAMMING);
-            // The subtopic is set under the mathematics subject type, even though this handles
-            // programming.
-            StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(TutorialIds.GetSubtopicIdByTutorialId(CurrentTutorialId, SyranexLocalisation.Instance.GetLanguage()), SyranexSetupController.Instance.DeviceId(), SyranexSetupController.Instance.PushNotificationToken(), SubjectType.MATHEMATICS, SyranexErrorHandler.OnSetPlayerSubtopicInfo, SyranexErrorHandler.OnSetPlayerSubtopicError));
+            StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(TutorialIds.GetSubtopicIdByTutorialId(CurrentTutorialId, SyranexLocalisation.Instance.GetLanguage()), SyranexSetupController.Instance.DeviceId(), SyranexSetupController.Instance.PushNotificationToken(), SubjectType.PROGRAMMING, SyranexErrorHandler.OnSetPlayerSubtopicInfo, SyranexErrorHandler.OnSetPlayerSubtopicError));
             NextQuestion = null;
             AskQuestion();
         }else if (_progCommandPanel.EndingTutorial) {
-            // nextQuestionAsked stops the fallback below from advancing a second time.
+            // nextQuestionAsked stops the fallback below from advancing a second time. The question
+            // left for the tutorial is replayed once; a later tutorial is followed by a new question.
             NextQuestion = PreviousQuestion;
+            PreviousQuestion = null;
             SyranexRewardSystem.INSTANCE.GoToNextQuestion();
             nextQuestionAsked = true;
         }else if(WaitForQuestionPanelReset) {
             NextQuestion = null;
             AskQuestion();
+            nextQuestionAsked = true;
         }
 
         yield return new WaitForEndOfFrame();

@@ -292,7 +292,7 @@ public class ProgrammingTests
     }
 
     [Fact]
-    public void SelectedLineIsDeletedAndLivesUsedBeforeATutorialDetourBelongToTheQuestionAfterIt()
+    public void SelectedLineIsDeletedAndATutorialDetourGivesItsQuestionAndLivesBackOnce()
     {
         StartProgramming(3);
         var moves = Moves();
@@ -319,6 +319,20 @@ public class ProgrammingTests
         Play();
         Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
         Assert.Equal(0, Commands.Attempts);
+
+        // The next level's tutorial is followed by that level's question, not the one left for the detour.
+        for (int i = 1; i < Syranex.Sdk.Interface.QuestionInterface.QuestionsPerLevel; i++)
+        {
+            EnterSolution();
+            Play();
+            Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+        }
+        Assert.Equal("PART_07", Prog.CurrentTutorialId.ToString());
+        foreach (var step in new[] { "down", "left", "delete", "right" })
+            if (step == "delete") Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine"); else Click(step);
+        Play();
+        Host.Tap("SyranexProgrammingCommandPanel.StopTutorial");
+        Assert.Equal("prog-04", Prog.CurrentQuestion.subtopicId);
         Assert.Empty(Engine.Exceptions);
     }
 }
