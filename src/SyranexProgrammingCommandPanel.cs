@@ -417,6 +417,8 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
         CheckpointChild = new List<GameObject>();
         // -1 means no index value is pending, so AddCommand falls back to a count of 1.
         _setMoveIndexValue = -1;
+        // The old question's console lines go, and a selection among them with them.
+        _selected = false;
 
         foreach (Transform child in _console.transform)
         {
@@ -1178,7 +1180,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                 // Gives the list index just past the selected line, so stepping back num places
                 // reaches its first entry. Each removal shifts the rest down, so the same index is
                 // removed num times.
-                int numberOfCommandsUpToSelectedConLine = GetNumberOfCommandsBeforeSelectedConline();
+                int numberOfCommandsUpToSelectedConLine = _selected ? GetNumberOfCommandsBeforeSelectedConline() : 0;
                 for(int i = 0; i<num;i++)
                 {
                     if (_selected)
@@ -1343,7 +1345,8 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                 rect.width = 61;
                 rect.height = 182;
                 string angle = "";
-                if(SyranexQuestionsBase.Instance.CurrentQuestion.tag == "text")
+                // A forward button's picture does not turn with the character: forward/turns read the facing arrow.
+                if(SyranexQuestionsBase.Instance.CurrentQuestion.tag == "text" || SyranexQuestionsBase.Instance.CurrentQuestion.varVals["typeOfCommands"] == "3forwardTurns")
                 {
                     if (SyranexQuestionsBase.Instance.CurrentQuestion.varVals["typeOfCommands"] == "3forwardTurns")
                     {
@@ -2621,9 +2624,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             go.GetComponent<Button>().onClick.AddListener(() => { AddCommand(go); });
             yield return new WaitForSeconds(0.5f);
         }
-        // Called directly rather than through StartCoroutine, so this creates the iterator without
-        // running it.
-        SetSameFontSizeInCommands(_commandButtonsPanel.transform.childCount);
+        StartCoroutine(SetSameFontSizeInCommands(_commandButtonsPanel.transform.childCount));
         Canvas.ForceUpdateCanvases();
         ToggleCommandButtons(true);
         PlaceTutorialHandOnCommand((SyranexQuestionsBase.Instance as SyranexQuestionsProg).CurrentTutorialId, _tutorialStepCount);

@@ -268,8 +268,31 @@ public class ProgrammingTests
         }
     }
 
+    static int Lines => GameObject.Find("Lines").transform.childCount;
+
+    /// <summary>A line selected when the question is won is not kept for the next one; in index mode the last line selected and deleted leaves no selection behind.</summary>
     [Fact]
-    public void SelectedLineIsDeletedAndLivesUsedBeforeATutorialDetourBelongToTheQuestionAfterIt()
+    public void ASelectionGoesWithItsLineAndItsQuestion()
+    {
+        StartProgramming(3);
+        EnterSolution();
+        Program.Click("Lines/2");
+        Play();
+        Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+        Click(Moves()[0]);
+        Assert.Equal(1, Lines);
+
+        StartProgramming(17, "PART_05");
+        foreach (var m in Moves().Take(2)) { Click(m); Click("IndexPanel(Clone)/1"); }
+        Program.Click("Lines/2");
+        Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine");
+        Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine");
+        Assert.Equal(0, Lines);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SelectedLineIsDeletedAndATutorialDetourGivesItsQuestionAndLivesBackOnce()
     {
         StartProgramming(3);
         var moves = Moves();
@@ -296,6 +319,20 @@ public class ProgrammingTests
         Play();
         Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
         Assert.Equal(0, Commands.Attempts);
+
+        // The next level's tutorial is followed by that level's question, not the one left for the detour.
+        for (int i = 1; i < Syranex.Sdk.Interface.QuestionInterface.QuestionsPerLevel; i++)
+        {
+            EnterSolution();
+            Play();
+            Host.Tap("SyranexRewardSystemProg.ContinueQuestions");
+        }
+        Assert.Equal("PART_07", Prog.CurrentTutorialId.ToString());
+        foreach (var step in new[] { "down", "left", "delete", "right" })
+            if (step == "delete") Host.Tap("SyranexProgrammingCommandPanel.DeleteConsoleLine"); else Click(step);
+        Play();
+        Host.Tap("SyranexProgrammingCommandPanel.StopTutorial");
+        Assert.Equal("prog-04", Prog.CurrentQuestion.subtopicId);
         Assert.Empty(Engine.Exceptions);
     }
 }
