@@ -139,6 +139,7 @@ public abstract class SyranexQuestionsBase : MonoBehaviour
         var subtopicId = MonoInterface<PlayerInterface>.GetInstance().GetPlayer().subtopicId;
         var lang = SyranexLocalisation.Instance.GetLanguage();
         Thread t = null;
+        Question question = null;
         // Waiting one frame lets a NextQuestion set elsewhere meanwhile skip the fetch.
         yield return new WaitForEndOfFrame();
         if (NextQuestion == null)
@@ -158,8 +159,9 @@ public abstract class SyranexQuestionsBase : MonoBehaviour
                         Thread.Sleep(1000);
                     }
                     // The worker thread writes NextQuestion, and the main thread polls it and
-                    // _questionLoading. No lock is taken.
-                    NextQuestion = MonoInterface<QuestionInterface>.GetInstance().AskQuestion(grade, RandomTopics, IsTutorial, lang, _repeatQuestion);
+                    // _questionLoading. No lock is taken. The question is also kept here, because
+                    // a waiting AskQuestion may take NextQuestion before the thread is seen to end.
+                    NextQuestion = question = MonoInterface<QuestionInterface>.GetInstance().AskQuestion(grade, RandomTopics, IsTutorial, lang, _repeatQuestion);
                 }
                 catch (ThreadAbortException ex)
                 {
@@ -187,11 +189,11 @@ public abstract class SyranexQuestionsBase : MonoBehaviour
                 yield return new WaitForSeconds(1);
             }
 
-            // When the service returned a question from another subtopic, the player's stored
-            // subtopic is synced to it.
-            if (NextQuestion != null && !NextQuestion.subtopicId.Equals(subtopicId))
+            // When the service returned a question from another subtopic, pending or already shown
+            // (not dropped by ResetNextQuestion), the player's stored subtopic is synced to it.
+            if (question != null && (question == NextQuestion || question == CurrentQuestion) && !question.subtopicId.Equals(subtopicId))
             {
-                StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(NextQuestion.subtopicId,
+                StartCoroutine(MonoInterface<PlayerInterface>.GetInstance().SetPlayerSubtopic(question.subtopicId,
                                                         SyranexSetupController.Instance.DeviceId(),
                                                         SyranexSetupController.Instance.PushNotificationToken(),
                                                         GetSubjectType(),

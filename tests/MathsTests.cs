@@ -92,7 +92,7 @@ public class MathsTests
         Assert.Equal("add-4", MonoInterface<PlayerInterface>.GetInstance().GetPlayer().subtopicId);
     }
 
-    /// <summary>The game reads a question's answer style from the player's subtopic, which follows each mystery question served.</summary>
+    /// <summary>The game reads a question's answer style from the player's subtopic, which follows each mystery question served, also after the load screen.</summary>
     [Fact]
     public void MysteryQuestionsAreEachShownInTheirOwnSubtopicsStyle()
     {
@@ -105,6 +105,7 @@ public class MathsTests
             Host.Tap("SyranexShop.GoldLarge");
             Engine.RunSeconds(2);
             Assert.Equal(Questions.CurrentQuestion.subtopicId, MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().id);
+            Assert.Equal(Questions.CurrentQuestion.subtopicId, SdkState.Server.Players(MonoInterface<UserInterface>.GetInstance().GetUser().id)[0].subtopicId); // kept on the server too
             Host.Tap("SyranexQuestionsMath.CancelButtonPressed");
         }
         Assert.Empty(Engine.Exceptions);
