@@ -102,6 +102,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
 
     //Cancel question flow
     private bool _startCancelTimer;
+    private float _cancelTimer;
 
     //Alternate Question Type variables
     private bool _qtextQuestionmark;
@@ -251,11 +252,14 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
     {
         if (_startCancelTimer == true)
         {
-            var _cancelTimer = 0F;
+            _cancelTimer += Time.deltaTime;
             var _cancelPeriod = 5;
 
-            if ((_cancelTimer + Time.deltaTime) > _cancelPeriod)
+            if (_cancelTimer > _cancelPeriod)
+            {
+                _startCancelTimer = false;
                 ((SyranexRewardSystemMath) SyranexRewardSystem.INSTANCE).ConfirmCancelButton();
+            }
         }
     }
 
@@ -475,6 +479,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
         
         _questionTextPanel.SetActive(true);
         _cancelPanel.SetActive(false);
+        _startCancelTimer = false;
         _bar.SetActive(false);
         _textBox.SetActive(false);
         _multipleChoiceDone.SetActive(false);
@@ -1881,6 +1886,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
                     _avatarCounterBar.GetComponent<RectTransform>().sizeDelta = new Vector2(0, _avatarCounterBarFull.sizeDelta.y);
                 }
 
+                _cancelTimer = 0F;
                 _startCancelTimer = true;
             }
             else
