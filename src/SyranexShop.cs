@@ -55,14 +55,20 @@ public class SyranexShop : MonoBehaviour
     }
 
     /// <summary>
-    /// Subscribed in Start on static events and never unsubscribed, so they keep referring to this
-    /// instance.
+    /// Subscribed in Start on static events, which outlive this instance, so OnDestroy removes the
+    /// handlers again.
     /// </summary>
     void Start()
     {
         SyranexRewardSystem.QuestionAnsweredEvent += QuestionAnswered;
         SyranexRewardSystem.RewardEvent += Reward;
         LocalisePanel();
+    }
+
+    void OnDestroy()
+    {
+        SyranexRewardSystem.QuestionAnsweredEvent -= QuestionAnswered;
+        SyranexRewardSystem.RewardEvent -= Reward;
     }
 
     private void QuestionAnswered(string rewardId, bool correct)
