@@ -58,13 +58,12 @@ public class SyranexQuestionSlider : MonoBehaviour
         }
         else
         {
-            // The big labels' Text sits on the child itself. The small labels' Text sits one level
-            // deeper.
-            _numbersBig.Find(previousNumber.ToString()).GetComponent<Text>().fontSize = FadeSize;
-            _numbersBig.Find(previousNumber.ToString()).GetComponent<Text>().color = FadeColor;
+            // The big labels' Text sits one level deeper too, where SetupNumbers writes it.
+            _numbersBig.Find(previousNumber.ToString()).GetChild(0).GetComponent<Text>().fontSize = FadeSize;
+            _numbersBig.Find(previousNumber.ToString()).GetChild(0).GetComponent<Text>().color = FadeColor;
             previousNumber = (int)_slider.value;
-            _numbersBig.Find(_slider.value.ToString()).GetComponent<Text>().fontSize = SelectedSize;
-            _numbersBig.Find(_slider.value.ToString()).GetComponent<Text>().color = SelectedColor;
+            _numbersBig.Find(_slider.value.ToString()).GetChild(0).GetComponent<Text>().fontSize = SelectedSize;
+            _numbersBig.Find(_slider.value.ToString()).GetChild(0).GetComponent<Text>().color = SelectedColor;
         }
     }
 
