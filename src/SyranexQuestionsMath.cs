@@ -626,7 +626,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
                 _qtextQuestionmark = true;
                 _alternativeQuestionText = _qtextPanel.GetComponent<TextMeshProUGUI>().text;
             }
-            else if (_questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains("?") && _questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains(CurrentQuestion.varVals["X"].ToString()))
+            else if (_questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains("?") && CurrentQuestion.varVals.TryGetValue("X", out var xValue) && _questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains(xValue))
             {
                 _ttextQuestionMark = true;
                 _alternativeQuestionText = _questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text;
