@@ -105,7 +105,7 @@ public static class SyranexSpriteManager
                         "pentagonMedium","rhombusMedium","heptagonMedium","octagonMedium","ovalMedium","quadrilateralMedium","fruitMedium",
                         "cakeMedium","candyMedium","handLarge","diceLarge","bagLarge","basketOne","basketTwo","basketThree","lineSmall","heartMedium",
                         "triangleRightAngledMedium","triangleIsoscelesMedium","triangleAngularMedium","symmetryMedium","nonSymmetryMedium","circleOneMedium",
-                        "cicrleTwoMedium","circleThreeMedium","circleFourMedium","circleFiveMedium","circleSixMedium","circleSevenMedium","circleEightMedium"};
+                        "circleTwoMedium","circleThreeMedium","circleFourMedium","circleFiveMedium","circleSixMedium","circleSevenMedium","circleEightMedium"};
 
             foreach (var category in bigCategories)
             {
@@ -140,6 +140,7 @@ public static class SyranexSpriteManager
             string sprite = EMPTY_SMALL_SPRITE;
             string spriteAsset = DEFAULT_SPRITE_ASSET;
             int count = 0;
+            bool twoDigits = false;
             // The character after PACKAGE must exist, or indexing past the end throws; a non-digit
             // leaves the blank sprite.
             if (int.TryParse(text[end].ToString(), out categoryNumber))
@@ -163,6 +164,7 @@ public static class SyranexSpriteManager
                                 if (int.TryParse(text[startmidx].ToString(), out startmidInt))
                                 {
                                     count = int.Parse(startmidInt.ToString() + count.ToString());
+                                    twoDigits = true;
                                 }
                             }
                         }
@@ -182,9 +184,9 @@ public static class SyranexSpriteManager
                 }
             }
 
-            // Counts above 9 are taken to have used two digits, so two characters before PACKAGE
-            // are removed; a variable count above 9 also removes the character before that letter.
-            if (count > 9)
+            // A count of two literal digits removes both characters before PACKAGE; a variable
+            // letter or a single digit is one character.
+            if (twoDigits)
             {
                 text = text.Substring(0, catId - 2) + "<sprite=\"" + SPRITE_ASSET_PATH + spriteAsset + "\" name=\"" + sprite + "\">" + text.Substring(end + 1);
             }

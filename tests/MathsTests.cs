@@ -158,6 +158,18 @@ public class MathsTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    /// <summary>A question text's picture and package placeholders, formatted as the question screen formats them.</summary>
+    [Fact]
+    public void PicturesAndPackagesInAQuestionTextBecomeTheirSprites()
+    {
+        Host.NewPlayer(1);
+        var q = new Syranex.Core.Entities.Questions.Question();
+        q.varVals["X"] = "12";
+        var text = SyranexSpriteManager.FormatQuestionText("Count PICTURE0 in XPACKAGE1", new System.Collections.Generic.List<string> { "circleTwoMedium", "bagLarge" }, q);
+        Assert.Contains("name=\"circleTwoMedium1\"", text); // a counted category, not the blank
+        Assert.EndsWith(" in <sprite=\"Syranex/EMPTYsmall\" name=\"bagLarge12\">", text); // the letter X alone makes way for the package
+    }
+
     [Fact]
     public void ShopSetKeepsItsProgressAndPaysItsGoldWhenDone()
     {
