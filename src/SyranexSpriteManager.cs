@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Syranex.Core.Entities.Questions;
 using Syranex.Sdk.Interface;
@@ -255,8 +256,8 @@ public static class SyranexSpriteManager
             text = text.Substring(0, catId) + s + text.Substring(end + 1);
         }
 
-        //Format other image sprites
-        text = text.Replace(EMPTY_SMALL_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(EMPTY_SMALL_SPRITE) + "\" name=\"" + EMPTY_SMALL_SPRITE + "\">");
+        //Format other image sprites (a blank name already inside a built tag stays as it is)
+        text = Regex.Replace(text, "(?<!name=\")" + EMPTY_SMALL_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(EMPTY_SMALL_SPRITE) + "\" name=\"" + EMPTY_SMALL_SPRITE + "\">");
         text = text.Replace(EMPTY_MEDIUM_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(EMPTY_MEDIUM_SPRITE) + "\" name=\"" + EMPTY_MEDIUM_SPRITE + "\">");
 
         text = text.Replace(CROSSOUT_SMALL_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(CROSSOUT_SMALL_SPRITE) + "\" name=\"" + CROSSOUT_SMALL_SPRITE + "\">");
@@ -320,23 +321,23 @@ public static class SyranexSpriteManager
         text = text.Replace(BIG_CLOCKHAND_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(BIG_CLOCKHAND_SPRITE) + "\" name=\"" + BIG_CLOCKHAND_SPRITE + "\">");
         text = text.Replace(SMALL_CLOCKHAND_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(SMALL_CLOCKHAND_SPRITE) + "\" name=\"" + SMALL_CLOCKHAND_SPRITE + "\">");
         
-        // Replaces every such capital letter, including ones in ordinary words, so this must run
-        // after all tags are built.
+        // Replaces every such capital letter outside the built tags (one followed by "> with no
+        // angle bracket between is inside a tag), including ones in ordinary words.
         if (question.varVals.ContainsKey("X"))
         {
-            text = text.Replace("X", question.varVals["X"]);
+            text = Regex.Replace(text, "X(?![^<>]*\">)", question.varVals["X"]);
         }
         if (question.varVals.ContainsKey("Y"))
         {
-            text = text.Replace("Y", question.varVals["Y"]);
+            text = Regex.Replace(text, "Y(?![^<>]*\">)", question.varVals["Y"]);
         }
         if (question.varVals.ContainsKey("Z"))
         {
-            text = text.Replace("Z", question.varVals["Z"]);
+            text = Regex.Replace(text, "Z(?![^<>]*\">)", question.varVals["Z"]);
         }
         if (question.varVals.ContainsKey("W"))
         {
-            text = text.Replace("W", question.varVals["W"]);
+            text = Regex.Replace(text, "W(?![^<>]*\">)", question.varVals["W"]);
         }
 
         return text;
