@@ -221,8 +221,9 @@ public static class SyranexParser {
         if (hash.Contains("MAX"))
         {
             ArrayList vals = (ArrayList)hash["MAX"];
-            // Starts at 0, so a list of only negative numbers gives 0. An empty list also gives 0.
-            float max = 0;
+            // Starts below every operand, so a list of only negative numbers gives the largest of
+            // them. An empty list gives 0.
+            float max = vals.Count > 0 ? float.MinValue : 0;
             for (int i = 0; i < vals.Count; i++)
             {
                 max = Mathf.Max(max, GetFloatValue(vals[i], question, index));
@@ -538,9 +539,7 @@ public static class SyranexParser {
                 }
             }
 
-            // These lists are only null-checked. An empty list throws at the first matching
-            // placeholder.
-            if (questionEntityPowerUps != null)
+            if (questionEntityPowerUps != null && questionEntityPowerUps.Count > 0)
             {
                 while (text.Contains("(Powerup1)"))
                 {
@@ -600,7 +599,7 @@ public static class SyranexParser {
                 }
             }
 
-            if (questionEntityLocation != null)
+            if (questionEntityLocation != null && questionEntityLocation.Count > 0)
             {
                 while (text.Contains("(Location1)"))
                 {

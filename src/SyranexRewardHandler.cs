@@ -10,10 +10,10 @@ public static class SyranexRewardHandler
     public static event OnRewardAction onRewardAction;
 
     /// <summary>
-    /// Called on the player's reward click; notifies every subscribed listener.
+    /// Called on the player's reward click; notifies every subscribed listener, if any.
     /// </summary>
     public static void Clicked()
     {
-        onRewardAction();
+        onRewardAction?.Invoke();
     }
 }
