@@ -1754,6 +1754,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
             // The short delay keeps a double tap from skipping the feedback.
             yield return new WaitForSeconds(0.2f);
             ToggleButton(_alternateNextButton.gameObject, true);
+            _alternateNextButton.onClick.RemoveAllListeners();
             _alternateNextButton.onClick.AddListener(delegate { ToggleButton(_alternateNextButton.gameObject, false); });
         }
         else
@@ -1834,6 +1835,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
             ToggleButton(_alternateNextButton.gameObject, false);
             yield return new WaitForSeconds(1f);
             ToggleButton(_alternateNextButton.gameObject, true);
+            _alternateNextButton.onClick.RemoveAllListeners();
             _alternateNextButton.onClick.AddListener(delegate { ToggleButton(_alternateNextButton.gameObject, false); });
         }
     }
