@@ -1120,16 +1120,16 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
     {
         SyranexAudioManager.Instance.StopVoiceOverSound(CurrentQuestion.audio);
 
+        //update time for next question (grid and standalone answers alike)
+        _questionAnswerTimes.Add(Time.time - _questionStartTime);
+        _questionStartTime = Time.time;
+
         if (CurrentQuestion.tag == "grid")
             StartCoroutine(DoneButtonPressedAnimation(correct));
         else
         {
             // Standalone questions are always reported as having no further subquestions.
             var moreSubQuestions = false;
-
-            //update time for next question
-            _questionAnswerTimes.Add(Time.time - _questionStartTime);
-            _questionStartTime = Time.time;
 
             StartCoroutine(StandaloneAnimation(moreSubQuestions, correct));
         }

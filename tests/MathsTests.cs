@@ -153,8 +153,10 @@ public class MathsTests
             ? solution.Split(';').Select(c => c.Split(',')).Select(c => "colorgridCell" + (int.Parse(c[1]) * 6 + int.Parse(c[0])))
             : q.answer.Select(i => "gridbuttonsCell" + i);
         foreach (var cell in cells) Program.Click(cell);
+        Engine.RunSeconds(1);
         Host.Tap("SyranexQuestionsMath.DoneButtonPressed");
         Assert.True(Recorded().Single().correct);
+        Assert.True(Recorded().Single().seconds >= 1); // the time taken to answer
         Assert.Empty(Engine.Exceptions);
     }
 
