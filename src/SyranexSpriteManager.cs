@@ -317,7 +317,8 @@ public static class SyranexSpriteManager
         text = text.Replace(TRUE_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(TRUE_SPRITE) + "\" name=\"" + TRUE_SPRITE + "\">");
         text = text.Replace(FALSE_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(FALSE_SPRITE) + "\" name=\"" + FALSE_SPRITE + "\">");
 
-        text = text.Replace(ANALOG_CLOCK_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(ANALOG_CLOCK_SPRITE) + "\" name=\"" + ANALOG_CLOCK_SPRITE + "\">");
+        // The clock's name begins its hands' names, so a hand is left for its own line below.
+        text = Regex.Replace(text, ANALOG_CLOCK_SPRITE + "(?!Hand)", "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(ANALOG_CLOCK_SPRITE) + "\" name=\"" + ANALOG_CLOCK_SPRITE + "\">");
         text = text.Replace(BIG_CLOCKHAND_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(BIG_CLOCKHAND_SPRITE) + "\" name=\"" + BIG_CLOCKHAND_SPRITE + "\">");
         text = text.Replace(SMALL_CLOCKHAND_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(SMALL_CLOCKHAND_SPRITE) + "\" name=\"" + SMALL_CLOCKHAND_SPRITE + "\">");
         
