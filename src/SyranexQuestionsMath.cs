@@ -102,6 +102,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
 
     //Cancel question flow
     private bool _startCancelTimer;
+    private float _cancelTimer;
 
     //Alternate Question Type variables
     private bool _qtextQuestionmark;
@@ -251,11 +252,14 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
     {
         if (_startCancelTimer == true)
         {
-            var _cancelTimer = 0F;
+            _cancelTimer += Time.deltaTime;
             var _cancelPeriod = 5;
 
-            if ((_cancelTimer + Time.deltaTime) > _cancelPeriod)
+            if (_cancelTimer > _cancelPeriod)
+            {
+                _startCancelTimer = false;
                 ((SyranexRewardSystemMath) SyranexRewardSystem.INSTANCE).ConfirmCancelButton();
+            }
         }
     }
 
@@ -475,6 +479,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
         
         _questionTextPanel.SetActive(true);
         _cancelPanel.SetActive(false);
+        _startCancelTimer = false;
         _bar.SetActive(false);
         _textBox.SetActive(false);
         _multipleChoiceDone.SetActive(false);
@@ -621,7 +626,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
                 _qtextQuestionmark = true;
                 _alternativeQuestionText = _qtextPanel.GetComponent<TextMeshProUGUI>().text;
             }
-            else if (_questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains("?") && _questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains(CurrentQuestion.varVals["X"].ToString()))
+            else if (_questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains("?") && CurrentQuestion.varVals.TryGetValue("X", out var xValue) && _questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text.Contains(xValue))
             {
                 _ttextQuestionMark = true;
                 _alternativeQuestionText = _questionTextPanel.transform.Find("QuestionText").GetComponent<TextMeshProUGUI>().text;
@@ -1115,16 +1120,16 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
     {
         SyranexAudioManager.Instance.StopVoiceOverSound(CurrentQuestion.audio);
 
+        //update time for next question (grid and standalone answers alike)
+        _questionAnswerTimes.Add(Time.time - _questionStartTime);
+        _questionStartTime = Time.time;
+
         if (CurrentQuestion.tag == "grid")
             StartCoroutine(DoneButtonPressedAnimation(correct));
         else
         {
             // Standalone questions are always reported as having no further subquestions.
             var moreSubQuestions = false;
-
-            //update time for next question
-            _questionAnswerTimes.Add(Time.time - _questionStartTime);
-            _questionStartTime = Time.time;
 
             StartCoroutine(StandaloneAnimation(moreSubQuestions, correct));
         }
@@ -1749,6 +1754,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
             // The short delay keeps a double tap from skipping the feedback.
             yield return new WaitForSeconds(0.2f);
             ToggleButton(_alternateNextButton.gameObject, true);
+            _alternateNextButton.onClick.RemoveAllListeners();
             _alternateNextButton.onClick.AddListener(delegate { ToggleButton(_alternateNextButton.gameObject, false); });
         }
         else
@@ -1829,6 +1835,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
             ToggleButton(_alternateNextButton.gameObject, false);
             yield return new WaitForSeconds(1f);
             ToggleButton(_alternateNextButton.gameObject, true);
+            _alternateNextButton.onClick.RemoveAllListeners();
             _alternateNextButton.onClick.AddListener(delegate { ToggleButton(_alternateNextButton.gameObject, false); });
         }
     }
@@ -1881,6 +1888,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
                     _avatarCounterBar.GetComponent<RectTransform>().sizeDelta = new Vector2(0, _avatarCounterBarFull.sizeDelta.y);
                 }
 
+                _cancelTimer = 0F;
                 _startCancelTimer = true;
             }
             else

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Syranex.Core.Entities.Questions;
 using Syranex.Sdk.Interface;
@@ -105,7 +106,7 @@ public static class SyranexSpriteManager
                         "pentagonMedium","rhombusMedium","heptagonMedium","octagonMedium","ovalMedium","quadrilateralMedium","fruitMedium",
                         "cakeMedium","candyMedium","handLarge","diceLarge","bagLarge","basketOne","basketTwo","basketThree","lineSmall","heartMedium",
                         "triangleRightAngledMedium","triangleIsoscelesMedium","triangleAngularMedium","symmetryMedium","nonSymmetryMedium","circleOneMedium",
-                        "cicrleTwoMedium","circleThreeMedium","circleFourMedium","circleFiveMedium","circleSixMedium","circleSevenMedium","circleEightMedium"};
+                        "circleTwoMedium","circleThreeMedium","circleFourMedium","circleFiveMedium","circleSixMedium","circleSevenMedium","circleEightMedium"};
 
             foreach (var category in bigCategories)
             {
@@ -140,6 +141,7 @@ public static class SyranexSpriteManager
             string sprite = EMPTY_SMALL_SPRITE;
             string spriteAsset = DEFAULT_SPRITE_ASSET;
             int count = 0;
+            bool twoDigits = false;
             // The character after PACKAGE must exist, or indexing past the end throws; a non-digit
             // leaves the blank sprite.
             if (int.TryParse(text[end].ToString(), out categoryNumber))
@@ -163,6 +165,7 @@ public static class SyranexSpriteManager
                                 if (int.TryParse(text[startmidx].ToString(), out startmidInt))
                                 {
                                     count = int.Parse(startmidInt.ToString() + count.ToString());
+                                    twoDigits = true;
                                 }
                             }
                         }
@@ -182,9 +185,9 @@ public static class SyranexSpriteManager
                 }
             }
 
-            // Counts above 9 are taken to have used two digits, so two characters before PACKAGE
-            // are removed; a variable count above 9 also removes the character before that letter.
-            if (count > 9)
+            // A count of two literal digits removes both characters before PACKAGE; a variable
+            // letter or a single digit is one character.
+            if (twoDigits)
             {
                 text = text.Substring(0, catId - 2) + "<sprite=\"" + SPRITE_ASSET_PATH + spriteAsset + "\" name=\"" + sprite + "\">" + text.Substring(end + 1);
             }
@@ -253,8 +256,8 @@ public static class SyranexSpriteManager
             text = text.Substring(0, catId) + s + text.Substring(end + 1);
         }
 
-        //Format other image sprites
-        text = text.Replace(EMPTY_SMALL_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(EMPTY_SMALL_SPRITE) + "\" name=\"" + EMPTY_SMALL_SPRITE + "\">");
+        //Format other image sprites (a blank name already inside a built tag stays as it is)
+        text = Regex.Replace(text, "(?<!name=\")" + EMPTY_SMALL_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(EMPTY_SMALL_SPRITE) + "\" name=\"" + EMPTY_SMALL_SPRITE + "\">");
         text = text.Replace(EMPTY_MEDIUM_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(EMPTY_MEDIUM_SPRITE) + "\" name=\"" + EMPTY_MEDIUM_SPRITE + "\">");
 
         text = text.Replace(CROSSOUT_SMALL_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(CROSSOUT_SMALL_SPRITE) + "\" name=\"" + CROSSOUT_SMALL_SPRITE + "\">");
@@ -314,27 +317,28 @@ public static class SyranexSpriteManager
         text = text.Replace(TRUE_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(TRUE_SPRITE) + "\" name=\"" + TRUE_SPRITE + "\">");
         text = text.Replace(FALSE_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(FALSE_SPRITE) + "\" name=\"" + FALSE_SPRITE + "\">");
 
-        text = text.Replace(ANALOG_CLOCK_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(ANALOG_CLOCK_SPRITE) + "\" name=\"" + ANALOG_CLOCK_SPRITE + "\">");
+        // The clock's name begins its hands' names, so a hand is left for its own line below.
+        text = Regex.Replace(text, ANALOG_CLOCK_SPRITE + "(?!Hand)", "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(ANALOG_CLOCK_SPRITE) + "\" name=\"" + ANALOG_CLOCK_SPRITE + "\">");
         text = text.Replace(BIG_CLOCKHAND_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(BIG_CLOCKHAND_SPRITE) + "\" name=\"" + BIG_CLOCKHAND_SPRITE + "\">");
         text = text.Replace(SMALL_CLOCKHAND_SPRITE, "<sprite=\"" + SPRITE_ASSET_PATH + GetSpriteAssetName(SMALL_CLOCKHAND_SPRITE) + "\" name=\"" + SMALL_CLOCKHAND_SPRITE + "\">");
         
-        // Replaces every such capital letter, including ones in ordinary words, so this must run
-        // after all tags are built.
+        // Replaces every such capital letter outside the built tags (one followed by "> with no
+        // angle bracket between is inside a tag), including ones in ordinary words.
         if (question.varVals.ContainsKey("X"))
         {
-            text = text.Replace("X", question.varVals["X"]);
+            text = Regex.Replace(text, "X(?![^<>]*\">)", question.varVals["X"]);
         }
         if (question.varVals.ContainsKey("Y"))
         {
-            text = text.Replace("Y", question.varVals["Y"]);
+            text = Regex.Replace(text, "Y(?![^<>]*\">)", question.varVals["Y"]);
         }
         if (question.varVals.ContainsKey("Z"))
         {
-            text = text.Replace("Z", question.varVals["Z"]);
+            text = Regex.Replace(text, "Z(?![^<>]*\">)", question.varVals["Z"]);
         }
         if (question.varVals.ContainsKey("W"))
         {
-            text = text.Replace("W", question.varVals["W"]);
+            text = Regex.Replace(text, "W(?![^<>]*\">)", question.varVals["W"]);
         }
 
         return text;

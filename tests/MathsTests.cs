@@ -92,7 +92,7 @@ public class MathsTests
         Assert.Equal("add-4", MonoInterface<PlayerInterface>.GetInstance().GetPlayer().subtopicId);
     }
 
-    /// <summary>The game reads a question's answer style from the player's subtopic, which follows each mystery question served.</summary>
+    /// <summary>The game reads a question's answer style from the player's subtopic, which follows each mystery question served, also after the load screen.</summary>
     [Fact]
     public void MysteryQuestionsAreEachShownInTheirOwnSubtopicsStyle()
     {
@@ -105,6 +105,7 @@ public class MathsTests
             Host.Tap("SyranexShop.GoldLarge");
             Engine.RunSeconds(2);
             Assert.Equal(Questions.CurrentQuestion.subtopicId, MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().id);
+            Assert.Equal(Questions.CurrentQuestion.subtopicId, SdkState.Server.Players(MonoInterface<UserInterface>.GetInstance().GetUser().id)[0].subtopicId); // kept on the server too
             Host.Tap("SyranexQuestionsMath.CancelButtonPressed");
         }
         Assert.Empty(Engine.Exceptions);
@@ -152,9 +153,23 @@ public class MathsTests
             ? solution.Split(';').Select(c => c.Split(',')).Select(c => "colorgridCell" + (int.Parse(c[1]) * 6 + int.Parse(c[0])))
             : q.answer.Select(i => "gridbuttonsCell" + i);
         foreach (var cell in cells) Program.Click(cell);
+        Engine.RunSeconds(1);
         Host.Tap("SyranexQuestionsMath.DoneButtonPressed");
         Assert.True(Recorded().Single().correct);
+        Assert.True(Recorded().Single().seconds >= 1); // the time taken to answer
         Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>A question text's picture and package placeholders, formatted as the question screen formats them.</summary>
+    [Fact]
+    public void PicturesAndPackagesInAQuestionTextBecomeTheirSprites()
+    {
+        Host.NewPlayer(1);
+        var q = new Syranex.Core.Entities.Questions.Question();
+        q.varVals["X"] = "12";
+        var text = SyranexSpriteManager.FormatQuestionText("Count PICTURE0 in XPACKAGE1", new System.Collections.Generic.List<string> { "circleTwoMedium", "bagLarge" }, q);
+        Assert.Contains("name=\"circleTwoMedium1\"", text); // a counted category, not the blank
+        Assert.EndsWith(" in <sprite=\"Syranex/EMPTYsmall\" name=\"bagLarge12\">", text); // the letter X alone makes way for the package
     }
 
     [Fact]
