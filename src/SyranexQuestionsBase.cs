@@ -71,6 +71,7 @@ public abstract class SyranexQuestionsBase : MonoBehaviour
         if (Instance != this) return;
         Instance = null;
         MonoInterface<QuestionInterface>.GetInstance().FinishedQuestion -= ResetPanel;
+        MonoInterface<QuestionInterface>.GetInstance().RemoveUpdatedPlayerEvent(UpdatedPlayer);
     }
 
     protected virtual IEnumerator Reset()

@@ -26,6 +26,8 @@ namespace Syranex.Sdk.Interface
         /// <summary>handler runs when the SDK has changed the player (a programming level passed).</summary>
         public void AddUpdatedPlayerEvent(Action handler) => _updatedPlayer += handler;
 
+        public void RemoveUpdatedPlayerEvent(Action handler) => _updatedPlayer -= handler;
+
         public bool IsTutorialQuestion(string subtopicId) => SdkState.Find(subtopicId)?.Topic.name == SdkState.TutorialTopic;
 
         /// <summary>True while the tutorial shown was opened by the player's arrival at its level, false when replayed.</summary>
