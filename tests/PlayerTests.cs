@@ -64,6 +64,12 @@ public class PlayerTests
         Assert.Equal(("Bobby", 1, "math"), (bob.nickname, bob.grade, bob.subject));
         Assert.Equal(3, PlayerPrefs.GetInt("skidosavatar_" + bob.id));
         Assert.Equal("BOBBY", Host.Text("PlayerNameText"));
+
+        // A saved avatar past the settings' list opens as the first avatar (a stepping editor would never open).
+        PlayerPrefs.SetInt("skidosavatar_" + bob.id, SyranexSetupController.Instance.GetSyranexSettings().Avatars.Count);
+        Assert.True(System.Threading.Tasks.Task.Run(() => Host.Tap("GarteRix.OpenUpdatePlayerPage")).Wait(10000));
+        Host.Tap("SyranexPlayerCreator.RegisterPlayer");
+        Assert.Equal(0, PlayerPrefs.GetInt("skidosavatar_" + bob.id));
     }
 
     [Fact]
