@@ -12,6 +12,8 @@ using Xunit;
 /// <summary>Starts the game as its users do, on a device of its own (a fresh data folder) or on the same one again.</summary>
 static class Host
 {
+    static readonly System.Reflection.FieldInfo Loading = typeof(SyranexQuestionsBase).GetField("_questionLoading", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
     /// <summary>The data folder of a device never used before.</summary>
     public static string NewDevice() => Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
 
@@ -23,6 +25,8 @@ static class Host
         Engine.DataPath = device ?? NewDevice();
         SdkState.Server = new GameServer(Engine.DataPath);
         Scenes.Register();
+        // The question loader's thread takes a few milliseconds, less than a device's frame but many of the host's frames.
+        Engine.Working = () => SyranexQuestionsBase.Instance is { } q && (bool)Loading.GetValue(q) && MonoInterface<SetupInterface>.GetInstance().AreQuestionTemplatesSaved();
         Engine.LoadScene(0);
         if (toSceneOne) Engine.RunSeconds(5);
         if (consent && Showing("GDPRMenu"))

@@ -18,6 +18,8 @@ namespace UnityHost
         public static string DataPath = Path.Combine(AppContext.BaseDirectory, "data");
         public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static bool EchoLog;
+        /// <summary>Set by the host: true while a script's thread does work that fits in a device's frame; the next frame waits for it.</summary>
+        public static Func<bool> Working;
         public static readonly List<string> Logs = new List<string>();
         public static readonly List<Exception> Exceptions = new List<Exception>();
         public static readonly List<string> OpenedUrls = new List<string>();
@@ -70,6 +72,7 @@ namespace UnityHost
         /// </summary>
         public static void Frame()
         {
+            if (Working != null) System.Threading.SpinWait.SpinUntil(() => !Working(), 5000);
             inFrame = true;
             Time.deltaTime = Step * Time.timeScale; Time.unscaledDeltaTime = Step;
             Time.time += Time.deltaTime; Time.unscaledTime += Step; Time.frameCount++;
