@@ -257,8 +257,6 @@ namespace UnityHost
 
         // ---- Instantiate ----
 
-        internal static Transform TransformOf(Object o) => (o as GameObject)?.transform ?? (o as Component)?.transform;
-
         /// <summary>Clones an object with its children and components; references inside the clone point at the clone, as Unity's do.</summary>
         internal static Object Clone(Object original, Transform parent)
         {
