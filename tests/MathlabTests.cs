@@ -7,10 +7,9 @@ using UnityEngine.UI;
 using UnityHost;
 using Xunit;
 
-/// <summary>The Mathlab menu, its settings and help, the home screen and cross promotion (jobs 11-13).</summary>
+/// <summary>The Mathlab menu, its settings and help, the home screen and cross promotion.</summary>
 public class MathlabTests
 {
-    /// <summary>A guest device with one player (grade 1 unless told, maths or programming); returns the device.</summary>
     static string PlayerId => MonoInterface<PlayerInterface>.GetInstance().GetPlayerId();
 
     static void OpenMathlab()
