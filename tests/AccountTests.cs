@@ -76,7 +76,7 @@ public class AccountTests
             Assert.True(Host.Showing(screen), screen);
             Assert.False(Host.Showing("_signinScreen"));
         }
-        Assert.Empty(UnityHost.Engine.Exceptions);
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
