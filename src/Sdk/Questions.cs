@@ -167,7 +167,7 @@ namespace Syranex.Sdk.Interface
                 case "symbol": BuildSymbol(q, vars, Get("ops").Split(',')); break;
                 case "grid": BuildGrid(q, vars, int.Parse(Get("cells"))); break;
                 case "colorgrid": BuildColorGrid(q, Get("gridsize"), Get("mirror"), int.Parse(Get("cells"))); break;
-                case "maze": BuildMaze(q, spec, Get); break;
+                case "maze": BuildMaze(q, Get); break;
                 default: throw new InvalidOperationException("Unknown template kind " + kind + " in " + e.Sub.id);
             }
             foreach (var kv in vars) q.varVals[kv.Key] = Fmt(kv.Value);
@@ -223,7 +223,7 @@ namespace Syranex.Sdk.Interface
         static readonly (int dx, int dy)[] Directions = { (1, 0), (0, -1), (-1, 0), (0, 1) };
 
         /// <summary>A maze on a 6x6 grid: the "path" cells from start to goal, "cpcoords" the goal, optional "obstaclecoords" beside the path.</summary>
-        void BuildMaze(Question q, Dictionary<string, string> spec, Func<string, string, string> get)
+        void BuildMaze(Question q, Func<string, string, string> get)
         {
             const int side = 6;
             List<(int x, int y)> path = null;
