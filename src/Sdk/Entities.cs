@@ -86,8 +86,6 @@ namespace Syranex.Core.Entities.Questions
 
 namespace Syranex.Core.Entities.Statistic
 {
-    using System.Collections;
-
     public class Operation
     {
         public string LocalisedName, EnglishName;

@@ -6,8 +6,6 @@ using System.Linq;
 using Syranex.Core.Entities.Questions;
 using Syranex.Core.Subject;
 using Syranex.Core.TutorialIds;
-using SyranexServer;
-using UnityEngine;
 
 namespace Syranex.Sdk.Interface
 {
