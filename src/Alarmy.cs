@@ -42,7 +42,7 @@ public class Alarmy : MonoBehaviour
             Universe.instance.timerStop = true;
 
             // Identity rotation makes the character upright before the win animation plays.
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
 
             // Kinematic stops physics from moving the body further.
             rb.bodyType = RigidbodyType2D.Kinematic;
@@ -68,7 +68,7 @@ public class Alarmy : MonoBehaviour
         if(coll.collider.tag == "spyke")
         {
             Universe.instance.canTap = false;
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
             rb.bodyType = RigidbodyType2D.Kinematic;
             gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
 
@@ -79,7 +79,7 @@ public class Alarmy : MonoBehaviour
             
             Universe.instance.canTap = false;
 
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
             rb.bodyType = RigidbodyType2D.Kinematic;
             ani.SetInteger("state", 2);
             gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
@@ -162,7 +162,7 @@ public class Alarmy : MonoBehaviour
             {
                 if (coll.contacts[0].point.y - transform.position.y < -0.2)
                 {
-                    theValue = new Vector3(0, 0, 0);
+                    theValue = Vector3.zero;
                 }
                 else if (coll.contacts[0].point.y - transform.position.y > 0.2)
                 {
@@ -200,7 +200,7 @@ public class Alarmy : MonoBehaviour
 
         if (coll.tag == "electricity")
         {
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
             rb.bodyType = RigidbodyType2D.Kinematic;
             ani.SetInteger("state", 2);
             gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
