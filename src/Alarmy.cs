@@ -54,7 +54,7 @@ public class Alarmy : MonoBehaviour
             // Eases the camera toward a point 1 left and 2 above the character, keeping z at -10;
             // the factor deltaTime*1 closes about 1.6% of the gap per frame at 60 fps.
             Universe.instance.gameObject.transform.position = Vector3.Lerp(Universe.instance.gameObject.transform.position, new Vector3(gameObject.transform.position.x - 1f, gameObject.transform.position.y + 2 , -10), Time.deltaTime * 1f);
-            Universe.instance.gameObject.GetComponent<Camera>().orthographicSize = (float)Mathf.Lerp(Universe.instance.gameObject.GetComponent<Camera>().orthographicSize, 3.5f, Time.deltaTime * 1f);
+            Universe.instance.gameObject.GetComponent<Camera>().orthographicSize = Mathf.Lerp(Universe.instance.gameObject.GetComponent<Camera>().orthographicSize, 3.5f, Time.deltaTime * 1f);
         }
 
         // Reapplied every frame as world angles so the effect keeps its impact direction while the

@@ -148,7 +148,7 @@ public class FirebaseAnalytics : MonoBehaviour, IAnalytics
     {
         // Created under this object's parent so it sits beside the analytics objects rather than
         // inside this one.
-        GameObject m_fbPNObject = Instantiate(firebasePN, transform.parent) as GameObject;
+        GameObject m_fbPNObject = Instantiate(firebasePN, transform.parent);
         m_fbPNObject.name = "FirebasePN";
     }
 
