@@ -32,7 +32,7 @@ public class SyranexReview : MonoBehaviour
         // Gettting todays date
         long dateToday = DateTime.Now.Date.ToFileTimeUtc();
         // Get the length of 7 days
-        long dateTomorrow = DateTime.Now.Date.AddDays(7).ToFileTimeUtc() - dateToday;
+        long sevenDays = DateTime.Now.Date.AddDays(7).ToFileTimeUtc() - dateToday;
 
         // Gettting the last play date
         long lastPlayedTime = long.Parse(PlayerPrefs.GetString("SyranexLastPlayLong", long.MaxValue.ToString()));
@@ -41,7 +41,7 @@ public class SyranexReview : MonoBehaviour
         int playedTimes = PlayerPrefs.GetInt("SyranexTimesPlayed", 0);
 
         // Check play times and days conditionds are true
-        if((dateToday - lastPlayedTime) > dateTomorrow && playedTimes >= 15)
+        if((dateToday - lastPlayedTime) > sevenDays && playedTimes >= 15)
         {
             // The default of long.MaxValue makes the day difference negative, so a player with no
             // stored last play date never sees the panel.
