@@ -148,8 +148,8 @@ public class FirebaseAnalytics : MonoBehaviour, IAnalytics
     {
         // Created under this object's parent so it sits beside the analytics objects rather than
         // inside this one.
-        GameObject m_fbPNObject = Instantiate(firebasePN, transform.parent);
-        m_fbPNObject.name = "FirebasePN";
+        GameObject pnObject = Instantiate(firebasePN, transform.parent);
+        pnObject.name = "FirebasePN";
     }
 
     /// <summary>
