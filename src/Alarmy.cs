@@ -125,54 +125,54 @@ public class Alarmy : MonoBehaviour
     /// </summary>
     Vector3 DoFX(Collision2D coll)
     {
-        Vector3 theValue = Vector3.zero;
+        Vector3 angles = Vector3.zero;
         if (coll.contacts.Length != 0)
         {
             if (coll.contacts[0].point.x - transform.position.x < -0.1)
             {
                 if (coll.contacts[0].point.y - transform.position.y < -0.2)
                 {
-                    theValue = new Vector3(0, 0, -45);
+                    angles = new Vector3(0, 0, -45);
                 }
                 else if (coll.contacts[0].point.y - transform.position.y > 0.2)
                 {
-                    theValue = new Vector3(0, 0, -135);
+                    angles = new Vector3(0, 0, -135);
                 }
                 else
                 {
-                    theValue = new Vector3(0, 0, -90);
+                    angles = new Vector3(0, 0, -90);
                 }
             }
             else if (coll.contacts[0].point.x - transform.position.x > 0.1)
             {
                 if (coll.contacts[0].point.y - transform.position.y < -0.2)
                 {
-                    theValue = new Vector3(0, 0, 45);
+                    angles = new Vector3(0, 0, 45);
                 }
                 else if (coll.contacts[0].point.y - transform.position.y > 0.2)
                 {
-                    theValue = new Vector3(0, 0, 135);
+                    angles = new Vector3(0, 0, 135);
                 }
                 else
                 {
-                    theValue = new Vector3(0, 0, 90);
+                    angles = new Vector3(0, 0, 90);
                 }
             }
             else
             {
                 if (coll.contacts[0].point.y - transform.position.y < -0.2)
                 {
-                    theValue = Vector3.zero;
+                    angles = Vector3.zero;
                 }
                 else if (coll.contacts[0].point.y - transform.position.y > 0.2)
                 {
-                    theValue = new Vector3(0, 0, 180);
+                    angles = new Vector3(0, 0, 180);
                 }
             }
         }
       
 
-        return theValue;
+        return angles;
     }
     /// <summary>
     /// Must mirror the monster test in OnCollisionEnter2D so the floor count returns to zero.
