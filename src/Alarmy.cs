@@ -42,7 +42,7 @@ public class Alarmy : MonoBehaviour
             Universe.instance.timerStop = true;
 
             // Identity rotation makes the character upright before the win animation plays.
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
 
             // Kinematic stops physics from moving the body further.
             rb.bodyType = RigidbodyType2D.Kinematic;
@@ -54,7 +54,7 @@ public class Alarmy : MonoBehaviour
             // Eases the camera toward a point 1 left and 2 above the character, keeping z at -10;
             // the factor deltaTime*1 closes about 1.6% of the gap per frame at 60 fps.
             Universe.instance.gameObject.transform.position = Vector3.Lerp(Universe.instance.gameObject.transform.position, new Vector3(gameObject.transform.position.x - 1f, gameObject.transform.position.y + 2 , -10), Time.deltaTime * 1f);
-            Universe.instance.gameObject.GetComponent<Camera>().orthographicSize = (float)Mathf.Lerp(Universe.instance.gameObject.GetComponent<Camera>().orthographicSize, 3.5f, Time.deltaTime * 1f);
+            Universe.instance.gameObject.GetComponent<Camera>().orthographicSize = Mathf.Lerp(Universe.instance.gameObject.GetComponent<Camera>().orthographicSize, 3.5f, Time.deltaTime * 1f);
         }
 
         // Reapplied every frame as world angles so the effect keeps its impact direction while the
@@ -68,7 +68,7 @@ public class Alarmy : MonoBehaviour
         if(coll.collider.tag == "spyke")
         {
             Universe.instance.canTap = false;
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
             rb.bodyType = RigidbodyType2D.Kinematic;
             gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
 
@@ -79,7 +79,7 @@ public class Alarmy : MonoBehaviour
             
             Universe.instance.canTap = false;
 
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
             rb.bodyType = RigidbodyType2D.Kinematic;
             ani.SetInteger("state", 2);
             gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
@@ -125,54 +125,54 @@ public class Alarmy : MonoBehaviour
     /// </summary>
     Vector3 DoFX(Collision2D coll)
     {
-        Vector3 theValue = Vector3.zero;
+        Vector3 angles = Vector3.zero;
         if (coll.contacts.Length != 0)
         {
             if (coll.contacts[0].point.x - transform.position.x < -0.1)
             {
                 if (coll.contacts[0].point.y - transform.position.y < -0.2)
                 {
-                    theValue = new Vector3(0, 0, -45);
+                    angles = new Vector3(0, 0, -45);
                 }
                 else if (coll.contacts[0].point.y - transform.position.y > 0.2)
                 {
-                    theValue = new Vector3(0, 0, -135);
+                    angles = new Vector3(0, 0, -135);
                 }
                 else
                 {
-                    theValue = new Vector3(0, 0, -90);
+                    angles = new Vector3(0, 0, -90);
                 }
             }
             else if (coll.contacts[0].point.x - transform.position.x > 0.1)
             {
                 if (coll.contacts[0].point.y - transform.position.y < -0.2)
                 {
-                    theValue = new Vector3(0, 0, 45);
+                    angles = new Vector3(0, 0, 45);
                 }
                 else if (coll.contacts[0].point.y - transform.position.y > 0.2)
                 {
-                    theValue = new Vector3(0, 0, 135);
+                    angles = new Vector3(0, 0, 135);
                 }
                 else
                 {
-                    theValue = new Vector3(0, 0, 90);
+                    angles = new Vector3(0, 0, 90);
                 }
             }
             else
             {
                 if (coll.contacts[0].point.y - transform.position.y < -0.2)
                 {
-                    theValue = new Vector3(0, 0, 0);
+                    angles = Vector3.zero;
                 }
                 else if (coll.contacts[0].point.y - transform.position.y > 0.2)
                 {
-                    theValue = new Vector3(0, 0, 180);
+                    angles = new Vector3(0, 0, 180);
                 }
             }
         }
       
 
-        return theValue;
+        return angles;
     }
     /// <summary>
     /// Must mirror the monster test in OnCollisionEnter2D so the floor count returns to zero.
@@ -200,7 +200,7 @@ public class Alarmy : MonoBehaviour
 
         if (coll.tag == "electricity")
         {
-            gameObject.transform.rotation = new Quaternion(0, 0, 0, 1);
+            gameObject.transform.rotation = Quaternion.identity;
             rb.bodyType = RigidbodyType2D.Kinematic;
             ani.SetInteger("state", 2);
             gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
