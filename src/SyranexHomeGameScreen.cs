@@ -104,13 +104,13 @@ public class SyranexHomeGameScreen : MonoBehaviour
 					go.transform.SetParent (gamesPanel.transform);
 					go.transform.localScale = new Vector3 (1f, 1f, 1f);
 					iconLinkList.Enqueue (gamesData.platforms [platformIndex].games [i].iconlink);
-					string tempSTR = string.Copy (gamesData.platforms [platformIndex].games [i].gameurl);
+					string gameUrl = string.Copy (gamesData.platforms [platformIndex].games [i].gameurl);
 					string gameName = string.Copy (gamesData.platforms [platformIndex].games [i].id);
 
-					// The lambda captures gameName and tempSTR, declared inside this iteration, so
+					// The lambda captures gameName and gameUrl, declared inside this iteration, so
 					// each button opens its own game rather than the last one in the list.
 					go.GetComponent<Button> ().onClick.AddListener (() => {
-						OpenGameLink (gameName, tempSTR);
+						OpenGameLink (gameName, gameUrl);
 					});
 					if (go != null) {
 						gameLinkButtons.Add (go.GetComponent<Button> ());
