@@ -102,7 +102,7 @@ public class SyranexHomeGameScreen : MonoBehaviour
                 if (string.Compare (gamesData.platforms [platformIndex].games [i].id, SyranexSetupController.Instance.GetSyranexSettings ().SyranexGameName) != 0) {
 					GameObject go = Instantiate (gameButton);
 					go.transform.SetParent (gamesPanel.transform);
-					go.transform.localScale = new Vector3 (1f, 1f, 1f);
+					go.transform.localScale = Vector3.one;
 					iconLinkList.Enqueue (gamesData.platforms [platformIndex].games [i].iconlink);
 					string gameUrl = string.Copy (gamesData.platforms [platformIndex].games [i].gameurl);
 					string gameName = string.Copy (gamesData.platforms [platformIndex].games [i].id);
