@@ -38,10 +38,10 @@ public class SyranexErrorView : MonoBehaviour
         _scrollView = layout.Find("Scroll View").gameObject;
         _scrollText = _scrollView.transform.Find("Viewport").Find("Content").Find("ScrollText").GetComponent<TextMeshProUGUI>();
 
-        var layout2 = _errorDetailScreen.transform.Find("Scroll View").Find("Viewport").Find("Content");
-        _errorMessageText = layout2.Find("ErrorMessageText").GetComponent<TextMeshProUGUI>();
-        _errorDetailsText = layout2.Find("ErrorDetailsText").GetComponent<TextMeshProUGUI>();
-        _errorStackTraceText = layout2.Find("ErrorStackTraceText").GetComponent<TextMeshProUGUI>();
+        var detailsContent = _errorDetailScreen.transform.Find("Scroll View").Find("Viewport").Find("Content");
+        _errorMessageText = detailsContent.Find("ErrorMessageText").GetComponent<TextMeshProUGUI>();
+        _errorDetailsText = detailsContent.Find("ErrorDetailsText").GetComponent<TextMeshProUGUI>();
+        _errorStackTraceText = detailsContent.Find("ErrorStackTraceText").GetComponent<TextMeshProUGUI>();
     }
 
     private void Start()
