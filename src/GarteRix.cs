@@ -1103,7 +1103,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         GameObject go = Instantiate(TopicPrefab);
         go.transform.SetParent(_contentPanel.transform);
-        go.transform.localScale = new Vector3(1, 1, 1);
+        go.transform.localScale = Vector3.one;
         go.GetComponent<SyranexTopic>().Name = name;
 
         // The click passes !shouldFade, so only the first listed topic gets true.
@@ -1167,7 +1167,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         GameObject go = Instantiate(LevelPrefab);
         go.transform.SetParent(_contentPanel.transform);
-        go.transform.localScale = new Vector3(1, 1, 1);
+        go.transform.localScale = Vector3.one;
         go.GetComponent<SyranexTopic>().Name = levelnumber;
         // The preload flag is true only when the selected topic's name is exactly the unlocalised
         // "Game Based Questions".
@@ -1225,7 +1225,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         GameObject go = Instantiate(SubtopicPrefab);
         go.transform.SetParent(_contentPanel.transform);
-        go.transform.localScale = new Vector3(1, 1, 1);
+        go.transform.localScale = Vector3.one;
         go.GetComponent<SyranexTopic>().Name = subname;
         for (int i = 0; i < go.transform.childCount; i++)
         {
