@@ -63,7 +63,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     private List<Operation> _mainTopics;
     private List<Level> _levels;
 
-    private int _currentThread = 0;
+    private int _latestTicket = 0;
     private bool _unlockLevel = false;
     private bool _firstTimeShowMathlab = false;
     private bool _allowEditPlayer = true;
@@ -667,11 +667,11 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         // Each call takes a new ticket number; a fetch whose ticket is no longer the latest when
         // its thread ends applies nothing, so only the most recent request updates the UI.
-        _currentThread++;
+        _latestTicket++;
 
-        // Copied because _currentThread may be bumped by a newer fetch while this one is still
+        // Copied because _latestTicket may be bumped by a newer fetch while this one is still
         // running.
-        int tmpId = _currentThread;
+        int ticket = _latestTicket;
 
         bool fetchOk = true;
 
@@ -720,7 +720,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             }
 
             // A failed fetch or a superseded ticket leaves the previously shown stats untouched.
-            if (tmpId == _currentThread && fetchOk == true)
+            if (ticket == _latestTicket && fetchOk == true)
             {
                 if (topics != null) _mainTopics = topics;
                 if (levels != null) _levels = levels;
