@@ -225,7 +225,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
         string selectedItemName = go.name;
         Transform arrowObj = go.transform.Find("Arrow");
-        float arrowYAngle = 0;
+        float arrowZAngle = 0;
         Color arrowColor = default(Color);
         Color highlightedColorVal = new Color(0.95f, 0.74f, 0.05f);
 
@@ -241,7 +241,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _restoreText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -255,7 +255,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _dataText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -269,7 +269,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _unsubscribeText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -283,7 +283,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _bugText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -297,7 +297,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _helpText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -311,14 +311,14 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _moreSyranexText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
 
         // Open items turn the arrow to 270 degrees and highlight it; closed items reset it to 0
         // and white.
-        arrowObj.transform.eulerAngles = new Vector3(0, 0, arrowYAngle);
+        arrowObj.transform.eulerAngles = new Vector3(0, 0, arrowZAngle);
         arrowObj.GetComponent<Image>().color = arrowColor;
     }
 
