@@ -1502,10 +1502,10 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         List<Level> levels = GetLevels(name, false, _unlockLevel, playerLevel);
 
         Subtopic playerSubtopic = MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic();
-        string levelNumber = "";
+        string playerSubtopicName = "";
         if (playerSubtopic != null)
         {
-            levelNumber = MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().subtopic.localisedName;
+            playerSubtopicName = MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().subtopic.localisedName;
         }
         List<LevelRange> offsets = MonoInterface<StatisticInterface>.GetInstance().GetLowerGradeLevels(_grade, englishname);
         bool firstOffset = true;
@@ -1514,7 +1514,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         foreach (LevelRange levelRange in offsets)
         {
             string levelRangeName = levelRange.LevelStart + " - " + levelRange.LevelEnd;
-            InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", levelNumber, !firstTopic, topicColor, false, levelRange.Grade, false, !firstOffset, false, false);
+            InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", playerSubtopicName, !firstTopic, topicColor, false, levelRange.Grade, false, !firstOffset, false, false);
             firstOffset = false;
         }
         firstOffset = true;
@@ -1536,16 +1536,16 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
                 // Programming shows levels 1 to the second-to-last as one locked range button and
                 // the last (current) level on its own, e.g. levels 1..7 give "1 - 6" plus "7".
-                string levelNumberLocalised = levels[0].LevelNumber + " - " + levels[levels.Count - 2].LevelNumber;
+                string levelRangeName = levels[0].LevelNumber + " - " + levels[levels.Count - 2].LevelNumber;
                 var level = levels[0];
-                InstantiateLevelButton(level.LevelNumber.ToString(), name, levelNumberLocalised, englishname, levelNumberLocalised, 0, 0, "", levelNumber, !firstTopic, topicColor, false, showGrade, false, !firstOffset, false, false);
+                InstantiateLevelButton(level.LevelNumber.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", playerSubtopicName, !firstTopic, topicColor, false, showGrade, false, !firstOffset, false, false);
 
             }
 
             // Assumes GetLevels returned at least one level; an empty list throws here.
             var nextLevel = levels[levels.Count - 1];
             bool outline = _selectedLevelNumber == nextLevel.LevelNumber.ToString();
-            InstantiateLevelButton(nextLevel.LevelNumber.ToString(), name, nextLevel.LevelNumber.ToString(), englishname, nextLevel.LevelNumber.ToString(), 0, 0, "", levelNumber, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
+            InstantiateLevelButton(nextLevel.LevelNumber.ToString(), name, nextLevel.LevelNumber.ToString(), englishname, nextLevel.LevelNumber.ToString(), 0, 0, "", playerSubtopicName, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
             firstTopic = false;
         }
         else
@@ -1567,7 +1567,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
                 bool outline = _selectedLevelNumber == level.LevelNumber.ToString();
 
-                InstantiateLevelButton(level.LevelNumber.ToString(), name, level.LevelNumber.ToString(), englishname, level.LevelNumber.ToString(), 0, 0, "", levelNumber, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
+                InstantiateLevelButton(level.LevelNumber.ToString(), name, level.LevelNumber.ToString(), englishname, level.LevelNumber.ToString(), 0, 0, "", playerSubtopicName, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
 
                 firstTopic = false;
             }
@@ -1587,7 +1587,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
                 string levelRangeName = levelRange.LevelStart + " - " + levelRange.LevelEnd;
 
-                InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", levelNumber, !firstTopic, topicColor, false, levelRange.Grade, false, true, false, false);
+                InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", playerSubtopicName, !firstTopic, topicColor, false, levelRange.Grade, false, true, false, false);
 
             }
         }
