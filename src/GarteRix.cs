@@ -1054,13 +1054,13 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
         //Add the rest of the topics.
         bool firstTopic = true;
-        string firstTopicEnglishName = null;
+        string firstTopicName = null;
 
         foreach (Operation topic in topics)
         {
-            if (String.IsNullOrEmpty(firstTopicEnglishName))
+            if (String.IsNullOrEmpty(firstTopicName))
             {
-                firstTopicEnglishName = topic.LocalisedName;
+                firstTopicName = topic.LocalisedName;
             }
 
             // The Tutorials topic is never shown as a button but still counts as the first topic
