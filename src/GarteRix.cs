@@ -633,8 +633,8 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                     for (int i = 0; i < _contentPanel.transform.childCount; i++)
                     {
                         var childPanel = _contentPanel.transform.GetChild(i);
-                        var Topic = childPanel.GetComponent<SyranexTopic>();
-                        if (Topic != null)
+                        var topicButton = childPanel.GetComponent<SyranexTopic>();
+                        if (topicButton != null)
                         {
                             var loadImage = childPanel.Find("LoadImage");
                             if (loadImage != null)
@@ -806,12 +806,12 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             for (int i = 0; i < _contentPanel.transform.childCount; i++)
             {
                 var childPanel = _contentPanel.transform.GetChild(i);
-                var Topic = childPanel.GetComponent<SyranexTopic>();
-                if (Topic != null)
+                var topicButton = childPanel.GetComponent<SyranexTopic>();
+                if (topicButton != null)
                 {
                     foreach (Operation topic in topics)
                     {
-                        if (Topic.Name.Equals(topic.LocalisedName))
+                        if (topicButton.Name.Equals(topic.LocalisedName))
                         {
                             float percentTmp = 0;
                             if (MonoInterface<PlayerInterface>.GetInstance().GetPlayer().Subject == Subject.SubjectType.Programming)
@@ -829,9 +829,9 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                             // never off, so rebuilt buttons are needed to clear them.
                             if (percentTmp > 0)
                             {
-                                for (int j = 0; j < Topic.transform.childCount; j++)
+                                for (int j = 0; j < topicButton.transform.childCount; j++)
                                 {
-                                    var fieldPanel = Topic.transform.GetChild(j);
+                                    var fieldPanel = topicButton.transform.GetChild(j);
                                     if (fieldPanel.name.Equals("ProgressText"))
                                     {
                                         fieldPanel.GetComponent<Text>().text = "" + topic.LevelsCovered + " / " + topic.LevelsTotal;
@@ -885,8 +885,8 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             for (int i = 0; i < _contentPanel.transform.childCount; i++)
             {
                 var childPanel = _contentPanel.transform.GetChild(i);
-                var Topic = childPanel.GetComponent<SyranexTopic>();
-                if (Topic != null)
+                var topicButton = childPanel.GetComponent<SyranexTopic>();
+                if (topicButton != null)
                 {
                     foreach (Level level in levels)
                     {
@@ -894,13 +894,13 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                         int tmpInt = 0;
                         // Level buttons are named by their level number; every other name is taken
                         // as a subtopic button and matched by localised name.
-                        if (int.TryParse(Topic.Name, out tmpInt))
+                        if (int.TryParse(topicButton.Name, out tmpInt))
                         {
                             if (tmpInt == level.LevelNumber)
                             {
-                                for (int j = 0; j < Topic.transform.childCount; j++)
+                                for (int j = 0; j < topicButton.transform.childCount; j++)
                                 {
-                                    var fieldPanel = Topic.transform.GetChild(j);
+                                    var fieldPanel = topicButton.transform.GetChild(j);
 
                                     if (fieldPanel.name.Equals("StarBackground"))
                                     {
@@ -941,11 +941,11 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                         {
                             foreach (SubtopicStatistic subtopic in level.SubtopicStats)
                             {
-                                if (Topic.Name.Equals(subtopic.LocalisedName))
+                                if (topicButton.Name.Equals(subtopic.LocalisedName))
                                 {
-                                    for (int j = 0; j < Topic.transform.childCount; j++)
+                                    for (int j = 0; j < topicButton.transform.childCount; j++)
                                     {
-                                        var fieldPanel = Topic.transform.GetChild(j);
+                                        var fieldPanel = topicButton.transform.GetChild(j);
 
                                         if (fieldPanel.name.Equals("StarBackground"))
                                         {
