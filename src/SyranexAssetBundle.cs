@@ -296,8 +296,7 @@ public class SyranexAssetBundle : MonoBehaviour
     private int CalculateDiscount(float baseAmount, float amount, int term)
     {
         baseAmount = baseAmount * term;
-        int discount = (int)(((Mathf.Abs(amount - baseAmount)) / baseAmount) * 100);
-        return discount;
+        return (int)(((Mathf.Abs(amount - baseAmount)) / baseAmount) * 100);
     }
 
     public void LocalisePrises(string product, string price, decimal dPrice)
