@@ -1113,51 +1113,51 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
         for (int i = 0; i < go.transform.childCount; i++)
         {
-            var firstChild = go.transform.GetChild(i);
+            var childPanel = go.transform.GetChild(i);
 
-            if (firstChild.name.Equals("TopicName"))
+            if (childPanel.name.Equals("TopicName"))
             {
 
                 if (subname == null || name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().text = name;
+                    childPanel.GetComponent<TextMeshProUGUI>().text = name;
                 }
                 else
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().text = subname;
+                    childPanel.GetComponent<TextMeshProUGUI>().text = subname;
                 }
                 if (SyranexLocalisation.Instance.ShouldLocaliseLanguage)
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.ChangeMathTopicText(firstChild.GetComponent<TextMeshProUGUI>().text);
+                    childPanel.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.ChangeMathTopicText(childPanel.GetComponent<TextMeshProUGUI>().text);
                 }
             }
-            else if (firstChild.name.Equals("QuestionsAnswered"))
+            else if (childPanel.name.Equals("QuestionsAnswered"))
             {
-                firstChild.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
+                childPanel.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
             }
-            else if (firstChild.name.Equals("Progress"))
+            else if (childPanel.name.Equals("Progress"))
             {
                 if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.gameObject.SetActive(false);
+                    childPanel.gameObject.SetActive(false);
                 }
             }
-            else if (firstChild.name.Equals("ProgressImage"))
+            else if (childPanel.name.Equals("ProgressImage"))
             {
                 if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.gameObject.SetActive(false);
+                    childPanel.gameObject.SetActive(false);
                 }
             }
-            else if (outline && firstChild.name.Equals("Outline"))
+            else if (outline && childPanel.name.Equals("Outline"))
             {
-                firstChild.GetComponent<Image>().enabled = true;
+                childPanel.GetComponent<Image>().enabled = true;
             }
-            else if (!_statsDownloadedFirstTime && firstChild.name.Equals("LoadImage"))
+            else if (!_statsDownloadedFirstTime && childPanel.name.Equals("LoadImage"))
             {
                 if (!name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.GetComponent<Image>().enabled = true;
+                    childPanel.GetComponent<Image>().enabled = true;
                 }
             }
         }
@@ -1176,47 +1176,47 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         go.GetComponent<Button>().interactable = interactable;
         for (int i = 0; i < go.transform.childCount; i++)
         {
-            var firstChild = go.transform.GetChild(i);
+            var childPanel = go.transform.GetChild(i);
 
-            if (firstChild.name.Equals("TopicName"))
+            if (childPanel.name.Equals("TopicName"))
             {
-                firstChild.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.MathlabTexts["Level"] + " " + subname;
+                childPanel.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.MathlabTexts["Level"] + " " + subname;
                 if (!interactable)
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().color = new Color(0.75f, 0.75f, 0.75f);
+                    childPanel.GetComponent<TextMeshProUGUI>().color = new Color(0.75f, 0.75f, 0.75f);
                 }
             }
-            else if (firstChild.name.Equals("TopicImage"))
+            else if (childPanel.name.Equals("TopicImage"))
             {
                 if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.GetComponent<Image>().sprite = GetSpriteFromTopicName("grade" + _grade);
-                    firstChild.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, firstChild.GetComponent<RectTransform>().anchoredPosition.y + 10);
-                    firstChild.GetComponent<RectTransform>().sizeDelta = new Vector2(395, 210);
+                    childPanel.GetComponent<Image>().sprite = GetSpriteFromTopicName("grade" + _grade);
+                    childPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, childPanel.GetComponent<RectTransform>().anchoredPosition.y + 10);
+                    childPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(395, 210);
                 }
                 else if (subname != null && englishName.Equals("Game Based Questions"))
                 {
-                    firstChild.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
+                    childPanel.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
                 }
                 else
                 {
-                    firstChild.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
+                    childPanel.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
                 }
             }
             else if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
             {
-                if (firstChild.name.Equals("Percentage") || firstChild.name.Equals("Correct") || firstChild.name.Equals("Answered") || firstChild.name.Equals("QuestionsAnswered"))
+                if (childPanel.name.Equals("Percentage") || childPanel.name.Equals("Correct") || childPanel.name.Equals("Answered") || childPanel.name.Equals("QuestionsAnswered"))
                 {
-                    firstChild.GetComponent<Text>().enabled = false;
+                    childPanel.GetComponent<Text>().enabled = false;
                 }
             }
-            else if (firstChild.name.Equals("Correct"))
+            else if (childPanel.name.Equals("Correct"))
             {
-                firstChild.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["correct"];
+                childPanel.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["correct"];
             }
-            else if (firstChild.name.Equals("QuestionsAnswered"))
+            else if (childPanel.name.Equals("QuestionsAnswered"))
             {
-                firstChild.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
+                childPanel.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
             }
         }
     }
