@@ -63,7 +63,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     private List<Operation> _mainTopics;
     private List<Level> _levels;
 
-    private int _currentThread = 0;
+    private int _latestTicket = 0;
     private bool _unlockLevel = false;
     private bool _firstTimeShowMathlab = false;
     private bool _allowEditPlayer = true;
@@ -225,7 +225,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
         string selectedItemName = go.name;
         Transform arrowObj = go.transform.Find("Arrow");
-        float arrowYAngle = 0;
+        float arrowZAngle = 0;
         Color arrowColor = default(Color);
         Color highlightedColorVal = new Color(0.95f, 0.74f, 0.05f);
 
@@ -241,7 +241,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _restoreText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -255,7 +255,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _dataText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -269,7 +269,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _unsubscribeText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -283,7 +283,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _bugText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -297,7 +297,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _helpText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
@@ -311,14 +311,14 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             else
             {
                 _moreSyranexText.gameObject.SetActive(true);
-                arrowYAngle = 270;
+                arrowZAngle = 270;
                 arrowColor = highlightedColorVal;
             }
         }
 
         // Open items turn the arrow to 270 degrees and highlight it; closed items reset it to 0
         // and white.
-        arrowObj.transform.eulerAngles = new Vector3(0, 0, arrowYAngle);
+        arrowObj.transform.eulerAngles = new Vector3(0, 0, arrowZAngle);
         arrowObj.GetComponent<Image>().color = arrowColor;
     }
 
@@ -633,8 +633,8 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                     for (int i = 0; i < _contentPanel.transform.childCount; i++)
                     {
                         var childPanel = _contentPanel.transform.GetChild(i);
-                        var Topic = childPanel.GetComponent<SyranexTopic>();
-                        if (Topic != null)
+                        var topicButton = childPanel.GetComponent<SyranexTopic>();
+                        if (topicButton != null)
                         {
                             var loadImage = childPanel.Find("LoadImage");
                             if (loadImage != null)
@@ -667,11 +667,11 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         // Each call takes a new ticket number; a fetch whose ticket is no longer the latest when
         // its thread ends applies nothing, so only the most recent request updates the UI.
-        _currentThread++;
+        _latestTicket++;
 
-        // Copied because _currentThread may be bumped by a newer fetch while this one is still
+        // Copied because _latestTicket may be bumped by a newer fetch while this one is still
         // running.
-        int tmpId = _currentThread;
+        int ticket = _latestTicket;
 
         bool fetchOk = true;
 
@@ -720,7 +720,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             }
 
             // A failed fetch or a superseded ticket leaves the previously shown stats untouched.
-            if (tmpId == _currentThread && fetchOk == true)
+            if (ticket == _latestTicket && fetchOk == true)
             {
                 if (topics != null) _mainTopics = topics;
                 if (levels != null) _levels = levels;
@@ -806,12 +806,12 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             for (int i = 0; i < _contentPanel.transform.childCount; i++)
             {
                 var childPanel = _contentPanel.transform.GetChild(i);
-                var Topic = childPanel.GetComponent<SyranexTopic>();
-                if (Topic != null)
+                var topicButton = childPanel.GetComponent<SyranexTopic>();
+                if (topicButton != null)
                 {
                     foreach (Operation topic in topics)
                     {
-                        if (Topic.Name.Equals(topic.LocalisedName))
+                        if (topicButton.Name.Equals(topic.LocalisedName))
                         {
                             float percentTmp = 0;
                             if (MonoInterface<PlayerInterface>.GetInstance().GetPlayer().Subject == Subject.SubjectType.Programming)
@@ -829,9 +829,9 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                             // never off, so rebuilt buttons are needed to clear them.
                             if (percentTmp > 0)
                             {
-                                for (int j = 0; j < Topic.transform.childCount; j++)
+                                for (int j = 0; j < topicButton.transform.childCount; j++)
                                 {
-                                    var fieldPanel = Topic.transform.GetChild(j);
+                                    var fieldPanel = topicButton.transform.GetChild(j);
                                     if (fieldPanel.name.Equals("ProgressText"))
                                     {
                                         fieldPanel.GetComponent<Text>().text = "" + topic.LevelsCovered + " / " + topic.LevelsTotal;
@@ -885,8 +885,8 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
             for (int i = 0; i < _contentPanel.transform.childCount; i++)
             {
                 var childPanel = _contentPanel.transform.GetChild(i);
-                var Topic = childPanel.GetComponent<SyranexTopic>();
-                if (Topic != null)
+                var topicButton = childPanel.GetComponent<SyranexTopic>();
+                if (topicButton != null)
                 {
                     foreach (Level level in levels)
                     {
@@ -894,13 +894,13 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                         int tmpInt = 0;
                         // Level buttons are named by their level number; every other name is taken
                         // as a subtopic button and matched by localised name.
-                        if (int.TryParse(Topic.Name, out tmpInt))
+                        if (int.TryParse(topicButton.Name, out tmpInt))
                         {
                             if (tmpInt == level.LevelNumber)
                             {
-                                for (int j = 0; j < Topic.transform.childCount; j++)
+                                for (int j = 0; j < topicButton.transform.childCount; j++)
                                 {
-                                    var fieldPanel = Topic.transform.GetChild(j);
+                                    var fieldPanel = topicButton.transform.GetChild(j);
 
                                     if (fieldPanel.name.Equals("StarBackground"))
                                     {
@@ -941,11 +941,11 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
                         {
                             foreach (SubtopicStatistic subtopic in level.SubtopicStats)
                             {
-                                if (Topic.Name.Equals(subtopic.LocalisedName))
+                                if (topicButton.Name.Equals(subtopic.LocalisedName))
                                 {
-                                    for (int j = 0; j < Topic.transform.childCount; j++)
+                                    for (int j = 0; j < topicButton.transform.childCount; j++)
                                     {
-                                        var fieldPanel = Topic.transform.GetChild(j);
+                                        var fieldPanel = topicButton.transform.GetChild(j);
 
                                         if (fieldPanel.name.Equals("StarBackground"))
                                         {
@@ -1054,13 +1054,13 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
         //Add the rest of the topics.
         bool firstTopic = true;
-        string firstTopicEnglishName = null;
+        string firstTopicName = null;
 
         foreach (Operation topic in topics)
         {
-            if (String.IsNullOrEmpty(firstTopicEnglishName))
+            if (String.IsNullOrEmpty(firstTopicName))
             {
-                firstTopicEnglishName = topic.LocalisedName;
+                firstTopicName = topic.LocalisedName;
             }
 
             // The Tutorials topic is never shown as a button but still counts as the first topic
@@ -1103,7 +1103,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         GameObject go = Instantiate(TopicPrefab);
         go.transform.SetParent(_contentPanel.transform);
-        go.transform.localScale = new Vector3(1, 1, 1);
+        go.transform.localScale = Vector3.one;
         go.GetComponent<SyranexTopic>().Name = name;
 
         // The click passes !shouldFade, so only the first listed topic gets true.
@@ -1113,51 +1113,51 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
         for (int i = 0; i < go.transform.childCount; i++)
         {
-            var firstChild = go.transform.GetChild(i);
+            var childPanel = go.transform.GetChild(i);
 
-            if (firstChild.name.Equals("TopicName"))
+            if (childPanel.name.Equals("TopicName"))
             {
 
                 if (subname == null || name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().text = name;
+                    childPanel.GetComponent<TextMeshProUGUI>().text = name;
                 }
                 else
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().text = subname;
+                    childPanel.GetComponent<TextMeshProUGUI>().text = subname;
                 }
                 if (SyranexLocalisation.Instance.ShouldLocaliseLanguage)
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.ChangeMathTopicText(firstChild.GetComponent<TextMeshProUGUI>().text);
+                    childPanel.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.ChangeMathTopicText(childPanel.GetComponent<TextMeshProUGUI>().text);
                 }
             }
-            else if (firstChild.name.Equals("QuestionsAnswered"))
+            else if (childPanel.name.Equals("QuestionsAnswered"))
             {
-                firstChild.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
+                childPanel.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
             }
-            else if (firstChild.name.Equals("Progress"))
+            else if (childPanel.name.Equals("Progress"))
             {
                 if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.gameObject.SetActive(false);
+                    childPanel.gameObject.SetActive(false);
                 }
             }
-            else if (firstChild.name.Equals("ProgressImage"))
+            else if (childPanel.name.Equals("ProgressImage"))
             {
                 if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.gameObject.SetActive(false);
+                    childPanel.gameObject.SetActive(false);
                 }
             }
-            else if (outline && firstChild.name.Equals("Outline"))
+            else if (outline && childPanel.name.Equals("Outline"))
             {
-                firstChild.GetComponent<Image>().enabled = true;
+                childPanel.GetComponent<Image>().enabled = true;
             }
-            else if (!_statsDownloadedFirstTime && firstChild.name.Equals("LoadImage"))
+            else if (!_statsDownloadedFirstTime && childPanel.name.Equals("LoadImage"))
             {
                 if (!name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.GetComponent<Image>().enabled = true;
+                    childPanel.GetComponent<Image>().enabled = true;
                 }
             }
         }
@@ -1167,7 +1167,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         GameObject go = Instantiate(LevelPrefab);
         go.transform.SetParent(_contentPanel.transform);
-        go.transform.localScale = new Vector3(1, 1, 1);
+        go.transform.localScale = Vector3.one;
         go.GetComponent<SyranexTopic>().Name = levelnumber;
         // The preload flag is true only when the selected topic's name is exactly the unlocalised
         // "Game Based Questions".
@@ -1176,47 +1176,47 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         go.GetComponent<Button>().interactable = interactable;
         for (int i = 0; i < go.transform.childCount; i++)
         {
-            var firstChild = go.transform.GetChild(i);
+            var childPanel = go.transform.GetChild(i);
 
-            if (firstChild.name.Equals("TopicName"))
+            if (childPanel.name.Equals("TopicName"))
             {
-                firstChild.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.MathlabTexts["Level"] + " " + subname;
+                childPanel.GetComponent<TextMeshProUGUI>().text = SyranexLocalisation.Instance.MathlabTexts["Level"] + " " + subname;
                 if (!interactable)
                 {
-                    firstChild.GetComponent<TextMeshProUGUI>().color = new Color(0.75f, 0.75f, 0.75f);
+                    childPanel.GetComponent<TextMeshProUGUI>().color = new Color(0.75f, 0.75f, 0.75f);
                 }
             }
-            else if (firstChild.name.Equals("TopicImage"))
+            else if (childPanel.name.Equals("TopicImage"))
             {
                 if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
                 {
-                    firstChild.GetComponent<Image>().sprite = GetSpriteFromTopicName("grade" + _grade);
-                    firstChild.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, firstChild.GetComponent<RectTransform>().anchoredPosition.y + 10);
-                    firstChild.GetComponent<RectTransform>().sizeDelta = new Vector2(395, 210);
+                    childPanel.GetComponent<Image>().sprite = GetSpriteFromTopicName("grade" + _grade);
+                    childPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, childPanel.GetComponent<RectTransform>().anchoredPosition.y + 10);
+                    childPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(395, 210);
                 }
                 else if (subname != null && englishName.Equals("Game Based Questions"))
                 {
-                    firstChild.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
+                    childPanel.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
                 }
                 else
                 {
-                    firstChild.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
+                    childPanel.GetComponent<Image>().sprite = GetSpriteFromTopicName(englishName);
                 }
             }
             else if (name.Equals(SyranexLocalisation.Instance.MathlabTexts["mysteryquestions"]))
             {
-                if (firstChild.name.Equals("Percentage") || firstChild.name.Equals("Correct") || firstChild.name.Equals("Answered") || firstChild.name.Equals("QuestionsAnswered"))
+                if (childPanel.name.Equals("Percentage") || childPanel.name.Equals("Correct") || childPanel.name.Equals("Answered") || childPanel.name.Equals("QuestionsAnswered"))
                 {
-                    firstChild.GetComponent<Text>().enabled = false;
+                    childPanel.GetComponent<Text>().enabled = false;
                 }
             }
-            else if (firstChild.name.Equals("Correct"))
+            else if (childPanel.name.Equals("Correct"))
             {
-                firstChild.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["correct"];
+                childPanel.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["correct"];
             }
-            else if (firstChild.name.Equals("QuestionsAnswered"))
+            else if (childPanel.name.Equals("QuestionsAnswered"))
             {
-                firstChild.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
+                childPanel.GetComponent<Text>().text = SyranexLocalisation.Instance.MathlabTexts["questionsAnswered"];
             }
         }
     }
@@ -1225,7 +1225,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
     {
         GameObject go = Instantiate(SubtopicPrefab);
         go.transform.SetParent(_contentPanel.transform);
-        go.transform.localScale = new Vector3(1, 1, 1);
+        go.transform.localScale = Vector3.one;
         go.GetComponent<SyranexTopic>().Name = subname;
         for (int i = 0; i < go.transform.childCount; i++)
         {
@@ -1502,10 +1502,10 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         List<Level> levels = GetLevels(name, false, _unlockLevel, playerLevel);
 
         Subtopic playerSubtopic = MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic();
-        string levelNumber = "";
+        string playerSubtopicName = "";
         if (playerSubtopic != null)
         {
-            levelNumber = MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().subtopic.localisedName;
+            playerSubtopicName = MonoInterface<PlayerInterface>.GetInstance().GetPlayerSubtopic().subtopic.localisedName;
         }
         List<LevelRange> offsets = MonoInterface<StatisticInterface>.GetInstance().GetLowerGradeLevels(_grade, englishname);
         bool firstOffset = true;
@@ -1514,7 +1514,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
         foreach (LevelRange levelRange in offsets)
         {
             string levelRangeName = levelRange.LevelStart + " - " + levelRange.LevelEnd;
-            InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", levelNumber, !firstTopic, topicColor, false, levelRange.Grade, false, !firstOffset, false, false);
+            InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", playerSubtopicName, !firstTopic, topicColor, false, levelRange.Grade, false, !firstOffset, false, false);
             firstOffset = false;
         }
         firstOffset = true;
@@ -1536,16 +1536,16 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
                 // Programming shows levels 1 to the second-to-last as one locked range button and
                 // the last (current) level on its own, e.g. levels 1..7 give "1 - 6" plus "7".
-                string levelNumberLocalised = levels[0].LevelNumber + " - " + levels[levels.Count - 2].LevelNumber;
+                string levelRangeName = levels[0].LevelNumber + " - " + levels[levels.Count - 2].LevelNumber;
                 var level = levels[0];
-                InstantiateLevelButton(level.LevelNumber.ToString(), name, levelNumberLocalised, englishname, levelNumberLocalised, 0, 0, "", levelNumber, !firstTopic, topicColor, false, showGrade, false, !firstOffset, false, false);
+                InstantiateLevelButton(level.LevelNumber.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", playerSubtopicName, !firstTopic, topicColor, false, showGrade, false, !firstOffset, false, false);
 
             }
 
             // Assumes GetLevels returned at least one level; an empty list throws here.
             var nextLevel = levels[levels.Count - 1];
             bool outline = _selectedLevelNumber == nextLevel.LevelNumber.ToString();
-            InstantiateLevelButton(nextLevel.LevelNumber.ToString(), name, nextLevel.LevelNumber.ToString(), englishname, nextLevel.LevelNumber.ToString(), 0, 0, "", levelNumber, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
+            InstantiateLevelButton(nextLevel.LevelNumber.ToString(), name, nextLevel.LevelNumber.ToString(), englishname, nextLevel.LevelNumber.ToString(), 0, 0, "", playerSubtopicName, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
             firstTopic = false;
         }
         else
@@ -1567,7 +1567,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
                 bool outline = _selectedLevelNumber == level.LevelNumber.ToString();
 
-                InstantiateLevelButton(level.LevelNumber.ToString(), name, level.LevelNumber.ToString(), englishname, level.LevelNumber.ToString(), 0, 0, "", levelNumber, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
+                InstantiateLevelButton(level.LevelNumber.ToString(), name, level.LevelNumber.ToString(), englishname, level.LevelNumber.ToString(), 0, 0, "", playerSubtopicName, !firstTopic, topicColor, true, showGrade, (showGrade == 0), (showGrade > 0), true, outline);
 
                 firstTopic = false;
             }
@@ -1587,7 +1587,7 @@ public class GarteRix : MonoBehaviour, IPointerClickHandler
 
                 string levelRangeName = levelRange.LevelStart + " - " + levelRange.LevelEnd;
 
-                InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", levelNumber, !firstTopic, topicColor, false, levelRange.Grade, false, true, false, false);
+                InstantiateLevelButton(levelRange.LevelStart.ToString(), name, levelRangeName, englishname, levelRangeName, 0, 0, "", playerSubtopicName, !firstTopic, topicColor, false, levelRange.Grade, false, true, false, false);
 
             }
         }
