@@ -41,14 +41,14 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
                 // The presence check is on the "correct" key, but "amount" is read as well, so
                 // both keys must exist together.
                 amountOfQuestions += (int)summary.Subjects["mathamount"];
-                percentage += (float)summary.Subjects["mathcorrect"];
+                percentage += summary.Subjects["mathcorrect"];
                 amountOfSubjects++;
             }
 
             if (summary.Subjects.ContainsKey("progcorrect"))
             {
                 amountOfQuestions += (int)summary.Subjects["progamount"];
-                percentage += (float)summary.Subjects["progcorrect"];
+                percentage += summary.Subjects["progcorrect"];
                 amountOfSubjects++;
             }
         }
@@ -90,13 +90,13 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
                 if (summary.Subjects.ContainsKey("mathamount"))
                 {
                     questionCount += (int)summary.Subjects["mathamount"];
-                    percentage += (float)summary.Subjects["mathcorrect"];
+                    percentage += summary.Subjects["mathcorrect"];
                 }
 
                 if (summary.Subjects.ContainsKey("progamount"))
                 {
                     questionCount += (int)summary.Subjects["progamount"];
-                    percentage += (float)summary.Subjects["progcorrect"];
+                    percentage += summary.Subjects["progcorrect"];
                 }
 
                 if (summary.Subjects.ContainsKey("progamount"))
@@ -104,13 +104,13 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
                     // Share of all questions. For example, prog 30 of 120 gives 25. questionCount
                     // must be summed over both subjects first, which is why these blocks come
                     // after the totals.
-                    float distribution = (float)summary.Subjects["progamount"] / Mathf.Max(questionCount, 1);
+                    float distribution = summary.Subjects["progamount"] / Mathf.Max(questionCount, 1);
                     distribution *= 100;
 
                     _subjectDistribution[1]
                         .SetSubjectDistributionDisplay((int)summary.Subjects["progamount"], distribution);
                     _subjectStats[1]
-                        .SetSubjectStatsDisplay((int)summary.Subjects["progamount"], (float)summary.Subjects["progcorrect"]);
+                        .SetSubjectStatsDisplay((int)summary.Subjects["progamount"], summary.Subjects["progcorrect"]);
                 }
                 else
                 {
@@ -120,12 +120,12 @@ public class SyranexStatsDisplayCreator : MonoBehaviour
 
                 if (summary.Subjects.ContainsKey("mathamount"))
                 {
-                    float distribution = (float)summary.Subjects["mathamount"] / Mathf.Max(questionCount, 1);
+                    float distribution = summary.Subjects["mathamount"] / Mathf.Max(questionCount, 1);
                     distribution *= 100;
                     _subjectDistribution[0]
                         .SetSubjectDistributionDisplay((int)summary.Subjects["mathamount"], distribution);
                     _subjectStats[0]
-                        .SetSubjectStatsDisplay((int)summary.Subjects["mathamount"], (float)summary.Subjects["mathcorrect"]);
+                        .SetSubjectStatsDisplay((int)summary.Subjects["mathamount"], summary.Subjects["mathcorrect"]);
                 }
                 else
                 {
