@@ -136,24 +136,24 @@ public class SyranexQuestionsProg : SyranexQuestionsBase
         RectTransform questionProgressBar = _questionCounterProgressBar.transform.Find("Progress").GetComponent<RectTransform>();
         RectTransform questionProgressBarChild = questionProgressBar.transform.GetChild(0).GetComponent<RectTransform>();
 
-        float number_correct = SyranexRewardSystem.INSTANCE.GetQuestionCounterProgress();
+        float questionProgress = SyranexRewardSystem.INSTANCE.GetQuestionCounterProgress();
         // The text is the raw float times 100, so a value like 0.333 shows many decimals.
-        _questionCounterProgressBar.transform.Find("ProgressText").GetComponent<Text>().text = number_correct * 100 + "%";
+        _questionCounterProgressBar.transform.Find("ProgressText").GetComponent<Text>().text = questionProgress * 100 + "%";
         // Only a strictly partial value (between 0 and 1) shows a partial fill. Exactly 0 and
         // exactly 1 both collapse the bar to zero length, and the mask and fill image keep
         // whatever state they had before.
-        if (1 > number_correct && number_correct > 0)
+        if (1 > questionProgress && questionProgress > 0)
         {
             if (SyranexSetupController.Instance.IsPortraitMode)
             {
                 // The bar is scaled to the fraction of the child's size along the long axis. In
                 // portrait that is x, so with a child width of 400 and progress 0.25 the bar is
                 // 100 wide. In landscape the child's x and y are swapped into y and x.
-                questionProgressBar.GetComponent<RectTransform>().sizeDelta = new Vector2(questionProgressBarChild.sizeDelta.x * number_correct, questionProgressBarChild.sizeDelta.y);
+                questionProgressBar.GetComponent<RectTransform>().sizeDelta = new Vector2(questionProgressBarChild.sizeDelta.x * questionProgress, questionProgressBarChild.sizeDelta.y);
             }
             else
             {
-                questionProgressBar.GetComponent<RectTransform>().sizeDelta = new Vector2(questionProgressBarChild.sizeDelta.y, questionProgressBarChild.sizeDelta.x * number_correct);
+                questionProgressBar.GetComponent<RectTransform>().sizeDelta = new Vector2(questionProgressBarChild.sizeDelta.y, questionProgressBarChild.sizeDelta.x * questionProgress);
             }
             questionProgressBar.GetComponent<RectMask2D>().enabled = true;
             questionProgressBar.transform.GetChild(0).GetComponent<Image>().enabled = true;
@@ -311,13 +311,13 @@ public class SyranexQuestionsProg : SyranexQuestionsBase
                 RectTransform questionProgressBar = _cancelPanel.transform.Find("AvatarPanel").Find("ProgressContainer").Find("Progress").GetComponent<RectTransform>();
                 RectTransform questionProgressBarChild = questionProgressBar.transform.GetChild(0).GetComponent<RectTransform>();
 
-                var number_correct = SyranexRewardSystem.INSTANCE.GetQuestionCounterProgress();
-                _cancelPanel.transform.Find("AvatarPanel").Find("ProgressContainer").transform.Find("ProgressText").GetComponent<Text>().text = number_correct * 100 + "%";
+                var questionProgress = SyranexRewardSystem.INSTANCE.GetQuestionCounterProgress();
+                _cancelPanel.transform.Find("AvatarPanel").Find("ProgressContainer").transform.Find("ProgressText").GetComponent<Text>().text = questionProgress * 100 + "%";
                 // In the revive panel the bar always uses the portrait orientation, whatever the
                 // current screen mode.
-                if (1 > number_correct && number_correct > 0)
+                if (1 > questionProgress && questionProgress > 0)
                 {
-                    questionProgressBar.GetComponent<RectTransform>().sizeDelta = new Vector2(questionProgressBarChild.sizeDelta.x * number_correct, questionProgressBarChild.sizeDelta.y);
+                    questionProgressBar.GetComponent<RectTransform>().sizeDelta = new Vector2(questionProgressBarChild.sizeDelta.x * questionProgress, questionProgressBarChild.sizeDelta.y);
                     questionProgressBar.GetComponent<RectMask2D>().enabled = true;
                     questionProgressBar.transform.GetChild(0).GetComponent<Image>().enabled = true;
                 }
