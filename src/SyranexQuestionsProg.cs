@@ -483,9 +483,8 @@ public class SyranexQuestionsProg : SyranexQuestionsBase
    
         VisualHintCreator.ResetPanel();
         nextQuestionAsked = false;
-        var time = 0.08f;
         // The short delay lets the hint panel reset settle before the next question flow starts.
-        yield return new WaitForSeconds(time);
+        yield return new WaitForSeconds(0.08f);
         if (WaitForQuestionPanelReset)
         {
             SyranexWorkingScreen.Instance.ToggleWorkingScreen(true);
