@@ -611,7 +611,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                     {
                         // Converts the selected console line into a list index by adding up the
                         // repeat counts of the lines up to and including it.
-                        numberOfCommandsUpToSelectedConLine = GetNumberOfCommandsBeforeSelectedConline();
+                        numberOfCommandsUpToSelectedConLine = GetNumberOfCommandsUpToSelectedConLine();
                     }
                     for (int i = 0; i < indexValue; i++)
                     {
@@ -665,7 +665,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
     /// Returns the list index just past the selected console line. Lines with repeats of 2 then 3,
     /// with line 1 selected, give 5.
     /// </summary>
-    int GetNumberOfCommandsBeforeSelectedConline()
+    int GetNumberOfCommandsUpToSelectedConLine()
     {
         int numberOfCommandsUpToSelectedConLine = 0;
         int numOfCom = 0;
@@ -1180,7 +1180,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                 // Gives the list index just past the selected line, so stepping back num places
                 // reaches its first entry. Each removal shifts the rest down, so the same index is
                 // removed num times.
-                int numberOfCommandsUpToSelectedConLine = _selected ? GetNumberOfCommandsBeforeSelectedConline() : 0;
+                int numberOfCommandsUpToSelectedConLine = _selected ? GetNumberOfCommandsUpToSelectedConLine() : 0;
                 for(int i = 0; i<num;i++)
                 {
                     if (_selected)
