@@ -943,7 +943,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             if (turn.Contains("right"))
                 angle = new Vector3(0, 180, 0);
             else
-                angle = new Vector3(0, 0, 0);
+                angle = Vector3.zero;
         }
         else if (z == 180)
         {
@@ -1881,7 +1881,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
         for (int i = 0; i < numOfComs; i++)
         {
             _commandButtonsPanel.transform.GetChild(i).Find("Text").GetComponent<TextMeshProUGUI>().autoSizeTextContainer = true;
-            _commandButtonsPanel.transform.GetChild(i).Find("Text").GetComponent<RectTransform>().sizeDelta = new Vector2(0, 0);
+            _commandButtonsPanel.transform.GetChild(i).Find("Text").GetComponent<RectTransform>().sizeDelta = Vector2.zero;
             Canvas.ForceUpdateCanvases();
         }
 
@@ -2429,7 +2429,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                     else
                     {
                         _tutorialHand.GetComponent<RectTransform>().anchoredPosition = new Vector2(280, 139);
-                        _tutorialHand.GetComponent<RectTransform>().eulerAngles = new Vector3(0, 0, 0f);
+                        _tutorialHand.GetComponent<RectTransform>().eulerAngles = Vector3.zero;
 
                     }
                     DisableOtherCommands(0);
@@ -2529,7 +2529,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
         else
         {
             end += new Vector2(45, -550);
-            _tutorialHand.GetComponent<RectTransform>().eulerAngles = new Vector3(0, 0, 0f);
+            _tutorialHand.GetComponent<RectTransform>().eulerAngles = Vector3.zero;
         }
         Vector2 placement = new Vector2(0.5f, 0.5f);
         SetAnchorsForHand(placement);
