@@ -611,7 +611,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                     {
                         // Converts the selected console line into a list index by adding up the
                         // repeat counts of the lines up to and including it.
-                        numberOfCommandsUpToSelectedConLine = GetNumberOfCommandsBeforeSelectedConline();
+                        numberOfCommandsUpToSelectedConLine = GetNumberOfCommandsUpToSelectedConLine();
                     }
                     for (int i = 0; i < indexValue; i++)
                     {
@@ -665,7 +665,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
     /// Returns the list index just past the selected console line. Lines with repeats of 2 then 3,
     /// with line 1 selected, give 5.
     /// </summary>
-    int GetNumberOfCommandsBeforeSelectedConline()
+    int GetNumberOfCommandsUpToSelectedConLine()
     {
         int numberOfCommandsUpToSelectedConLine = 0;
         int numOfCom = 0;
@@ -943,7 +943,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
             if (turn.Contains("right"))
                 angle = new Vector3(0, 180, 0);
             else
-                angle = new Vector3(0, 0, 0);
+                angle = Vector3.zero;
         }
         else if (z == 180)
         {
@@ -1180,7 +1180,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                 // Gives the list index just past the selected line, so stepping back num places
                 // reaches its first entry. Each removal shifts the rest down, so the same index is
                 // removed num times.
-                int numberOfCommandsUpToSelectedConLine = _selected ? GetNumberOfCommandsBeforeSelectedConline() : 0;
+                int numberOfCommandsUpToSelectedConLine = _selected ? GetNumberOfCommandsUpToSelectedConLine() : 0;
                 for(int i = 0; i<num;i++)
                 {
                     if (_selected)
@@ -1881,7 +1881,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
         for (int i = 0; i < numOfComs; i++)
         {
             _commandButtonsPanel.transform.GetChild(i).Find("Text").GetComponent<TextMeshProUGUI>().autoSizeTextContainer = true;
-            _commandButtonsPanel.transform.GetChild(i).Find("Text").GetComponent<RectTransform>().sizeDelta = new Vector2(0, 0);
+            _commandButtonsPanel.transform.GetChild(i).Find("Text").GetComponent<RectTransform>().sizeDelta = Vector2.zero;
             Canvas.ForceUpdateCanvases();
         }
 
@@ -2429,7 +2429,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
                     else
                     {
                         _tutorialHand.GetComponent<RectTransform>().anchoredPosition = new Vector2(280, 139);
-                        _tutorialHand.GetComponent<RectTransform>().eulerAngles = new Vector3(0, 0, 0f);
+                        _tutorialHand.GetComponent<RectTransform>().eulerAngles = Vector3.zero;
 
                     }
                     DisableOtherCommands(0);
@@ -2529,7 +2529,7 @@ public class SyranexProgrammingCommandPanel : MonoBehaviour
         else
         {
             end += new Vector2(45, -550);
-            _tutorialHand.GetComponent<RectTransform>().eulerAngles = new Vector3(0, 0, 0f);
+            _tutorialHand.GetComponent<RectTransform>().eulerAngles = Vector3.zero;
         }
         Vector2 placement = new Vector2(0.5f, 0.5f);
         SetAnchorsForHand(placement);
