@@ -46,7 +46,7 @@ using Syranex.UI;
         /// These counters are static, so every instance shares them and they outlive scene changes.
         /// Each Start method resets or reloads them.
         /// </summary>
-        protected static int _rigthAnswers = 0;
+        protected static int _rightAnswers = 0;
         protected static int _wrongAnswers = 0;
         protected static float _questionCurrencyValue = 0;
         protected bool _singleQuestions = false;
@@ -93,7 +93,7 @@ using Syranex.UI;
         {
             SyranexAudioManager.IN_UI = true;
             _singleQuestions = true;
-            _rigthAnswers = 0;
+            _rightAnswers = 0;
             _wrongAnswers = 0;
 
             _rewardId = rewardId;
@@ -129,7 +129,7 @@ using Syranex.UI;
                 if (isConnected) {
                     SyranexAudioManager.IN_UI = true;
                     _reviveQuestions = true;
-                    _rigthAnswers = 0;
+                    _rightAnswers = 0;
                     _wrongAnswers = 0;
 
                     _rewardId = rewardId;
@@ -176,7 +176,7 @@ using Syranex.UI;
                     // Shop progress resumes from the count saved under "SyranexReward-" plus the
                     // reward id, starting at 0 when none is saved. It uses the same key that
                     // GetQuestionsAnswered reads.
-                    _rigthAnswers = PlayerPrefs.GetInt("SyranexReward-" + rewardId, 0);
+                    _rightAnswers = PlayerPrefs.GetInt("SyranexReward-" + rewardId, 0);
                     _wrongAnswers = 0;
 
                     _rewardId = rewardId;
@@ -267,24 +267,24 @@ using Syranex.UI;
         {
             // Overflow means right answers exceed the target. It is never reported in
             // single-question mode.
-            return  _rigthAnswers > _questionsToAnswer && !_singleQuestions;
+            return  _rightAnswers > _questionsToAnswer && !_singleQuestions;
         }
 
         public string GetQuestionCounterText()
         {
             if (INSTANCE._singleQuestions)
             {
-                return _rigthAnswers.ToString();
+                return _rightAnswers.ToString();
             }
 
-            return _rigthAnswers + " / " + _questionsToAnswer;
+            return _rightAnswers + " / " + _questionsToAnswer;
         }
 
         public float GetQuestionCounterProgress()
         {
             // For example, 2 right out of 3 gives about 0.67. With zero questions to answer, the
             // float division yields infinity or NaN rather than throwing.
-            return (float)_rigthAnswers / (float)_questionsToAnswer;
+            return (float)_rightAnswers / (float)_questionsToAnswer;
         }
 
         protected void AskNextQuestion()

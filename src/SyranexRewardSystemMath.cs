@@ -84,7 +84,7 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
         {
             // The round count resets with the round, while the PlayerPrefs total keeps counting
             // across sessions.
-            _rigthAnswers++;
+            _rightAnswers++;
 
             int totalRightAnswers = PlayerPrefs.GetInt("syranex_correctanswers", 0);
             totalRightAnswers++;
@@ -95,7 +95,7 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
 
         // Plays the win sound only when the target is reached on the answer that closes the
         // question; a wrong final single question stays silent.
-        if (_rigthAnswers >= _questionsToAnswer && finished)
+        if (_rightAnswers >= _questionsToAnswer && finished)
         {
             if (correct || !_singleQuestions)
             {
@@ -107,7 +107,7 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
         {
             // Stores the running count of correct answers for this reward id, so a fixed reward
             // can be read back before it is paid out.
-            PlayerPrefs.SetInt("SyranexReward-" + _rewardId, _rigthAnswers);
+            PlayerPrefs.SetInt("SyranexReward-" + _rewardId, _rightAnswers);
             print(PlayerPrefs.GetInt("SyranexReward-" + _rewardId));
             PlayerPrefs.Save();
         }
@@ -118,7 +118,7 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
     public override void GoToNextQuestion()
     {
         // If the right answers is less than the amount of questions user need to answer to get the reward and the questions are not canceled
-        if (_rigthAnswers < _questionsToAnswer && !_canceledQuestions)
+        if (_rightAnswers < _questionsToAnswer && !_canceledQuestions)
         {
             AskNextQuestion();
         }
@@ -204,7 +204,7 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
 
         // For example, 3 right answers at a value of 5 gives 15, which is used as the reward
         // amount passed on.
-        float accumulatedDelay = _rigthAnswers * _questionCurrencyValue;
+        float accumulatedDelay = _rightAnswers * _questionCurrencyValue;
 
         if (_fixedReward)
         {
@@ -236,11 +236,11 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
         {
             // The padding differs by font size, leaving room for an icon drawn in front of the
             // number.
-            return "+    " + _rigthAnswers * _questionCurrencyValue;
+            return "+    " + _rightAnswers * _questionCurrencyValue;
         }
         else
         {
-            return "+      " + _rigthAnswers * _questionCurrencyValue;
+            return "+      " + _rightAnswers * _questionCurrencyValue;
         }
 
     }

@@ -115,7 +115,7 @@ public class SyranexRewardSystemProg : SyranexRewardSystem
 
             if (correct)
             {
-                _rigthAnswers++;
+                _rightAnswers++;
 
                 int totalRightAnswers = PlayerPrefs.GetInt("syranex_correctanswers", 0);
                 totalRightAnswers++;
@@ -127,7 +127,7 @@ public class SyranexRewardSystemProg : SyranexRewardSystem
             if (correct && _fixedReward)
             {
                 // The shop set's progress is kept until its reward is paid.
-                PlayerPrefs.SetInt("SyranexReward-" + _rewardId, _rigthAnswers);
+                PlayerPrefs.SetInt("SyranexReward-" + _rewardId, _rightAnswers);
                 PlayerPrefs.Save();
             }
 
@@ -185,7 +185,7 @@ public class SyranexRewardSystemProg : SyranexRewardSystem
     {
         _answeredQuestion = null;
 
-        if (_rigthAnswers < _questionsToAnswer && !_canceledQuestions)
+        if (_rightAnswers < _questionsToAnswer && !_canceledQuestions)
         {
             SyranexProgrammingCommandPanel.INSTANCE.StartCoroutine(SyranexProgrammingCommandPanel.INSTANCE.ResetLives());
             AskNextQuestion();
@@ -214,7 +214,7 @@ public class SyranexRewardSystemProg : SyranexRewardSystem
 
     protected override void AllQuestionsCompleted()
     {
-        float accumulatedReward = _rigthAnswers * _questionCurrencyValue;
+        float accumulatedReward = _rightAnswers * _questionCurrencyValue;
 
         if (_fixedReward)
         {
@@ -240,11 +240,11 @@ public class SyranexRewardSystemProg : SyranexRewardSystem
     {
         if (largeFont)
         {
-            return "+    " + _rigthAnswers * _questionCurrencyValue;
+            return "+    " + _rightAnswers * _questionCurrencyValue;
         }
         else
         {
-            return "+      " + _rigthAnswers * _questionCurrencyValue;
+            return "+      " + _rightAnswers * _questionCurrencyValue;
         }
     }
 }
