@@ -128,13 +128,13 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
             var progress = progressContainer.transform.Find("Progress").GetComponent<RectTransform>();
             var progressBackground = progress.transform.GetChild(0).GetComponent<RectTransform>();
 
-            float timerProgress = INSTANCE.GetQuestionCounterProgress();
+            float counterProgress = INSTANCE.GetQuestionCounterProgress();
             // A progress of 0.5 shows "50%"; the value is not rounded, so fractions can print many
             // decimals.
-            progressContainer.transform.Find("ProgressText").GetComponent<Text>().text = timerProgress * 100 + "%";
+            progressContainer.transform.Find("ProgressText").GetComponent<Text>().text = counterProgress * 100 + "%";
 
             // At zero the fill image is hidden rather than sized to zero width.
-            if (timerProgress == 0)
+            if (counterProgress == 0)
             {
                 progress.transform.GetChild(0).GetComponent<Image>().enabled = false;
             }
@@ -142,7 +142,7 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
             {
                 // For example, a 400-wide background at 0.25 progress gives a 100-wide bar, with
                 // the mask clipping the child image.
-                progress.GetComponent<RectTransform>().sizeDelta = new Vector2(progressBackground.sizeDelta.x * timerProgress, progressBackground.sizeDelta.y);
+                progress.GetComponent<RectTransform>().sizeDelta = new Vector2(progressBackground.sizeDelta.x * counterProgress, progressBackground.sizeDelta.y);
 
                 progress.GetComponent<RectMask2D>().enabled = true;
 
@@ -204,7 +204,7 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
 
         // For example, 3 right answers at a value of 5 gives 15, which is used as the reward
         // amount passed on.
-        float accumulatedDelay = _rightAnswers * _questionCurrencyValue;
+        float accumulatedReward = _rightAnswers * _questionCurrencyValue;
 
         if (_fixedReward)
         {
@@ -217,12 +217,12 @@ public class SyranexRewardSystemMath : SyranexRewardSystem
                 // answers again.
                 PlayerPrefs.SetInt("SyranexReward-" + _rewardId, 0);
                 PlayerPrefs.Save();
-                GiveReward(_rewardId, accumulatedDelay);
+                GiveReward(_rewardId, accumulatedReward);
             }
         }
         else
         {
-            GiveReward(_rewardId, accumulatedDelay);
+            GiveReward(_rewardId, accumulatedReward);
         }
 
         print("QuestionsCompleted toggling SyranexUI");
