@@ -1096,24 +1096,24 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
     /// </summary>
     private void NextSubquestion(int answer, List<Vector2> solution)
     {
-        bool moreSubquestions = false;
+        bool correct = false;
         if (answer == solution.Count)
         {
-            moreSubquestions = true;
+            correct = true;
         }
 
-        NextSubquestion(moreSubquestions);
+        NextSubquestion(correct);
     }
 
     private void NextSubquestion(List<int> answer)
     {
-        bool moreSubquestion = false;
+        bool correct = false;
         if (VerifyAnswer(answer, CurrentQuestion.answer))
         {
-            moreSubquestion = true;
+            correct = true;
         }
 
-        NextSubquestion(moreSubquestion);
+        NextSubquestion(correct);
     }
 
     private void NextSubquestion(bool correct)
@@ -1781,10 +1781,10 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
 
     private IEnumerator GridQuestionFeedback(List<int> answer)
     {
-        var moreSubquestion = false;
+        var correct = false;
         if (VerifyAnswer(answer, CurrentQuestion.answer))
         {
-            moreSubquestion = true;
+            correct = true;
         }
 
         var sizeDelt = _buttonsGrid.transform.GetChild(0).GetComponent<RectTransform>().sizeDelta;
@@ -1799,7 +1799,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
             }
             else
             {
-                if (!moreSubquestion)
+                if (!correct)
                 {
                     var _current = _buttonsGrid.transform.GetChild(j).GetComponent<Image>().material;
                     if (_current.name.Contains("Highlight"))
@@ -1821,7 +1821,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
             }
         }
 
-        if (moreSubquestion)
+        if (correct)
         {
             SyranexAudioManager.Instance.Play("answer_right");
             NextSubquestion(true);
