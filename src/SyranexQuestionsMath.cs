@@ -785,10 +785,10 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
         _alternateNextButton.gameObject.SetActive(false);
     }
 
-    private void SameFontSizeForNumbersInGrid(int childCount, int content)
+    private void SameFontSizeForNumbersInGrid(int childCount, int maxNumberLength)
     {
         var childLocal = _buttonsGrid.transform.GetChild(0).transform.Find("Text").GetComponent<TextMeshProUGUI>();
-        var maxNumber = 0;
+        var operatorCount = 0;
         var operationSymbol = ' ';
         float fSize = 0;
         // Only the first grid child is inspected. Its format decides a single font size that is
@@ -815,8 +815,8 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
             // Counts operators by splitting on the symbol found. For example, "3+4" splits into 2
             // parts, which is 1 operator. If no symbol is found, the split is on a space, so plain
             // numbers usually count 0 and fall through to the length-based sizes.
-            maxNumber = childLocal.text.Split(operationSymbol).Length - 1;
-            if (maxNumber == 1)
+            operatorCount = childLocal.text.Split(operationSymbol).Length - 1;
+            if (operatorCount == 1)
             {
                 // Grids with 9 children get smaller sizes than other grids at every rung of this
                 // ladder.
@@ -825,7 +825,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
                 else
                     fSize = 140.2f;
             }
-            else if (maxNumber == 2)
+            else if (operatorCount == 2)
             {
                 if (childCount == 9)
                     fSize = 55.25f;
@@ -845,7 +845,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
                 // For example, a 2-character maximum gives 194.35 on a 9-child grid and 310.1
                 // otherwise.
                 if (childCount == 9)
-                    switch (content)
+                    switch (maxNumberLength)
                     {
                         case 1:
                             fSize = 194.35f;
@@ -864,7 +864,7 @@ public class SyranexQuestionsMath : SyranexQuestionsBase
                             break;
                     }
                 else
-                    switch (content)
+                    switch (maxNumberLength)
                     {
                         case 1:
                             fSize = 310.1f;
