@@ -352,9 +352,9 @@ public static class SyranexSpriteManager
     {
         while (text.Contains(oldvalue))
         {
-            int oldValueEndIndex = text.IndexOf(oldvalue);
-            int end = oldValueEndIndex + oldvalue.Length;
-            int start = oldValueEndIndex - 1;
+            int oldValueIndex = text.IndexOf(oldvalue);
+            int end = oldValueIndex + oldvalue.Length;
+            int start = oldValueIndex - 1;
 
             int count = 1;
 
@@ -365,7 +365,7 @@ public static class SyranexSpriteManager
                     string key = text[start].ToString();
                     if (question.varVals.ContainsKey(key))
                     {
-                        oldValueEndIndex--;
+                        oldValueIndex--;
                         int val;
                         if (int.TryParse(question.varVals[key], out val))
                         {
@@ -381,7 +381,7 @@ public static class SyranexSpriteManager
                 s += newvalue;
             }
 
-            text = text.Substring(0, oldValueEndIndex) + s + text.Substring(end);
+            text = text.Substring(0, oldValueIndex) + s + text.Substring(end);
         }
 
         return text;
