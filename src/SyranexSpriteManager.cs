@@ -132,10 +132,10 @@ public static class SyranexSpriteManager
         //handle packaged category sprites
         while (text.Contains("PACKAGE"))
         {
-            int catId = text.IndexOf("PACKAGE");
-            int end = catId + 7;
-            int startmid = catId - 1;
-            int startmidx = catId - 2;
+            int placeholderIndex = text.IndexOf("PACKAGE");
+            int end = placeholderIndex + 7;
+            int startmid = placeholderIndex - 1;
+            int startmidx = placeholderIndex - 2;
             int categoryNumber;
 
             string sprite = EMPTY_SMALL_SPRITE;
@@ -189,20 +189,20 @@ public static class SyranexSpriteManager
             // letter or a single digit is one character.
             if (twoDigits)
             {
-                text = text.Substring(0, catId - 2) + "<sprite=\"" + SPRITE_ASSET_PATH + spriteAsset + "\" name=\"" + sprite + "\">" + text.Substring(end + 1);
+                text = text.Substring(0, placeholderIndex - 2) + "<sprite=\"" + SPRITE_ASSET_PATH + spriteAsset + "\" name=\"" + sprite + "\">" + text.Substring(end + 1);
             }
             else
             {
-                text = text.Substring(0, catId - 1) + "<sprite=\"" + SPRITE_ASSET_PATH + spriteAsset + "\" name=\"" + sprite + "\">" + text.Substring(end + 1);
+                text = text.Substring(0, placeholderIndex - 1) + "<sprite=\"" + SPRITE_ASSET_PATH + spriteAsset + "\" name=\"" + sprite + "\">" + text.Substring(end + 1);
             }
         }
 
         //handle picture category sprites
         while (text.Contains("PICTURE"))
         {
-            int catId = text.IndexOf("PICTURE");
-            int end = catId + 7;
-            int start = catId - 1;
+            int placeholderIndex = text.IndexOf("PICTURE");
+            int end = placeholderIndex + 7;
+            int start = placeholderIndex - 1;
             int categoryNumber;
 
             string sprite = EMPTY_SMALL_SPRITE;
@@ -238,7 +238,7 @@ public static class SyranexSpriteManager
                     {
                         // Moves the cut point back so the variable letter is removed together with
                         // the placeholder.
-                        catId--;
+                        placeholderIndex--;
                         int val;
                         if (int.TryParse(question.varVals[key], out val))
                         {
@@ -253,7 +253,7 @@ public static class SyranexSpriteManager
             {
                 s += "<sprite=\"" + SPRITE_ASSET_PATH + spriteAsset + "\" name=\"" + sprite + "\">";
             }
-            text = text.Substring(0, catId) + s + text.Substring(end + 1);
+            text = text.Substring(0, placeholderIndex) + s + text.Substring(end + 1);
         }
 
         //Format other image sprites (a blank name already inside a built tag stays as it is)
