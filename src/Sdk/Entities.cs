@@ -123,7 +123,7 @@ namespace Syranex.Core.Entities.Statistic
     }
 
     /// <summary>
-    /// Subjects holds the counts under "mathamount"/"progamount" and the percents correct under "mathcorrect"/"progcorrect" (read with (int) and (float) casts); Weekly[0] is this week.
+    /// Subjects holds the counts under "mathamount"/"progamount" and the percents correct under "mathcorrect"/"progcorrect"; Weekly[0] is this week.
     /// Subtopics: the answered subtopics; QuestionStyles: "Integrated", "Standalone", "Language"; Weeks/Months/Quarters: the progress columns, oldest first, up to 12.
     /// </summary>
     public class Summary : ASummary
