@@ -102,7 +102,7 @@ public static class Program
             ?? throw new Exception("no active " + target);
         for (var t = g.transform; t != null; t = t.parent)
         {
-            if (t.GetComponents<UnityEngine.UI.Button>().FirstOrDefault(b => b.enabled) is UnityEngine.UI.Button button) { if (button.interactable) button.onClick.Invoke(); return; }
+            if (t.GetComponents<UnityEngine.UI.Button>().FirstOrDefault(b => b.enabled) is UnityEngine.UI.Button button) { button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)); return; }
             var toggle = t.GetComponentsInChildren<UnityEngine.UI.Toggle>().FirstOrDefault(x => x.transform == t || x.transform.parent == t);
             if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
         }
@@ -139,7 +139,7 @@ public static class Program
 
     public static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
 
-    /// <summary>Prints the panels that the game's scripts show, and every visible text, by path.</summary>
+    /// <summary>Prints the panels that the game's scripts show, and every visible text, by path (a masked password as the game draws it).</summary>
     public static void Show()
     {
         foreach (var g in Engine.Objects.Where(g => g.activeInHierarchy))
@@ -149,6 +149,7 @@ public static class Program
             var panels = g.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.childCount > 0
                 || t.GetComponents<Component>().All(c => c is Transform || c is UnityEngine.UI.Image i && i.enabled || c is UnityEngine.UI.Button))).Select(t => t.name).ToList();
             if (scripts.Count > 0 && panels.Count > 0) Console.WriteLine("[" + Path(g).TrimStart('/') + "] " + string.Join(", ", scripts) + " showing " + string.Join(", ", panels));
+            if (text != null && g.GetComponents<UnityEngine.UI.InputField>().Any(f => f.contentType == UnityEngine.UI.InputField.ContentType.Password)) text = new string('*', text.Length);
             if (text != null) Console.WriteLine("  " + Path(g).TrimStart('/') + ": \"" + text + "\"");
             if (g.GetComponent<WMG_Series>() is WMG_Series series) Console.WriteLine("  " + Path(g).TrimStart('/') + ": points " + string.Join(" ", series.pointValues.Select(p => p.y)));
             if (g.name == "pathgrid" && g.GetComponent<SyranexVisualHintGrid>() is SyranexVisualHintGrid maze) ShowMaze(maze);

@@ -61,11 +61,22 @@ public static class Scenes
             "_createAccountScreen/EmailField", "_createAccountScreen/PasswordField", "_createAccountScreen/TermsToggle" })
             setup.registrationPrefab.transform.Find(field + "/ErrorImage").GetComponent<Image>().enabled = false;
         Hide(setup.registrationPrefab.transform, "_signinScreen/ForgotPasswordPanel");
+        // Beside each password field, the eye that shows or masks it (its "On" image lit while shown); the fields start masked.
+        foreach (var screen in new[] { "_signinScreen", "_createAccountScreen" })
+        {
+            var field = setup.registrationPrefab.transform.Find(screen + "/PasswordField").GetComponent<InputField>();
+            field.contentType = InputField.ContentType.Password;
+            var eye = setup.registrationPrefab.transform.Find(screen + "/ShowPasswordButton");
+            Engine.Wire(eye.gameObject.AddComponent<Button>().onClick, setup.registrationPrefab.GetComponent<SyranexRegistration>(), "ShowPassword", argument: field);
+            eye.Find("On").GetComponent<Image>().enabled = false;
+            eye.Find("Off").GetComponent<Image>();
+        }
         setup.mathQuestionsPrefab = MathQuestions(prefabs);
         setup.progQuestionsPrefab = ProgQuestions(prefabs);
         setup.crossPromotionPrefab = Template("CrossPromotionAdvert", prefabs);
         Labels(setup.registrationPrefab.transform, setup.mainMenuPrefab.transform, ui, prefabs.transform);
 
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         canvas.SetActive(true);
         AlarmClockGame();
     }

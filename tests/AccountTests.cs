@@ -135,6 +135,23 @@ public class AccountTests
     }
 
     [Fact]
+    public void ThePasswordEyeShowsThenMasksItsOwnField()
+    {
+        Host.Boot();
+        FillCreateAccount("ann@mail.test", "abc", false);
+        Host.Tap("SyranexRegistration.RegisterUser");
+        Host.Type("_createAccountScreen/PasswordField", "secret1");
+        var field = Program.Find("_createAccountScreen/PasswordField").GetComponent<InputField>();
+        bool Lit(string eye) => Program.Find("_createAccountScreen/ShowPasswordButton/" + eye).GetComponent<Image>().enabled;
+
+        Host.Click("_createAccountScreen/ShowPasswordButton");
+        Assert.True(field.contentType == InputField.ContentType.Standard && Lit("On") && !Lit("Off"));
+        Host.Click("_createAccountScreen/ShowPasswordButton");
+        Assert.True(field.contentType == InputField.ContentType.Password && !Lit("On") && Lit("Off"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void ForgotPasswordShowsTheServersAnswerAndRefusesAnEmptyEmail()
     {
         Host.Boot(DeviceWithAccount("ann@mail.test", "secret1"));

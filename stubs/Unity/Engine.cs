@@ -411,9 +411,12 @@ namespace UnityHost
         /// <summary>The scene builder gave all of this object's children: Transform.Find answers null for any other.</summary>
         public static void HoldsAllChildren(GameObject g) => g.transform.holdsAllChildren = true;
 
-        /// <summary>Wires a scene event to a script's method, as the inspector does; passValue hands the event's value on.</summary>
-        public static void Wire(UnityEngine.Events.UnityEventBase ev, Object target, string method, bool passValue = false) =>
-            ev.persistent.Add(new UnityEngine.Events.PersistentCall { target = target, method = method, passValue = passValue });
+        /// <summary>
+        /// Wires a scene event to a script's method, as the inspector does; passValue hands the event's value on, and an
+        /// argument (an object of the scene) is handed on instead.
+        /// </summary>
+        public static void Wire(UnityEngine.Events.UnityEventBase ev, Object target, string method, bool passValue = false, Object argument = null) =>
+            ev.persistent.Add(new UnityEngine.Events.PersistentCall { target = target, method = method, passValue = passValue, argument = argument });
 
         /// <summary>Calls a method of the target by name, as a scene's wiring would; an exception in it is logged as Unity logs it.</summary>
         public static object Call(object target, string method, object[] args, bool optional = false)

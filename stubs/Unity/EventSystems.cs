@@ -12,7 +12,8 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
         public static EventSystem current => systems.Count > 0 ? systems[0] : null;
-        public GameObject currentSelectedGameObject { get; }
+        public GameObject currentSelectedGameObject { get; private set; }
+        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
         void OnEnable() => systems.Add(this);
         void OnDisable() => systems.Remove(this);
     }

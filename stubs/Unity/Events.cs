@@ -13,10 +13,14 @@ namespace UnityEngine.Events
         /// <summary>The calls a scene wires in the inspector (host: UnityHost.Engine.Wire); a clone keeps them, aimed at its own copies.</summary>
         internal List<PersistentCall> persistent = new List<PersistentCall>();
         public void RemoveAllListeners() => listeners.Clear();
-        internal void CallPersistent(object[] args) { foreach (var c in persistent.ToArray()) if (c.target) UnityHost.Engine.Call(c.target, c.method, c.passValue ? args : null); }
+        internal void CallPersistent(object[] args)
+        {
+            foreach (var c in persistent.ToArray())
+                if (c.target) UnityHost.Engine.Call(c.target, c.method, c.passValue ? args : c.argument ? new object[] { c.argument } : null);
+        }
     }
 
-    internal class PersistentCall { public Object target; public string method; public bool passValue; }
+    internal class PersistentCall { public Object target; public string method; public bool passValue; public Object argument; }
 
     [Serializable]
     public class UnityEvent : UnityEventBase

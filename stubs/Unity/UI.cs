@@ -67,10 +67,18 @@ namespace UnityEngine.UI
         public Image image { get => (m_TargetGraphic != null ? m_TargetGraphic : m_TargetGraphic = GetComponent<Image>()) as Image; set => m_TargetGraphic = value; }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        /// <summary>A click on an interactable button selects it in the event system, then runs its onClick.</summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (!IsActive() || !interactable) return;
+            EventSystem.current?.SetSelectedGameObject(gameObject);
+            onClick.Invoke();
+        }
     }
 
     public class Toggle : Selectable
