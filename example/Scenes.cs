@@ -68,8 +68,7 @@ public static class Scenes
             field.contentType = InputField.ContentType.Password;
             var eye = setup.registrationPrefab.transform.Find(screen + "/ShowPasswordButton");
             Engine.Wire(eye.gameObject.AddComponent<Button>().onClick, setup.registrationPrefab.GetComponent<SyranexRegistration>(), "ShowPassword", argument: field);
-            eye.Find("On").GetComponent<Image>().enabled = false;
-            eye.Find("Off").GetComponent<Image>();
+            eye.Find("On").GetComponent<Image>().enabled = false; // "Off" is lit, as a blank image is
         }
         setup.mathQuestionsPrefab = MathQuestions(prefabs);
         setup.progQuestionsPrefab = ProgQuestions(prefabs);
